@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Tutorials
+{
+    /// <summary>
+    /// Tutorial with no behaviour of its own beyond AbstractTutorial.
+    /// </summary>
+    public class SimpleTutorial : AbstractTutorial
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Saves;
+using UnityEngine;
+
+namespace UI
+{
+    /// <summary>
+    /// Empty placeholder type.
+    /// </summary>
+    public class SavesPopup
+    {
+    }
+}
