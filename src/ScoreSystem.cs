@@ -621,7 +621,7 @@ public class ScoreSystem : PersistentSingleton<ScoreSystem>
         {
             e.BuildingSource.UpgradeComponent.CompleteUpgrade(true, false, true);
         }
-        else if (e.AdSource == VideoAdSources.TowerGems)
+        else if (e.AdSource == VideoAdSources.TowerGameOver)
         {
             AddGems(OtherSettings.TowerVideoGemsReward);
             if (!Application.isEditor)

@@ -908,8 +908,8 @@ namespace Cloud
                                   .AddPopupAsLast(Popups.SaveSync, false, null, null);
                               Singleton<SaveSyncPopup>.Instance.SetOnlineSave(onlineSave);
                               Singleton<SaveSyncPopup>.Instance
-                                  .SetTitle(isDifferent ? SaveSyncPopup.TitleType.Different
-                                                        : SaveSyncPopup.TitleType.Greater);
+                                  .SetTitle(isDifferent ? SaveSyncPopup.TitleType.Detected
+                                                        : SaveSyncPopup.TitleType.Load);
                               Singleton<SaveSyncPopup>.Instance.OnClickYes = () =>
                                   PersistentSingleton<DataShareSystem>.Instance.ResetGameWithSave(onlineSave);
                           }

@@ -334,11 +334,11 @@ namespace Locations
 		public void GiveX2Speed()
 		{
 			X2Speed = true;
-			// Halves the full duration measured from the start; if more than half has already
-			// passed, the end date falls in the past.
+			// Halves the full duration measured from the start; the timer runs to that end date,
+			// which is already past (so the upgrade completes at once) if more than half has gone.
 			double time = UpgradeTime / 2;
 			UpgradeEndDate = UpgradeStartDate.AddSeconds(time);
-			StartTimer((float) time);
+			StartTimer((float) (UpgradeEndDate - DateTime.UtcNow).TotalSeconds);
 		}
 
 		protected int GetUpgradeTimeOnLevel(DateTime time, int targetLevel)

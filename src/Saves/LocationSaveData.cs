@@ -1,6 +1,5 @@
 using System;
 using Locations;
-using Towers;
 
 namespace Saves
 {

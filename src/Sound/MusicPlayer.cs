@@ -122,7 +122,7 @@ namespace Sound
             }
 
             // Closing a menu screen returns to whatever track fits the active scene.
-            if (e.NextScreen == MenuScreens.None)
+            if (e.NextScreen == MenuScreens.Empty)
             {
                 var currentScene = SceneManager.GetActiveScene();
                 PlayMusicAtScene(currentScene);

@@ -38,7 +38,7 @@ namespace Tower
             while (gameObject.activeSelf)
             {
                 yield return new WaitForSeconds(CheckTowerFallingTime);
-                if (_gameSystem.CurrentState == GameSystem.GameState.Playing)
+                if (_gameSystem.CurrentState == Enums.GameStates.Play)
                 {
                     if (TowerIsFalling())
                     {
@@ -193,7 +193,7 @@ namespace Tower
 
         private void UnstableTimerExpired()
         {
-            if (_gameSystem.CurrentState == GameSystem.GameState.Playing
+            if (_gameSystem.CurrentState == Enums.GameStates.Play
                 && !BlockIsStable(_tower.Count - 1, _prevCube.transform))
             {
                 GameOver();
@@ -297,7 +297,7 @@ namespace Tower
         {
             if (transform.localScale.x < TargetZoom)
                 return false;
-            return _gameSystem.CurrentState == GameSystem.GameState.Playing && _prevBlockDropped 
+            return _gameSystem.CurrentState == Enums.GameStates.Play && _prevBlockDropped 
                     && BlockIsStable(_tower.Count - 1, _prevCube.transform);
         }
         
@@ -380,6 +380,12 @@ namespace Tower
                                 size,
                                 transform);
             return block;
+        }
+
+        protected override void AnimateSizeChange(Transform prevCubeTransform, Vector3 blockSize, Vector3 deltaPos, out Vector3 targetPos)
+        {
+            // Blocks keep their size here, so nothing is animated and the block stays where it is.
+            targetPos = prevCubeTransform.position;
         }
 
         protected override Vector3 GetNextBlockSize(Vector3 transformLocalScale, Vector3 delta, out bool blockSizeChanged)

@@ -3,7 +3,7 @@ using DG.Tweening;
 using Gamelogic.Extensions;
 using Lean;
 using UnityEngine;
-using Enums = Utils.Enums;
+using Enums;
 
 namespace Tower
 {

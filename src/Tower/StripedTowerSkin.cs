@@ -27,20 +27,20 @@ namespace Tower
 		[Tooltip("Блоки башни")]
 		public TowerBlocks[] Blocks;
 		
-		public override GameObject GetBlock(Utils.Enums.BlockTypes type, int height)
+		public override GameObject GetBlock(Enums.BlockTypes type, int height)
 		{
 			// Prefab sets repeat every Blocks.Length heights. An empty array throws here, even for
 			// Ground.
 			var heightMod = height % Blocks.Length;
 			switch (type)
 			{
-				case Utils.Enums.BlockTypes.Ground:
+				case Enums.BlockTypes.Ground:
 					return GroundPrefab;
-				case Utils.Enums.BlockTypes.Game:
+				case Enums.BlockTypes.Game:
 					return Blocks[heightMod].GameBlockPrefab;
-				case Utils.Enums.BlockTypes.Tower:
+				case Enums.BlockTypes.Tower:
 					return Blocks[heightMod].TowerBlockPrefab;
-				case Utils.Enums.BlockTypes.Falling:
+				case Enums.BlockTypes.Falling:
 					return Blocks[heightMod].FallingBlockPrefab;
 				default:
 					return null;

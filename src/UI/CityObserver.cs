@@ -3,7 +3,6 @@ using Enums;
 using Events;
 using Locations;
 using Saves;
-using UI.Map;
 using UnityEngine;
 using Utils;
 

@@ -2,7 +2,6 @@ using Enums;
 using Gamelogic.Extensions;
 using Locations;
 using UI.Buttons;
-using UI.Map;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;

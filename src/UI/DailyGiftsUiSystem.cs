@@ -1,5 +1,5 @@
 using System;
-using Core;
+using DG.Tweening;
 using Enums;
 using Gamelogic.Extensions;
 using I2.Loc;
@@ -242,8 +242,8 @@ namespace UI
 					                                   TimeToNextBonusText.text = String.Format("{0} {1}",
 					                                                                            ScriptLocalization.Get(
 						                                                                            TimeLeftTerm),
-					                                                                            _nextBonusClock.TimeInSeconds
-						                                                                            .FormatTime(false));
+					                                                                            TimeHelper.FormatTime(_nextBonusClock.TimeInSeconds
+						                                                                            , false));
 				                                   };
 			// Expiry refreshes the buttons only. The internet notice stays hidden until the panel
 			// is re-enabled.

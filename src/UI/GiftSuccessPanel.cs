@@ -75,7 +75,7 @@ namespace UI
                     wonder.AddUpgrade(1);
 
                     PersistentSingleton<EventManager>.Instance.TriggerEvent(new GiftActivatedEvent(gift, string.Empty));
-                    PersistentSingleton<EventManager>.Instance.TriggerEvent(new NewWonderEvent(wonder));
+                    PersistentSingleton<EventManager>.Instance.TriggerEvent(new NewWonderEvent(wonder, false, false));
 
                     MiracleBonus.SetBuilding(wonder);
                     MiracleBonus.gameObject.SetActive(true);

@@ -125,7 +125,7 @@ namespace UI
                 return;
             
             if(PersistentSingleton<MainUiSystem>.Instance.CurrentScreen != MenuScreens.Locations 
-               || PersistentSingleton<MainUiSystem>.Instance.CurrentPopup != MenuPopups.None)
+               || PersistentSingleton<MainUiSystem>.Instance.CurrentPopup != Popups.None)
                 return;
             
             Vector3 pos = leanFinger.GetWorldPosition(0);

@@ -64,7 +64,7 @@ namespace UI
 
                 btn.onClick.AddListener(() =>
                 {
-                    EventManager.Instance.TriggerEvent(new GiftActivatedEvent(new Store.DailyGift(Enums.DailyGiftTypes.MoneyRain), locationName));
+                    EventManager.Instance.TriggerEvent(new GiftActivatedEvent(new Store.DailyGift(Enums.DailyGiftTypes.MoneyRain, 1), locationName));
                     PersistentSingleton<MainUiSystem>.Instance.HideCurrentPopup();
                 });
 

@@ -82,7 +82,7 @@ public class TowerDebugInfo : MonoBehaviour
 	void Update()
 	{
 		// Time is counted only while in game.
-		if (Singleton<TowerGameSystem>.Instance.CurrentState == GameState.InGame)
+		if (Singleton<TowerGameSystem>.Instance.CurrentState == Enums.GameStates.Play)
 		{
 			_gameLength += Time.deltaTime;
 		}

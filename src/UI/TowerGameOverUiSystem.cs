@@ -414,7 +414,7 @@ namespace UI
             if (scoreSystem.HaveEnough(x2Price, _currentLocation.Name))
             {
                 // The booster lasts X2DurationSeconds, which is 86400 s or 24 h.
-                scoreSystem.ActivateX2Booster(X2DurationSeconds);
+                scoreSystem.ActivateX2Booster(X2DurationSeconds, false);
                 X2BoosterButton.GetComponent<Button>().interactable = false;
                 X2BoosterPrice.gameObject.SetActive(false);
                 X2TimeLeftText.gameObject.SetActive(true);

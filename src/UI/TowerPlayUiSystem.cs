@@ -3,7 +3,6 @@ using DG.Tweening;
 using Ads;
 using Enums;
 using Events;
-using Features;
 using Gamelogic.Extensions;
 using I2.Loc;
 using Locations;

@@ -367,7 +367,7 @@ namespace UI.LocationTabs
                     {
                         // When the player isn't in the list, the local crown count is shown in
                         // place of the server score.
-                        _meData.Score = ScoreSystem.Instance.AllCrowns;
+                        _meData.Score = (float) ScoreSystem.Instance.AllCrowns;
                     }
                     
                     //not in leaderboard (wasn't top 200 after update)

@@ -575,7 +575,7 @@ namespace UI.LocationTabs
             // collects the colliders at or just beside the touched spot.
             var raycastHit = Physics2D.RaycastAll(worldPos, Vector2.one, 1);
 
-            ClickBonuses.ClickBonusObject cbo = null;
+            global::ClickBonuses.ClickBonusObject cbo = null;
             // A valid bonus object ends the loop and takes priority over any building found by the
             // tile lookup or by an earlier hit. A tagged object without ClickBonusObject is logged
             // and skipped.
@@ -585,7 +585,7 @@ namespace UI.LocationTabs
                 {
                     if (physicsHit.collider.gameObject.CompareTag("BonusObject"))
                     {
-                        cbo = physicsHit.collider.gameObject.GetComponent<ClickBonuses.ClickBonusObject>();
+                        cbo = physicsHit.collider.gameObject.GetComponent<global::ClickBonuses.ClickBonusObject>();
                         if (cbo == null)
                         {
                             Debug.LogErrorFormat("GO no have click bonus data: {0}", physicsHit.collider.gameObject.name);

@@ -104,6 +104,7 @@ namespace UnityEngine
                     foreach (var pair in pending)
                     {
                         JsonUtility.Populate(pair.Value, pair.Key, serializer);
+                        SetStandInProperties(pair.Value, pair.Key, serializer);
                     }
 
                     EngineLoop.DeferFillIn--;
@@ -180,6 +181,28 @@ namespace UnityEngine
             }
 
             return go;
+        }
+
+        /// <summary>
+        /// A stand-in component keeps some of Unity's serialized state behind properties (a
+        /// sprite, a collider's size): a key naming a settable public property sets it.
+        /// </summary>
+        private static void SetStandInProperties(JObject json, Component component, JsonSerializer serializer)
+        {
+            var type = component.GetType();
+            if (type.Assembly != typeof(AssetReader).Assembly)
+            {
+                return;
+            }
+
+            foreach (var pair in json)
+            {
+                var property = type.GetProperty(pair.Key, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+                if (property != null && property.CanWrite && type.GetField(pair.Key) == null)
+                {
+                    property.SetValue(component, pair.Value.Type == JTokenType.Null ? null : pair.Value.ToObject(property.PropertyType, serializer));
+                }
+            }
         }
 
         private static void ReadTransform(JObject json, Transform t)

@@ -19,6 +19,8 @@ namespace UnityEngine
         private static readonly List<MonoBehaviour> _pendingStart = new List<MonoBehaviour>();
         private static readonly List<KeyValuePair<Object, float>> _destroyQueue = new List<KeyValuePair<Object, float>>();
         private static readonly Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
+        private static readonly List<GameObject> _bornInTeardown = new List<GameObject>();
+        private static int _tearingDown;
         private static float _fixedAccumulator;
 
         /// <summary>While above zero, new GameObjects are assets (prefabs), outside the live world.</summary>
@@ -49,6 +51,41 @@ namespace UnityEngine
         internal static void Register(GameObject go)
         {
             _objects.Add(go);
+            if (_tearingDown > 0)
+            {
+                _bornInTeardown.Add(go);
+            }
+        }
+
+        /// <summary>
+        /// Destroys the given objects, as a scene unload does. Objects that the dying scripts make
+        /// on the way out (asking a scene singleton from OnDisable, say) belong to the old scene and
+        /// go with it.
+        /// </summary>
+        internal static void TearDown(IEnumerable<GameObject> roots)
+        {
+            _tearingDown++;
+            try
+            {
+                foreach (var go in roots.ToList())
+                {
+                    DestroyNow(go);
+                }
+            }
+            finally
+            {
+                _tearingDown--;
+            }
+
+            if (_tearingDown == 0)
+            {
+                var leftovers = _bornInTeardown.Where(o => !o.Destroyed && !o.transform.root.gameObject.KeepOnLoad).ToList();
+                _bornInTeardown.Clear();
+                foreach (var go in leftovers)
+                {
+                    DestroyNow(go.transform.root.gameObject);
+                }
+            }
         }
 
         internal static IEnumerable<GameObject> LiveObjects()
@@ -141,14 +178,8 @@ namespace UnityEngine
         /// </summary>
         public static void Reset()
         {
-            foreach (var go in _objects.ToList())
-            {
-                if (!go.Destroyed && go.transform.parent == null)
-                {
-                    DestroyNow(go);
-                }
-            }
-
+            TearDown(_objects.Where(o => !o.Destroyed && o.transform.parent == null));
+            TearDown(_objects.Where(o => !o.Destroyed && o.transform.parent == null));
             _objects.Clear();
             _pendingStart.Clear();
             _destroyQueue.Clear();

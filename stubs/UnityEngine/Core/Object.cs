@@ -35,10 +35,15 @@ namespace UnityEngine
 
         public override bool Equals(object other)
         {
-            var obj = other as Object;
-            if (obj == null && other != null)
+            if (ReferenceEquals(this, other))
             {
-                return false;
+                return true;
+            }
+
+            var obj = other as Object;
+            if (ReferenceEquals(obj, null))
+            {
+                return other == null && Destroyed;
             }
 
             return this == obj;

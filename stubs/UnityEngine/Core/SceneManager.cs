@@ -101,10 +101,7 @@ namespace UnityEngine.SceneManagement
 
         private static void Switch(string sceneName)
         {
-            foreach (var go in EngineLoop.LiveObjects().Where(o => o.transform.parent == null && !o.KeepOnLoad).ToList())
-            {
-                EngineLoop.DestroyNow(go);
-            }
+            EngineLoop.TearDown(EngineLoop.LiveObjects().Where(o => o.transform.parent == null && !o.KeepOnLoad));
 
             var previous = _active;
             _active = new Scene(sceneName);

@@ -340,7 +340,7 @@ namespace Assets.Scripts.UI.LocationTabs
         private void OnMenuShow(Events.MenuScreenShowEvent e)
         {
             // Returning to the location screen triggers a full Reset on the next frame.
-            if (e.NextScreen == Enums.MenuScreens.Location)
+            if (e.NextScreen == Enums.MenuScreens.Empty)
             {
                 _needUpdate = true;
             }

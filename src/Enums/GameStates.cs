@@ -1,0 +1,11 @@
+namespace Enums
+{
+    /// <summary>
+    /// The state of a tower game run.
+    /// </summary>
+    public enum GameStates
+    {
+        Play,
+        GameOver
+    }
+}

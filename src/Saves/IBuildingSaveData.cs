@@ -1,0 +1,9 @@
+namespace Saves
+{
+    /// <summary>
+    /// Marks the saved state of a building (SimpleBuildingSaveData and its subclasses).
+    /// </summary>
+    public interface IBuildingSaveData
+    {
+    }
+}

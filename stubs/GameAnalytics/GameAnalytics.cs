@@ -1,0 +1,75 @@
+// Stand-in for the GameAnalytics Unity SDK (GameAnalyticsSDK.GameAnalytics): nothing is sent;
+// each event is logged with Debug.Log("GameAnalytics: ...") and kept in Events for tests.
+using System.Collections.Generic;
+using System.Globalization;
+using UnityEngine;
+
+namespace GameAnalyticsSDK
+{
+    /// <summary>
+    /// Records analytics events. Each entry of Events reads like "design store:validation_ok:x",
+    /// "design sound_on 1", "resource Sink Gems 5 TowerItem continue",
+    /// "progression Complete tower Italy 12" or "error Warning text".
+    /// </summary>
+    public static class GameAnalytics
+    {
+        /// <summary>Test hook: the events recorded since the last reset, oldest first.</summary>
+        public static readonly List<string> Events = new List<string>();
+
+        static GameAnalytics()
+        {
+            EngineLoop.Resetting += () =>
+            {
+                lock (Events)
+                {
+                    Events.Clear();
+                }
+            };
+        }
+
+        public static void NewDesignEvent(string eventName)
+        {
+            Record("design " + eventName);
+        }
+
+        public static void NewDesignEvent(string eventName, float eventValue)
+        {
+            Record("design " + eventName + " " + Number(eventValue));
+        }
+
+        public static void NewResourceEvent(GAResourceFlowType flowType, string currency, float amount, string itemType, string itemId)
+        {
+            Record("resource " + flowType + " " + currency + " " + Number(amount) + " " + itemType + " " + itemId);
+        }
+
+        public static void NewProgressionEvent(GAProgressionStatus progressionStatus, string progression01, string progression02)
+        {
+            Record("progression " + progressionStatus + " " + progression01 + " " + progression02);
+        }
+
+        public static void NewProgressionEvent(GAProgressionStatus progressionStatus, string progression01, string progression02, int score)
+        {
+            Record("progression " + progressionStatus + " " + progression01 + " " + progression02 + " " + score.ToString(CultureInfo.InvariantCulture));
+        }
+
+        public static void NewErrorEvent(GAErrorSeverity severity, string message)
+        {
+            Record("error " + severity + " " + message);
+        }
+
+        private static string Number(float value)
+        {
+            return value.ToString(CultureInfo.InvariantCulture);
+        }
+
+        private static void Record(string line)
+        {
+            lock (Events)
+            {
+                Events.Add(line);
+            }
+
+            Debug.Log("GameAnalytics: " + line);
+        }
+    }
+}

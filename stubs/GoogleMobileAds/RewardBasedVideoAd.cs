@@ -1,0 +1,114 @@
+// Stand-in for the Google Mobile Ads Unity plug-in (v3 era), GoogleMobileAds.Api.RewardBasedVideoAd:
+// a rewarded video that loads on the next frame after LoadAd (or fails, when a test asks) and,
+// shown, plays to its end at once: OnAdOpening and OnAdStarted on the next frame, then
+// OnAdCompleted, OnAdRewarded and OnAdClosed on the frame after.
+using System;
+using UnityEngine;
+
+namespace GoogleMobileAds.Api
+{
+    /// <summary>The one rewarded video ad; a reset of the world gives a fresh one.</summary>
+    public class RewardBasedVideoAd
+    {
+        private static RewardBasedVideoAd _instance;
+
+        private bool _loaded;
+
+        static RewardBasedVideoAd()
+        {
+            EngineLoop.Resetting += () =>
+            {
+                _instance = null;
+                NextLoadFails = false;
+            };
+        }
+
+        private RewardBasedVideoAd()
+        {
+        }
+
+        public static RewardBasedVideoAd Instance
+        {
+            get { return _instance ?? (_instance = new RewardBasedVideoAd()); }
+        }
+
+        /// <summary>Test switch: the next video load fails (consumed by that load).</summary>
+        public static bool NextLoadFails { get; set; }
+
+        public event EventHandler<EventArgs> OnAdLoaded;
+
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+
+        public event EventHandler<EventArgs> OnAdOpening;
+
+        public event EventHandler<EventArgs> OnAdStarted;
+
+        public event EventHandler<Reward> OnAdRewarded;
+
+        public event EventHandler<EventArgs> OnAdClosed;
+
+        public event EventHandler<EventArgs> OnAdCompleted;
+
+        public event EventHandler<EventArgs> OnAdLeavingApplication;
+
+        /// <summary>Loads on the next frame: OnAdLoaded, or OnAdFailedToLoad when a test asked.</summary>
+        public void LoadAd(AdRequest request, string adUnitId)
+        {
+            bool fail = NextLoadFails;
+            NextLoadFails = false;
+            AdEvents.Enqueue(() =>
+            {
+                if (_instance != this)
+                {
+                    return;
+                }
+
+                if (fail)
+                {
+                    OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs {Message = "No fill"});
+                    return;
+                }
+
+                _loaded = true;
+                OnAdLoaded?.Invoke(this, EventArgs.Empty);
+            });
+        }
+
+        public bool IsLoaded()
+        {
+            return _loaded;
+        }
+
+        /// <summary>Plays a loaded video, which is then used up until the next LoadAd; nothing when none is loaded.</summary>
+        public void Show()
+        {
+            if (!_loaded)
+            {
+                return;
+            }
+
+            _loaded = false;
+            AdEvents.Enqueue(() =>
+            {
+                if (_instance != this)
+                {
+                    return;
+                }
+
+                AdEvents.Enqueue(() =>
+                {
+                    if (_instance != this)
+                    {
+                        return;
+                    }
+
+                    OnAdCompleted?.Invoke(this, EventArgs.Empty);
+                    OnAdRewarded?.Invoke(this, new Reward {Type = "reward", Amount = 1});
+                    OnAdClosed?.Invoke(this, EventArgs.Empty);
+                });
+                OnAdOpening?.Invoke(this, EventArgs.Empty);
+                OnAdStarted?.Invoke(this, EventArgs.Empty);
+            });
+        }
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for UnityEngine.UI.Button: a control whose onClick is a working UnityEvent.
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    /// <summary>
+    /// A button. Nothing taps it here: a test or the start presses it by onClick.Invoke().
+    /// </summary>
+    public class Button : Selectable
+    {
+        private readonly UnityEvent _onClick = new UnityEvent();
+
+        /// <summary>The listeners a press calls (runtime listeners; a clone starts with none).</summary>
+        public UnityEvent onClick
+        {
+            get { return _onClick; }
+        }
+    }
+}
