@@ -46,6 +46,11 @@ namespace UnityEngine
                         {
                             ((Behaviour) pair.Value).SetEnabledQuietly(b.enabled);
                         }
+
+                        if (src is MonoBehaviour script)
+                        {
+                            ((MonoBehaviour) pair.Value).NeedsFillIn = script.NeedsFillIn;
+                        }
                     }
                 }
             }

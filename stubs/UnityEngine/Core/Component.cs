@@ -132,6 +132,7 @@ namespace UnityEngine
     /// </summary>
     public class MonoBehaviour : Behaviour
     {
+        internal bool NeedsFillIn;
         internal bool Awoken;
         internal bool Started;
         internal bool EnableSent;

@@ -156,6 +156,23 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>
+        /// Gives the empty serialized fields of the scripts on this script's object their blanks
+        /// now, rather than when they wake, so that the start can wire the parts of an object it
+        /// creates inactive.
+        /// </summary>
+        public static void FillIn(MonoBehaviour script)
+        {
+            foreach (var c in script.gameObject.ComponentList.ToList())
+            {
+                if (c is MonoBehaviour mb && (mb.NeedsFillIn || mb == script))
+                {
+                    mb.NeedsFillIn = false;
+                    Serialization.FillIn(mb);
+                }
+            }
+        }
+
         /// <summary>Sends OnApplicationFocus to every live script, as the device does.</summary>
         public static void SetFocus(bool focus)
         {
@@ -411,6 +428,12 @@ namespace UnityEngine
         {
             if (!mb.Awoken)
             {
+                if (mb.NeedsFillIn)
+                {
+                    mb.NeedsFillIn = false;
+                    Serialization.FillIn(mb);
+                }
+
                 mb.Awoken = true;
                 Send(mb, "Awake");
             }

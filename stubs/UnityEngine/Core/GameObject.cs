@@ -153,7 +153,16 @@ namespace UnityEngine
             ComponentList.Add(component);
             if (EngineLoop.DeferFillIn == 0)
             {
-                Serialization.FillIn(component);
+                // A script's fields are filled just before it wakes, so that whoever adds it to an
+                // inactive object can wire them first, as a scene does.
+                if (component is MonoBehaviour mb)
+                {
+                    mb.NeedsFillIn = true;
+                }
+                else
+                {
+                    Serialization.FillIn(component);
+                }
             }
 
             if (!IsAsset && activeInHierarchy)

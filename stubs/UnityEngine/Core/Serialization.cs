@@ -241,7 +241,15 @@ namespace UnityEngine
                 return child.transform;
             }
 
-            return child.GetComponent(t) ?? child.AddComponent(t);
+            var blank = child.GetComponent(t) ?? child.AddComponent(t);
+            if (blank is MonoBehaviour script && script.NeedsFillIn)
+            {
+                // A blank stands for a wired part of the scene, with its own parts in place.
+                script.NeedsFillIn = false;
+                FillIn(script);
+            }
+
+            return blank;
         }
 
         private static bool IsSingleton(Type t)
