@@ -1,34 +1,58 @@
 using System;
+using System.Collections.Concurrent;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// The start: boots the game to its main menu, then reads the player's input line by line.
+/// The start: boots the game to its main menu and keeps its frames running in step with the wall
+/// clock, carrying out the player's input lines as they come.
 /// </summary>
 public static class Program
 {
     public static int Main(string[] args)
     {
+        var input = new BlockingCollection<string>();
+        new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                input.Add(line);
+            }
+
+            input.CompleteAdding();
+        }) {IsBackground = true}.Start();
+
         GameHost.Boot();
+        EngineLoop.PaceToWallClock = true;
         if (!GameHost.RunUntilScene("MainMenu"))
         {
             Console.WriteLine("> the main menu did not open");
             return 1;
         }
 
-        Console.WriteLine("> scene " + SceneManager.GetActiveScene().name);
-        string line;
-        while ((line = Console.ReadLine()) != null)
+        EngineLoop.RunSeconds(0.5f);
+        Console.WriteLine("> " + GameHost.Execute("show"));
+        while (!input.IsCompleted)
         {
-            if (line.Trim().Equals("quit", StringComparison.OrdinalIgnoreCase))
+            string line;
+            if (input.TryTake(out line))
             {
-                break;
-            }
+                if (line.Trim().Equals("quit", StringComparison.OrdinalIgnoreCase))
+                {
+                    break;
+                }
 
-            string result = GameHost.Execute(line);
-            if (result != null)
+                string result = GameHost.Execute(line);
+                if (result != null)
+                {
+                    Console.WriteLine("> " + result);
+                }
+            }
+            else
             {
-                Console.WriteLine("> " + result);
+                EngineLoop.Frame();
             }
         }
 

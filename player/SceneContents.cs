@@ -60,7 +60,11 @@ public static class SceneContents
 
         if (UnityEngine.Object.FindObjectOfType<MainUiSystem>() == null)
         {
-            Create<MainUiSystem>("MainUiSystem", WireMainUi);
+            Create<MainUiSystem>("MainUiSystem", ui =>
+            {
+                ui.gameObject.AddComponent<Canvas>();
+                WireMainUi(ui);
+            }, null, true);
         }
 
         CreateCanvas();
@@ -72,18 +76,18 @@ public static class SceneContents
     /// </summary>
     private static void BuildLocation()
     {
-        CreateCanvas();
+        var canvas = CreateCanvas();
         CreateCamera(new Vector3(0f, 0f, -10f), 1000f);
         Create<Field>("Field");
         Create<FieldEditor>("FieldEditor");
-        Create<BuildingsOverlaySystem>("BuildingsOverlaySystem");
+        Create<BuildingsOverlaySystem>("BuildingsOverlaySystem", null, canvas);
         Create<LocationTabsSystem>("LocationTabsSystem", tabs =>
         {
             tabs.BuildButton.name = "Building_Button";
             Add<BuildingsTab>(tabs.BuildTab);
             Add<ImprovementsTab>(tabs.UpgradesTab);
             Add<ProfileTab>(tabs.ProfileTab);
-        });
+        }, canvas);
         Create<LocationUiSystem>("LocationUiSystem", ui =>
         {
             Add<AchievementsUi>(ui.AchievementsPanel);
@@ -95,9 +99,9 @@ public static class SceneContents
             Add<PrestigePanel>(ui.PrestigePanel);
             Add<PassiveSidePanel>(ui.PassiveSidePanel);
             Add<X2BoosterIcon>(ui.X2BoosterIcon);
-        });
+        }, canvas);
         Create<ClickBonusSpawner>("ClickBonusSpawner");
-        Create<ClickBonusesUi>("ClickBonusesUi");
+        Create<ClickBonusesUi>("ClickBonusesUi", null, canvas);
     }
 
     /// <summary>
@@ -106,15 +110,15 @@ public static class SceneContents
     /// </summary>
     private static void BuildTower()
     {
-        CreateCanvas();
+        var canvas = CreateCanvas();
         var game = Create<TowerGameSystem>("TowerGameSystem", g => g.Background.gameObject.AddComponent<SpriteRenderer>());
         var camera = new GameObject("Main Camera");
         camera.SetActive(false);
         camera.tag = "MainCamera";
         camera.AddComponent<TowerCamera>().Background = game.Background;
         camera.SetActive(true);
-        Create<TowerPlayUiSystem>("TowerPlayUiSystem");
-        Create<TowerGameOverUiSystem>("TowerGameOverUiSystem");
+        Create<TowerPlayUiSystem>("TowerPlayUiSystem", null, canvas);
+        Create<TowerGameOverUiSystem>("TowerGameOverUiSystem", null, canvas);
     }
 
     /// <summary>
@@ -156,11 +160,12 @@ public static class SceneContents
         }
     }
 
-    private static void CreateCanvas()
+    private static Transform CreateCanvas()
     {
         var canvas = new GameObject("MainCanvas", typeof(RectTransform));
         canvas.tag = "MainCanvas";
         canvas.AddComponent<Canvas>();
+        return canvas.transform;
     }
 
     private static void CreateCamera(Vector3 position, float orthographicSize)
@@ -174,12 +179,17 @@ public static class SceneContents
     /// <summary>
     /// A new object holding T, its parts made as the scene holds them and wired before it wakes.
     /// </summary>
-    private static T Create<T>(string name, Action<T> wire = null) where T : MonoBehaviour
+    private static T Create<T>(string name, Action<T> wire = null, Transform canvas = null, bool rect = false) where T : MonoBehaviour
     {
-        var go = typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(typeof(T))
+        var go = rect || canvas != null || typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(typeof(T))
             ? new GameObject(name, typeof(RectTransform))
             : new GameObject(name);
         go.SetActive(false);
+        if (canvas != null)
+        {
+            go.transform.SetParent(canvas, false);
+        }
+
         var component = go.AddComponent<T>();
         EngineLoop.FillIn(component);
         wire?.Invoke(component);

@@ -214,7 +214,7 @@ namespace Tutorials
         private void TabClickStart(States prevstate, States nextstate)
         {
             var tabButton = GameObject.Find("Building_Button");
-            var handScript = TabClickScreen.GetComponentInChildren<HandScript>();
+            var handScript = TabClickScreen.GetComponentInChildren<HandScript>(true);
             var rectTransform = handScript.GetComponent<RectTransform>();
             // Hand placed up and to the right of the build tab button, offset by its own size: for
             // a 120x90 hand, 80 right and 90 up.
@@ -263,7 +263,7 @@ namespace Tutorials
         private void BuildingClickStart(States prevstate, States nextstate)
         {
             var building = (UserBuilding)_building;
-            var handScript = BuildingClickScreen.GetComponentInChildren<HandScript>();
+            var handScript = BuildingClickScreen.GetComponentInChildren<HandScript>(true);
             var rectTransform = handScript.GetComponent<RectTransform>();
             // Hand offset below-left of the building: for a 100x80 hand, 40 left and 40 down.
             handScript.transform.position = _building.gameObject.transform.position - new Vector3(rectTransform.rect.size.x / 2.5f, rectTransform.rect.size.y / 2, 0);

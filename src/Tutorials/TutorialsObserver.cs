@@ -191,9 +191,8 @@ namespace Tutorials
                 return;
             }
 
-            AddHands(tutorial);
             Track(tutorial, true);
-            Queue(tutorial, null);
+            Queue(tutorial, () => AddHands(tutorial));
         }
 
         private void StartPassiveTutorial(UserBuilding building)
@@ -242,7 +241,7 @@ namespace Tutorials
 
         /// <summary>
         /// The city tutorial finds these hands under its screens rather than by field; a prefab
-        /// holds them, a blank tutorial gets them here.
+        /// holds them, a blank tutorial gets them here once it has woken with its parts.
         /// </summary>
         private static void AddHands(CityTutorial tutorial)
         {

@@ -164,8 +164,8 @@ namespace UnityEngine
                     throw new InvalidDataException("Unknown component type '" + typeName + "'");
                 }
 
-                var component = go.GetComponent(type) != null && type.IsDefined(typeof(DisallowMultipleComponent), true)
-                    ? go.GetComponent(type)
+                var component = go.FindComponent(type) != null && type.IsDefined(typeof(DisallowMultipleComponent), true)
+                    ? go.FindComponent(type)
                     : go.AddComponent(type);
                 if (c["enabled"] != null && component is Behaviour b)
                 {
@@ -319,7 +319,7 @@ namespace UnityEngine
 
             if (typeof(Component).IsAssignableFrom(type) || type.IsInterface)
             {
-                return go.GetComponent(type) ?? go.GetComponentsInChildren<Component>(true).FirstOrDefault(type.IsInstanceOfType);
+                return go.FindComponent(type) ?? go.GetComponentsInChildren<Component>(true).FirstOrDefault(type.IsInstanceOfType);
             }
 
             return null;

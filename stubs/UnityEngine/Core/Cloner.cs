@@ -93,6 +93,7 @@ namespace UnityEngine
             var go = src is RectTransform ? new GameObject(source.name, typeof(RectTransform)) : new GameObject(source.name);
             go.SetActive(false);
             go.tag = source.tag;
+            go.IsBlank = source.IsBlank;
             go.layer = source.layer;
             var t = go.transform;
             t.localPosition = src.localPosition;
@@ -117,7 +118,7 @@ namespace UnityEngine
                     continue;
                 }
 
-                var existing = go.GetComponent(c.GetType());
+                var existing = go.FindComponent(c.GetType());
                 var copy = existing != null && !map.ContainsValue(existing) ? existing : go.AddComponent(c.GetType());
                 map[c] = copy;
             }

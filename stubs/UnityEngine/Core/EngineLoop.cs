@@ -48,6 +48,14 @@ namespace UnityEngine
         /// <summary>Seconds of game time per frame (60 frames a second).</summary>
         public static float FrameTime = 1f / 60f;
 
+        /// <summary>
+        /// When true, a frame waits until the wall clock has caught up with game time, so that the
+        /// game's dates (DateTime.UtcNow) and its timers (Time) go at the same pace, as on a device.
+        /// </summary>
+        public static bool PaceToWallClock;
+
+        private static readonly System.Diagnostics.Stopwatch _wallClock = System.Diagnostics.Stopwatch.StartNew();
+
         internal static void Register(GameObject go)
         {
             _objects.Add(go);
@@ -98,6 +106,15 @@ namespace UnityEngine
         /// </summary>
         public static void Frame()
         {
+            if (PaceToWallClock)
+            {
+                double ahead = Time.realtimeSinceStartup + FrameTime - _wallClock.Elapsed.TotalSeconds;
+                if (ahead > 0)
+                {
+                    System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
+                }
+            }
+
             float dt = FrameTime;
             Time.Advance(dt);
             BeforeUpdate?.Invoke();
@@ -204,6 +221,7 @@ namespace UnityEngine
             Exceptions.Clear();
             Coroutines.Clear();
             Time.Reset();
+            _wallClock.Restart();
             SceneManager.Reset();
             Resetting?.Invoke();
         }

@@ -14,6 +14,7 @@ namespace UnityEngine
         internal readonly List<Component> ComponentList = new List<Component>();
         internal bool KeepOnLoad;
         internal bool IsAsset;
+        internal bool IsBlank;
         internal string SceneName;
         private bool _activeSelf = true;
         private string _tag = "Untagged";
@@ -142,7 +143,7 @@ namespace UnityEngine
 
             foreach (var required in RequiredTypes(componentType))
             {
-                if (GetComponent(required) == null && !required.IsAbstract)
+                if (FindComponent(required) == null && !required.IsAbstract)
                 {
                     AddComponent(required);
                 }
@@ -178,7 +179,22 @@ namespace UnityEngine
             return (T) (object) GetComponent(typeof(T));
         }
 
+        /// <summary>
+        /// The first component of the type. A blank that the fill-in made stands for a wired part
+        /// of a scene whose make-up is unknown: asked for a component it lacks, it gets one.
+        /// </summary>
         public Component GetComponent(Type type)
+        {
+            var found = FindComponent(type);
+            if (found == null && IsBlank && !IsAsset && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !typeof(Transform).IsAssignableFrom(type))
+            {
+                found = AddComponent(type);
+            }
+
+            return found;
+        }
+
+        internal Component FindComponent(Type type)
         {
             foreach (var c in ComponentList)
             {

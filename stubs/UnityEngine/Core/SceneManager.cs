@@ -105,9 +105,33 @@ namespace UnityEngine.SceneManagement
 
             var previous = _active;
             _active = new Scene(sceneName);
-            SceneBuilder?.Invoke(sceneName);
-            activeSceneChanged?.Invoke(previous, _active);
-            sceneLoaded?.Invoke(_active, LoadSceneMode.Single);
+            Raise(SceneBuilder, sceneName);
+            Raise(activeSceneChanged, previous, _active);
+            Raise(sceneLoaded, _active, LoadSceneMode.Single);
+        }
+
+        /// <summary>
+        /// Calls each handler in turn; one that throws is logged and the others still run, as in
+        /// Unity.
+        /// </summary>
+        private static void Raise(Delegate handlers, params object[] args)
+        {
+            if (handlers == null)
+            {
+                return;
+            }
+
+            foreach (var handler in handlers.GetInvocationList())
+            {
+                try
+                {
+                    handler.DynamicInvoke(args);
+                }
+                catch (System.Reflection.TargetInvocationException e)
+                {
+                    EngineLoop.LogException(e.InnerException ?? e);
+                }
+            }
         }
     }
 }

@@ -219,7 +219,7 @@ namespace UnityEngine
                     .Cast<RequireComponent>().Any(r => r.m_Type0 == t || r.m_Type1 == t || r.m_Type2 == t))
             {
                 // A component the owner requires sits beside it, and that is the one it refers to.
-                return owner.gameObject.GetComponent(t);
+                return owner.gameObject.FindComponent(t);
             }
 
             if (IsSingleton(t))
@@ -231,6 +231,7 @@ namespace UnityEngine
             bool rect = owner.transform is RectTransform || t == typeof(RectTransform);
             var child = rect ? new GameObject(fieldName, typeof(RectTransform)) : new GameObject(fieldName);
             child.transform.SetParent(owner.transform, false);
+            child.IsBlank = true;
             if (t == typeof(GameObject))
             {
                 return child;
@@ -241,7 +242,7 @@ namespace UnityEngine
                 return child.transform;
             }
 
-            var blank = child.GetComponent(t) ?? child.AddComponent(t);
+            var blank = child.FindComponent(t) ?? child.AddComponent(t);
             if (blank is MonoBehaviour script && script.NeedsFillIn)
             {
                 // A blank stands for a wired part of the scene, with its own parts in place.
