@@ -74,10 +74,37 @@ public static class GameHost
                 LeanTouch.SimulateUp();
                 EngineLoop.RunFrames(3);
                 return "dragged " + from + " to " + to;
+            case "swipe":
+                LeanTouch.SimulateSwipe(new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture)),
+                    new Vector2(float.Parse(words[3], CultureInfo.InvariantCulture), float.Parse(words[4], CultureInfo.InvariantCulture)));
+                EngineLoop.RunFrames(3);
+                return "swiped " + words[1] + " " + words[2] + " to " + words[3] + " " + words[4];
             case "tap":
                 LeanTouch.SimulateTap(new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture)));
                 EngineLoop.RunFrames(3);
                 return "tapped " + words[1] + " " + words[2];
+            case "background":
+                // The player switches to another app, then back, as the device tells the game.
+                EngineLoop.SetFocus(false);
+                EngineLoop.SetPause(true);
+                return "the game is in the background";
+            case "foreground":
+                EngineLoop.SetPause(false);
+                EngineLoop.SetFocus(true);
+                EngineLoop.RunFrames(2);
+                return "the game is in the foreground";
+            case "click":
+                return Click(words[1]);
+            case "type":
+                // The player types into the on-screen keyboard the game opened and confirms.
+                string typed = line.Trim().Length > 4 ? line.Trim().Substring(5) : string.Empty;
+                if (!TouchScreenKeyboard.Finish(typed))
+                {
+                    return "no keyboard is open";
+                }
+
+                EngineLoop.RunFrames(2);
+                return "typed \"" + typed + "\"";
             case "show":
                 return Show();
             default:
@@ -101,6 +128,11 @@ public static class GameHost
         }
 
         text += ", gems " + score.Gems;
+        // What the player hears: the music (the looping audio), the volumes the settings set.
+        var music = UnityEngine.Object.FindObjectsOfType<AudioSource>().LastOrDefault(s => s.loop);
+        text += "\n  music " + (music != null && music.clip != null ? music.clip.name + (music.isPlaying ? "" : " (paused)") : "none")
+                + ", music volume " + EazyTools.SoundManager.SoundManager.globalMusicVolume.ToString(CultureInfo.InvariantCulture)
+                + ", sound volume " + EazyTools.SoundManager.SoundManager.globalUISoundsVolume.ToString(CultureInfo.InvariantCulture);
         if (ui != null && ui.CurrentScreen == Enums.MenuScreens.Locations)
         {
             var locations = ResourceLoader.GetData<LocationsList>("LocationsList").Locations.Array.TakeWhile(l => !l.Hidden);
@@ -112,11 +144,28 @@ public static class GameHost
         {
             text += "\n  " + location.Name + ": coins " + score.GetCoins(location.Name).ToString("F0", CultureInfo.InvariantCulture)
                     + ", crowns " + score.GetCrowns(location.Name).ToString("F2", CultureInfo.InvariantCulture);
+            var cityUi = UnityEngine.Object.FindObjectOfType<UI.LocationTabs.LocationUiSystem>();
+            text += cityUi != null && cityUi.State != null ? ", city ui " + cityUi.State.CurrentState : "";
+            // The profile: the player's name and picture, the name given to the city.
+            var save = PersistentSingleton<Saves.SaveSystem>.Instance.GetLastSave();
+            text += "\n  player " + save.PlayerDisplayName + ", avatar " + save.SelectedAvatar + ", city named " + Field.Instance.UserDisplayName;
             foreach (var b in PersistentSingleton<BuildingsPool>.Instance.GetUserBuildingsByLocation(location.Name))
             {
                 var up = b.UpgradeComponent;
                 text += "\n  " + b.Name + " level " + up.Level + (up.UpgradeInProgress ? " (upgrading, " + Mathf.CeilToInt(up.TimeLeft) + " s left)" : "")
                         + (b.IsoObject.position.x > -50 ? " at " + b.IsoObject.position + ", on screen " + OnScreen(b.transform.position) : " (not built)");
+            }
+
+            var bonus = UnityEngine.Object.FindObjectOfType<ClickBonuses.ClickBonusObject>();
+            text += bonus != null ? "\n  a click bonus on screen " + OnScreen(bonus.transform.position) : "";
+
+            // The leaderboard panel, when it is open: its first rows and the player's own.
+            var board = UnityEngine.Object.FindObjectOfType<UI.LocationTabs.LeaderboardUi>();
+            if (board != null && board.MainPanel.gameObject.activeInHierarchy)
+            {
+                var rows = board.Scroller.ScrollRect.content.GetComponentsInChildren<UI.LocationTabs.LeaderboardRow>();
+                text += "\n  leaderboard: " + string.Join(", ", rows.Take(3).Select(Row)) + (rows.Length > 3 ? ", ... (" + rows.Length + " rows)" : "")
+                        + (board.MePanel.gameObject.activeSelf ? "; me " + Row(board.MeRow) : "");
             }
         }
 
@@ -125,9 +174,27 @@ public static class GameHost
         {
             text += "\n  tower " + location.Name + " (" + location.GameMode + "): " + game.CurrentState + ", height " + (game.ActiveBuilder.TowerHeight - 1)
                     + ", best " + score.GetBestScore(location.Name) + ", coins " + score.GetCoins(location.Name).ToString("F0", CultureInfo.InvariantCulture);
+            var hud = UnityEngine.Object.FindObjectOfType<TowerPlayUiSystem>();
+            text += hud.StreakGroup.gameObject.activeSelf ? ", streak " + hud.StreakTypeText.text + (hud.StreakCountText.gameObject.activeSelf ? " " + hud.StreakCountText.text : "") : "";
+            text += PersistentSingleton<Ads.AdService>.Instance.BannerOnScreen ? ", ad banner shown" : "";
+            var over = UnityEngine.Object.FindObjectOfType<TowerGameOverUiSystem>();
+            if (over.MainGroup.gameObject.activeSelf)
+            {
+                text += "\n  game over screen: " + hud.BestScoreText.text + (over.TipGroup.gameObject.activeSelf ? ", tip " + over.TipText.text : "")
+                        + (over.ContinueButton.gameObject.activeSelf ? ", continue " + over.ContinuePrice.Count.text + " gems" : "")
+                        + (over.VideoAdButton.gameObject.activeSelf ? ", video " + over.VideoAdPrice.Count.text + " gems" : "")
+                        + ", x2 " + (score.X2BoosterIsActive ? over.X2TimeLeftText.text + " left" : over.X2BoosterPrice.Count.text + " gems")
+                        + ", money rain " + over.MoneyRainBonus.Count.text + " for " + over.MoneyRainPrice.Count.text + " gems"
+                        + (over.MoneyRainButton.GetComponent<UnityEngine.UI.Button>().interactable ? "" : " (used or nothing earned)");
+            }
         }
 
         return text;
+    }
+
+    private static string Row(UI.LocationTabs.LeaderboardRow row)
+    {
+        return row.PlaceText.text + " " + row.NameText.text + " " + row.ScoreText.text;
     }
 
     private static string OnScreen(Vector3 world)
@@ -153,10 +220,18 @@ public static class GameHost
         }
 
         var method = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-            .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
+            .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length
+                                 && m.GetParameters().All(p => p.ParameterType.IsEnum || p.ParameterType.IsPrimitive || p.ParameterType == typeof(string)));
         if (method == null)
         {
             return "no handler " + handler + " taking " + args.Length + " argument(s)";
+        }
+
+        // A scene button that does not take input calls nothing.
+        var button = ((Component) target).GetComponents<UnityEngine.UI.Button>().FirstOrDefault();
+        if (button != null && !button.interactable)
+        {
+            return handler + (filter != null ? " for " + filter : "") + ": the button is not interactable";
         }
 
         var parameters = method.GetParameters();
@@ -169,6 +244,40 @@ public static class GameHost
 
         method.Invoke(target, values);
         return "pressed " + handler + (filter != null ? " for " + filter : "");
+    }
+
+    /// <summary>
+    /// Clicks a button that a script made while playing, with a listener of its own: the live one
+    /// whose object is named so.
+    /// </summary>
+    private static string Click(string name)
+    {
+        var button = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>()
+            .FirstOrDefault(b => b.gameObject.activeInHierarchy && b.name.Replace("(Clone)", "") == name);
+        if (button == null)
+        {
+            // A part that takes the click itself (a switch drawn by its script) gets it from the
+            // event system.
+            var part = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<UnityEngine.EventSystems.IPointerClickHandler>()
+                .FirstOrDefault(h => ((Component) h).gameObject.activeInHierarchy && ((Component) h).name == name);
+            if (part == null)
+            {
+                return "no live button " + name;
+            }
+
+            part.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            EngineLoop.RunFrames(2);
+            return "clicked " + name;
+        }
+
+        if (!button.interactable)
+        {
+            return "button " + name + " is not interactable";
+        }
+
+        button.onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        return "clicked " + name;
     }
 
     /// <summary>

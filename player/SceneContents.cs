@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.Scripts.UI.LocationTabs;
 using ClickBonuses;
 using Locations;
+using Store;
 using Tower;
 using UI;
 using UI.Buttons;
@@ -55,7 +56,12 @@ public static class SceneContents
 
         if (UnityEngine.Object.FindObjectOfType<DataShareSystem>() == null)
         {
-            Create<DataShareSystem>("DataShareSystem");
+            // No city is open yet: the scene leaves the current location empty.
+            Create<DataShareSystem>("DataShareSystem", data =>
+            {
+                UnityEngine.Object.DestroyImmediate(data.CurrentLocation.gameObject);
+                data.CurrentLocation = null;
+            });
         }
 
         if (UnityEngine.Object.FindObjectOfType<MainUiSystem>() == null)
@@ -81,26 +87,58 @@ public static class SceneContents
         Create<Field>("Field");
         Create<FieldEditor>("FieldEditor");
         Create<BuildingsOverlaySystem>("BuildingsOverlaySystem", null, canvas);
-        Create<LocationTabsSystem>("LocationTabsSystem", tabs =>
+        var tabsSystem = Create<LocationTabsSystem>("LocationTabsSystem", tabs =>
         {
             tabs.BuildButton.name = "Building_Button";
             Add<BuildingsTab>(tabs.BuildTab);
-            Add<ImprovementsTab>(tabs.UpgradesTab);
-            Add<ProfileTab>(tabs.ProfileTab);
+            // The improvements tab shows the next open improvements on its panels.
+            var improvements = Add<ImprovementsTab>(tabs.UpgradesTab);
+            improvements.PanelsList = Enumerable.Range(1, 3)
+                .Select(i => Create<ImprovementPanel>("Improvement" + i, null, improvements.RegularPanel)).ToArray();
+            // The profile's login panel holds the Facebook reward badge, which hides once the reward
+            // is taken; friends' cards come from their prefab.
+            var profile = Add<ProfileTab>(tabs.ProfileTab);
+            var badge = new GameObject("FacebookReward", typeof(RectTransform));
+            badge.transform.SetParent(profile.AnonPanel.transform, false);
+            profile.RewardValueText.transform.SetParent(badge.transform, false);
+            profile.FriendsScrollPanel.FriendPrefab = ResourceLoader.GetData<GameObject>("UI/FriendPanel");
+            // The player's name and picture, which the profile edits.
+            profile.PrestigeNA = "Profile/RatingNA";
+            Create<DisplayNameText>("DisplayName", name => name.gameObject.AddComponent<Text>(), profile.transform);
+            Create<CurrentAvatarPanel>("CurrentAvatar", null, profile.transform);
         }, canvas);
+        // The wonders tab holds a panel for each wonder, with the wonder's own button.
+        foreach (var wonder in PersistentSingleton<BuildingsPool>.Instance.GetAllWonders())
+        {
+            var panel = UnityEngine.Object.Instantiate(ResourceLoader.GetData<GameObject>("UI/WonderPanel"), tabsSystem.MiraclesTab);
+            panel.name = wonder.Name;
+            panel.GetComponent<BuildingPanel>().SetBuilding(wonder);
+        }
+
         Create<LocationUiSystem>("LocationUiSystem", ui =>
         {
             Add<AchievementsUi>(ui.AchievementsPanel);
-            Add<LeaderboardUi>(ui.LeaderboardsPanel);
+            Add<LeaderboardUi>(ui.LeaderboardsPanel).RowPrefab = ResourceLoader.GetData<GameObject>("UI/LeaderboardRow");
             Add<AvatarsPopup>(ui.AvatarsPanel);
             Add<WorkerWonderPanel>(ui.WorkersPanel);
-            Add<SpecialsUi>(ui.SpecialsPanel);
-            Add<QuestsPopup>(ui.QuestsPanel);
+            var specials = Add<SpecialsUi>(ui.SpecialsPanel);
+            Special<SpecialNovicePopup>(specials.NoviceSpecial, "special_novice");
+            Special<SpecialsPopup>(specials.RegularSpecial, "special_regular");
+            Special<SpecialsPopup>(specials.BuyerSpecial, "special_buyer");
+            // The quests popup shows the active quests on its rows.
+            var quests = Add<QuestsPopup>(ui.QuestsPanel);
+            quests.QuestRows = Enumerable.Range(1, 3).Select(i => Create<QuestRow>("QuestRow" + i, null, quests.QuestsPanel)).ToArray();
             Add<PrestigePanel>(ui.PrestigePanel);
             Add<PassiveSidePanel>(ui.PassiveSidePanel);
             Add<X2BoosterIcon>(ui.X2BoosterIcon);
         }, canvas);
-        Create<ClickBonusSpawner>("ClickBonusSpawner");
+        // The buttons at the sides of the city view: quests, specials, the daily gift, workers, x2 video.
+        Create<LocationSideButtons>("LocationSideButtons", null, canvas);
+        // The city's name over the field, which the player may change.
+        Create<LocationNameText>("LocationName", name => name.gameObject.AddComponent<Text>(), canvas);
+        // The gems that fly to the gems counter when a reward is claimed.
+        Create<GemsPickAnimation>("GemsPickAnimation", gems => gems.BalancePanel.ShowCurrency = Enums.Currency.Gems, canvas);
+        Create<ClickBonusSpawner>("ClickBonusSpawner", spawner => spawner.BonusPrefab = ResourceLoader.GetData<GameObject>("ClickBonuses/BonusObject"));
         Create<ClickBonusesUi>("ClickBonusesUi", null, canvas);
     }
 
@@ -118,7 +156,15 @@ public static class SceneContents
         camera.AddComponent<TowerCamera>().Background = game.Background;
         camera.SetActive(true);
         Create<TowerPlayUiSystem>("TowerPlayUiSystem", null, canvas);
-        Create<TowerGameOverUiSystem>("TowerGameOverUiSystem", null, canvas);
+        Create<TowerGameOverUiSystem>("TowerGameOverUiSystem", ui =>
+        {
+            // The panel and its tip are groups of their own that show and hide; the system's own
+            // object stays on to hear the round's events.
+            ui.MainGroup = new GameObject("MainGroup", typeof(RectTransform)).AddComponent<CanvasGroup>();
+            ui.MainGroup.transform.SetParent(ui.transform, false);
+            ui.TipGroup = new GameObject("TipGroup", typeof(RectTransform)).AddComponent<CanvasGroup>();
+            ui.TipGroup.transform.SetParent(ui.MainGroup.transform, false);
+        }, canvas);
     }
 
     /// <summary>
@@ -138,13 +184,35 @@ public static class SceneContents
         Add<SettingsUiSystem>(ui.SettingsScreen);
         var gifts = ui.GiftsScreen.gameObject.AddComponent<DailyGiftsUiSystem>();
         gifts.GiftSuccessPanel = Add<GiftSuccessPanel>(ui.DailyGiftBoxScreen);
+        // The gift box holds its own wonder card, beside the one of the wonder popup, and the money
+        // rain's label of coins.
+        gifts.GiftSuccessPanel.MiracleBonus = Create<MiracleSimplePanel>("MiracleBonus", null, ui.DailyGiftBoxScreen);
+        Create<Text>("Coins", null, gifts.GiftSuccessPanel.MoneyRainBonus.transform);
         EngineLoop.FillIn(gifts);
+        // The calendar's texts: the claim errors and the countdown.
+        gifts.InternetErrorTerm = "DailyGifts/InternetError";
+        gifts.TimeErrorTerm = "DailyGifts/TimeError";
+        gifts.TimeLeftTerm = "DailyGifts/TimeLeft";
         gifts.GenerateGrid();
-        Add<StoreScreen>(ui.StoreScreen);
+        // The store lists its items, each on a panel with its buy button.
+        var store = Add<StoreScreen>(ui.StoreScreen);
+        foreach (var item in ResourceLoader.GetData<StoreItemsList>("Store/Items_StoreTab").StoreItems)
+        {
+            Create<BuyPanel>(item.SystemName, panel =>
+            {
+                panel.gameObject.AddComponent<BuyButton>();
+                panel.Item = item;
+            }, store.ItemsRows);
+        }
+
         Add<PurchaseSuccessPopup>(ui.PurchaseSuccessScreen);
         Add<NeedMoneyPopup>(ui.NeedMoneyScreen);
-        Add<MiracleSimplePanel>(ui.WonderScreen);
+        // The wonder popup, which the observer made before this UI finds by its name.
+        ui.WonderScreen.name = "GetWonder_Popup";
+        PersistentSingleton<WonderPopupObserver>.Instance.WonderPanel = Add<MiracleSimplePanel>(ui.WonderScreen);
         Add<SaveSettingsScreen>(ui.CloudSettingsScreen);
+        // The cloud screen's autosave switch, which takes the click itself.
+        Create<AutosaveToggle>("AutosaveToggle", null, ui.CloudSettingsScreen);
         Add<NeedFacebookPopup>(ui.CloudNeedFacebookScreen);
         Add<AutosaveTogglePopup>(ui.CloudAutoSaveScreen);
         Add<SaveSyncPopup>(ui.SaveSyncScreen);
@@ -153,11 +221,38 @@ public static class SceneContents
 
         foreach (var screen in new[] {ui.SettingsScreen, ui.LanguagesScreen, ui.GiftsScreen, ui.StoreScreen, ui.CloudSettingsScreen})
         {
-            var back = new GameObject("BackButton", typeof(RectTransform)).AddComponent<ScreenChangeButton>();
-            EngineLoop.FillIn(back);
-            back.transform.SetParent(screen, false);
-            back.Direction = Enums.Direction.Right;
+            ScreenButton(screen, "BackButton", Enums.MenuScreens.Locations, Enums.Direction.Right);
         }
+
+        // The menu's own buttons that open the other screens.
+        ScreenButton(ui.LocationsSceen, "SettingsButton", Enums.MenuScreens.Settings, Enums.Direction.Left);
+        ScreenButton(ui.LocationsSceen, "StoreButton", Enums.MenuScreens.Store, Enums.Direction.Left);
+        ScreenButton(menu.GiftButton.transform, "GiftsButton", Enums.MenuScreens.Gifts, Enums.Direction.Left);
+        ScreenButton(ui.SettingsScreen, "LanguagesButton", Enums.MenuScreens.Languages, Enums.Direction.Left);
+        ScreenButton(ui.SettingsScreen, "CloudSettingsButton", Enums.MenuScreens.CloudSettings, Enums.Direction.Left);
+        ui.LoadingScreenPrefab = ResourceLoader.GetData<GameObject>("UI/LoadingScreen");
+    }
+
+    /// <summary>
+    /// A button on a screen that slides another screen in.
+    /// </summary>
+    private static void ScreenButton(Transform screen, string name, Enums.MenuScreens target, Enums.Direction direction)
+    {
+        var button = new GameObject(name, typeof(RectTransform)).AddComponent<ScreenChangeButton>();
+        EngineLoop.FillIn(button);
+        button.transform.SetParent(screen, false);
+        button.TargetScreen = target;
+        button.Direction = direction;
+    }
+
+    /// <summary>
+    /// A special offer's panel: its store item, and the buy button that buys it.
+    /// </summary>
+    private static void Special<T>(CanvasGroup panel, string itemName) where T : SpecialsPopup
+    {
+        var popup = Add<T>(panel);
+        popup.Item = ResourceLoader.GetData<StoreItem>("Store/Items/" + itemName);
+        popup.BuyButton.gameObject.AddComponent<BuyButton>().BuyItem = popup.Item;
     }
 
     private static Transform CreateCanvas()

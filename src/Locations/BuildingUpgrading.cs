@@ -244,6 +244,7 @@ namespace Locations
 				return;
 			}
 
+			levelsCount = Math.Min(levelsCount, MaxLevel - Level);
 			// Cleared before the duration is computed, since X2Speed halves it.
 			X2Speed = false;
 			UpgradeLevels = levelsCount;
@@ -406,7 +407,7 @@ namespace Locations
 		public double GetUpgradeCoinsFromNowToDelta(DateTime time, int levelsCount)
 		{
 			int finalLvl = Level;
-			int neededLvl = finalLvl + levelsCount;
+			int neededLvl = Math.Min(finalLvl + levelsCount, MaxLevel);
 
 			double modValue = Mods.GetModsValueOnBuilding(ModificatorTypes.BuildingCost, Building, time);
 			double totalOut = 0;

@@ -180,7 +180,6 @@ namespace Locations {
             _instantBuild = instantBuild;
 
             this.Field.RemoveTileObject(building);
-            building.Renderer.sortingLayerName = EditLayer;
 
             var onScreen = IsoHelper.IsoOnScreen(this.Field.World, (Vector2)building.IsoObject.position);
             if (!onScreen) {
@@ -191,6 +190,7 @@ namespace Locations {
             _selectedBuilding = building;
             _selectedBuilding.gameObject.SetActive(true);
             _selectedBuilding.gameObject.transform.SetParent(this.Field.transform);
+            building.Renderer.sortingLayerName = EditLayer;
             
             _gridWorld.gameObject.SetActive(true);
             GridSprite.gameObject.SetActive(true);

@@ -384,8 +384,10 @@ namespace Tower
 
         protected override void AnimateSizeChange(Transform prevCubeTransform, Vector3 blockSize, Vector3 deltaPos, out Vector3 targetPos)
         {
-            // Blocks keep their size here, so nothing is animated and the block stays where it is.
-            targetPos = prevCubeTransform.position;
+            // Blocks keep their size here, so nothing is animated; the block is dropped GapY above
+            // its place and lands there, which is where the next block is measured from.
+            targetPos = prevCubeTransform.localPosition;
+            targetPos.y -= GapY;
         }
 
         protected override Vector3 GetNextBlockSize(Vector3 transformLocalScale, Vector3 delta, out bool blockSizeChanged)

@@ -96,7 +96,7 @@ namespace UI
             if (unlocked.Count == 1) {
                 MoneyRainBonus.gameObject.SetActive(true);
 
-                var moneyText = MoneyRainBonus.gameObject.GetComponentInChildren<Text>();
+                var moneyText = MoneyRainBonus.gameObject.GetComponentInChildren<Text>(true);
                 var moneyRainCoins = PersistentSingleton<ScoreSystem>.Instance.GetMoneyRainCoins(unlocked[0].Name);
                 moneyText.text = "+" + NumberFormat.ToFormattedString(moneyRainCoins);
 

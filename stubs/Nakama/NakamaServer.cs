@@ -138,6 +138,15 @@ namespace Nakama
             HandleLeaderboardWrite(userId, leaderboardId, score, location, metadata);
         }
 
+        /// <summary>The user's record on the leaderboard (with its rank), or null.</summary>
+        public static INLeaderboardRecord GetLeaderboardRecord(string leaderboardId, string userId)
+        {
+            Dictionary<string, BoardRecord> board;
+            return leaderboardId != null && _leaderboards.TryGetValue(leaderboardId, out board)
+                ? Ranked(board).Find(r => r.OwnerId == userId)
+                : null;
+        }
+
         /// <summary>The value of the user's storage record, or null.</summary>
         public static string ReadStorage(string userId, string bucket, string collection, string record)
         {

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Physics and the physics engine: each fixed step, non-kinematic bodies fall
 // under gravity, come to rest on the axis-aligned boxes below them, and both sides of a new contact
-// hear OnCollisionEnter. No more than the tower's physics mode needs (no rotation, no tipping).
+// hear OnCollisionEnter. No more than the tower's physics mode needs (no rotation; a body whose
+// centre is past the edge of the box below tips off it and falls).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -179,13 +180,19 @@ namespace UnityEngine
 
         /// <summary>
         /// True when the other box holds up a body that moved from the box before to the box
-        /// after: they overlap across (x and z) and the body's bottom is at or below the other's
-        /// top, having come from above it or standing mostly above it.
+        /// after: they overlap across (x and z), the body's centre is over the other (else it
+        /// tips off the edge) and the body's bottom is at or below the other's top, having come
+        /// from above it or standing mostly above it.
         /// </summary>
         private static bool Supports(Bounds before, Bounds after, Bounds other)
         {
             if (Overlap(after.min.x, after.max.x, other.min.x, other.max.x) <= Tolerance * Mathf.Max(after.size.x, other.size.x)
                 || Overlap(after.min.z, after.max.z, other.min.z, other.max.z) <= Tolerance * Mathf.Max(after.size.z, other.size.z))
+            {
+                return false;
+            }
+
+            if (after.center.x < other.min.x || after.center.x > other.max.x || after.center.z < other.min.z || after.center.z > other.max.z)
             {
                 return false;
             }

@@ -186,9 +186,15 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             var found = FindComponent(type);
-            if (found == null && IsBlank && !IsAsset && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !typeof(Transform).IsAssignableFrom(type))
+            if (found == null && IsBlank && !IsAsset && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
             {
                 found = AddComponent(type);
+                // The part is wired with its own parts in place, whether or not it is awake yet.
+                if (found is MonoBehaviour mb && mb.NeedsFillIn)
+                {
+                    mb.NeedsFillIn = false;
+                    Serialization.FillIn(mb);
+                }
             }
 
             return found;
@@ -214,7 +220,14 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
-            return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            var found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            // A blank's children are unknown as well: it hands out the part itself.
+            if (found == null && IsBlank && (includeInactive || activeInHierarchy))
+            {
+                found = GetComponent<T>();
+            }
+
+            return found;
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)

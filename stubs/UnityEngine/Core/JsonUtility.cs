@@ -70,7 +70,14 @@ namespace UnityEngine
                 return;
             }
 
-            Populate(JObject.Parse(json), objectToOverwrite, Serializer());
+            // Strings stay as written (Newtonsoft would turn a date-like one into a DateTime and
+            // give it back in another form); numbers with a point are doubles.
+            var reader = new JsonTextReader(new System.IO.StringReader(json))
+            {
+                DateParseHandling = DateParseHandling.None,
+                FloatParseHandling = FloatParseHandling.Double
+            };
+            Populate(JObject.Load(reader), objectToOverwrite, Serializer());
         }
 
         /// <summary>

@@ -215,7 +215,7 @@ namespace UnityEngine
                 return null;
             }
 
-            if (typeof(Component).IsAssignableFrom(t) && owner.GetType().GetCustomAttributes(typeof(RequireComponent), true)
+            if (typeof(Component).IsAssignableFrom(t) && !typeof(Transform).IsAssignableFrom(t) && owner.GetType().GetCustomAttributes(typeof(RequireComponent), true)
                     .Cast<RequireComponent>().Any(r => r.m_Type0 == t || r.m_Type1 == t || r.m_Type2 == t))
             {
                 // A component the owner requires sits beside it, and that is the one it refers to.

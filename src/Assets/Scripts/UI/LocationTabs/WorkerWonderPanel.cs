@@ -171,6 +171,7 @@ namespace Assets.Scripts.UI.LocationTabs
         private void CreateButton(WonderBuilding wonder)
         {
             var buttonObj = Instantiate(WonderButton, Vector3.zero, Quaternion.identity);
+            buttonObj.name = wonder.Name;
             var icon = GetOrAdd<Image>(buttonObj);
             var button = GetOrAdd<Button>(buttonObj);
             var price = GetOrAdd<CurrencyGroup>(buttonObj);
