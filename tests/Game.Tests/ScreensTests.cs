@@ -32,6 +32,26 @@ public class ScreensTests : GameTest
         AssertNoExceptions();
     }
 
+    [Fact]
+    public void InTheCityBackClosesTheOpenTabThenShowsTheLocations()
+    {
+        BootIntoCity();
+        RestartWithSave(save => save.Tutorials = false);
+        Input("tap 540 960");
+        Assert.True(GameHost.RunUntilScene("Location"));
+        Input("wait 1");
+        Input("press LocationTabsSystem.set_CurrentTab Build");
+
+        Input("key Escape");
+        Assert.Equal(MenuTabs.None, Find<UI.LocationTabsSystem>().CurrentTab);
+        Assert.Equal(MenuScreens.Empty, Ui.CurrentScreen);
+
+        Input("key Escape");
+        Input("wait 1");
+        Assert.Equal(MenuScreens.Locations, Ui.CurrentScreen);
+        AssertNoExceptions();
+    }
+
     [Theory]
     [InlineData("swipe 100 960 900 960", MenuScreens.Locations)]
     [InlineData("swipe 900 960 100 960", MenuScreens.Store)]

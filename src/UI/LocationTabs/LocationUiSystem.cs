@@ -637,10 +637,10 @@ namespace UI.LocationTabs
         // cuando el usuario desliza el dedo hacia la derecha en la pantalla principal, se pasa a la pantalla a la izquierda de los locations
         private void OnFingerSwipe(LeanFinger leanFinger)
         {
-            // A right swipe leaves for the screen on the left only on the Locations screen with no
-            // main popup and outside the tutorial.
+            // A right swipe leaves for the screen on the left only on the bare city (the Empty
+            // screen) with no main popup and outside the tutorial.
             if (!TutorialMode && leanFinger.IsToRight() && PersistentSingleton<MainUiSystem>.Instance.CurrentPopup == Enums.Popups.None
-                    && PersistentSingleton<MainUiSystem>.Instance.CurrentScreen == Enums.MenuScreens.Locations)
+                    && PersistentSingleton<MainUiSystem>.Instance.CurrentScreen == Enums.MenuScreens.Empty)
             {
                 // From these states the swipe leaves directly without closing the state first.
                 // Avatars and Moving are not listed, so a swipe does nothing in them.
@@ -672,10 +672,10 @@ namespace UI.LocationTabs
         // Desde aqui tambien ees posible llevar el bottom menu a un estado diferente
         private void BackPressed()
         {
-            // Back is ignored while a main popup is shown, on another screen, or while a screen
-            // transition is running.
+            // Back is ignored while a main popup is shown, on a menu screen over the city, or while
+            // a screen transition is running.
             if (PersistentSingleton<MainUiSystem>.Instance.CurrentPopup == Enums.Popups.None
-                    && PersistentSingleton<MainUiSystem>.Instance.CurrentScreen == Enums.MenuScreens.Locations
+                    && PersistentSingleton<MainUiSystem>.Instance.CurrentScreen == Enums.MenuScreens.Empty
                     && !PersistentSingleton<MainUiSystem>.Instance.ScreenIsMooving)
             {
                 if (State.CurrentState == LocationUiStates.Playing)
