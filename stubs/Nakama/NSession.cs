@@ -1,6 +1,7 @@
 // Stand-in for the old Nakama Unity client (nakama-unity 0.10.x, for Nakama server 1.x): sessions.
 // A token is issued by the in-memory NakamaServer and names its user, its expiry and the server
 // run that issued it; Restore reads those back from the token alone, as the client decodes a JWT.
+// A token of a server run that is gone counts as expired.
 using System;
 using System.Globalization;
 
@@ -54,10 +55,14 @@ namespace Nakama
             return new NSession(parts[1], expires, parts[3], token);
         }
 
+        /// <summary>
+        /// Past its expiry, or issued by a server run that is gone: the in-memory server of an
+        /// earlier start knows none of today's sessions, so the game logs in again.
+        /// </summary>
         public bool HasExpired(DateTime dateTime)
         {
             var utc = dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : dateTime;
-            return utc >= ExpiresAtUtc;
+            return utc >= ExpiresAtUtc || !NakamaServer.IsCurrentIssuer(Issuer);
         }
 
         internal static NSession Issue(string userId, DateTime expiresAtUtc, string issuer)

@@ -60,6 +60,12 @@ namespace Nakama
         /// </summary>
         public static Func<string, string> FacebookIdFromToken { get; set; }
 
+        /// <summary>Whether this server run issued tokens under that name.</summary>
+        internal static bool IsCurrentIssuer(string issuer)
+        {
+            return issuer == _issuer;
+        }
+
         /// <summary>The server's current time (UTC).</summary>
         public static DateTime Now
         {
