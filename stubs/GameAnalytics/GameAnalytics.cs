@@ -1,32 +1,16 @@
 // Stand-in for the GameAnalytics Unity SDK (GameAnalyticsSDK.GameAnalytics): nothing is sent;
-// each event is logged with Debug.Log("GameAnalytics: ...") and kept in Events for tests.
-using System.Collections.Generic;
+// each event is logged with Debug.Log("GameAnalytics: ...").
 using System.Globalization;
 using UnityEngine;
 
 namespace GameAnalyticsSDK
 {
     /// <summary>
-    /// Records analytics events. Each entry of Events reads like "design store:validation_ok:x",
-    /// "design sound_on 1", "resource Sink Gems 5 TowerItem continue",
-    /// "progression Complete tower Italy 12" or "error Warning text".
+    /// Logs analytics events, e.g. "GameAnalytics: design store:validation_ok:x" or
+    /// "GameAnalytics: resource Sink Gems 5 TowerItem continue".
     /// </summary>
     public static class GameAnalytics
     {
-        /// <summary>Test hook: the events recorded since the last reset, oldest first.</summary>
-        public static readonly List<string> Events = new List<string>();
-
-        static GameAnalytics()
-        {
-            EngineLoop.Resetting += () =>
-            {
-                lock (Events)
-                {
-                    Events.Clear();
-                }
-            };
-        }
-
         public static void NewDesignEvent(string eventName)
         {
             Record("design " + eventName);
@@ -64,11 +48,6 @@ namespace GameAnalyticsSDK
 
         private static void Record(string line)
         {
-            lock (Events)
-            {
-                Events.Add(line);
-            }
-
             Debug.Log("GameAnalytics: " + line);
         }
     }

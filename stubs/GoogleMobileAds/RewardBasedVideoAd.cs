@@ -1,5 +1,5 @@
 // Stand-in for the Google Mobile Ads Unity plug-in (v3 era), GoogleMobileAds.Api.RewardBasedVideoAd:
-// a rewarded video that loads on the next frame after LoadAd (or fails, when a test asks) and,
+// a rewarded video that loads on the next frame after LoadAd and,
 // shown, plays to its end at once: OnAdOpening and OnAdStarted on the next frame, then
 // OnAdCompleted, OnAdRewarded and OnAdClosed on the frame after.
 using System;
@@ -16,11 +16,7 @@ namespace GoogleMobileAds.Api
 
         static RewardBasedVideoAd()
         {
-            EngineLoop.Resetting += () =>
-            {
-                _instance = null;
-                NextLoadFails = false;
-            };
+            EngineLoop.Resetting += () => _instance = null;
         }
 
         private RewardBasedVideoAd()
@@ -31,9 +27,6 @@ namespace GoogleMobileAds.Api
         {
             get { return _instance ?? (_instance = new RewardBasedVideoAd()); }
         }
-
-        /// <summary>Test switch: the next video load fails (consumed by that load).</summary>
-        public static bool NextLoadFails { get; set; }
 
         public event EventHandler<EventArgs> OnAdLoaded;
 
@@ -51,21 +44,13 @@ namespace GoogleMobileAds.Api
 
         public event EventHandler<EventArgs> OnAdLeavingApplication;
 
-        /// <summary>Loads on the next frame: OnAdLoaded, or OnAdFailedToLoad when a test asked.</summary>
+        /// <summary>Loads on the next frame: OnAdLoaded.</summary>
         public void LoadAd(AdRequest request, string adUnitId)
         {
-            bool fail = NextLoadFails;
-            NextLoadFails = false;
             AdEvents.Enqueue(() =>
             {
                 if (_instance != this)
                 {
-                    return;
-                }
-
-                if (fail)
-                {
-                    OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs {Message = "No fill"});
                     return;
                 }
 

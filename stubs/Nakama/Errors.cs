@@ -79,21 +79,6 @@ namespace Nakama
         public string Reason { get; }
     }
 
-    internal sealed class NNotification : INNotification
-    {
-        public long Code { get; set; }
-
-        public string Subject { get; set; }
-
-        public string Content { get; set; }
-
-        public string SenderId { get; set; }
-
-        public long CreatedAt { get; set; }
-
-        public long ExpiresAt { get; set; }
-    }
-
     /// <summary>Thrown inside the in-memory server; the client turns it into an INError.</summary>
     internal sealed class NakamaServerException : Exception
     {

@@ -175,17 +175,6 @@ namespace Nakama
             }
         }
 
-        internal void Notify(INNotification notification)
-        {
-            Enqueue(() =>
-            {
-                if (OnNotification != null)
-                {
-                    OnNotification(notification);
-                }
-            });
-        }
-
         private void Authenticate(INAuthenticateMessage message, bool create, Action<INSession> callback,
             Action<INError> errback)
         {

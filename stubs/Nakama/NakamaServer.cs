@@ -53,12 +53,7 @@ namespace Nakama
         public static TimeSpan ClockOffset { get; set; }
 
         /// <summary>How long an issued session token lasts (Nakama 1.x default: 60 seconds).</summary>
-        public static TimeSpan TokenLifetime { get; set; } = TimeSpan.FromSeconds(60);
-
-        /// <summary>
-        /// Maps a Facebook access token to the Facebook user id; when null, the token itself is the id.
-        /// </summary>
-        public static Func<string, string> FacebookIdFromToken { get; set; }
+        private static readonly TimeSpan TokenLifetime = TimeSpan.FromSeconds(60);
 
         /// <summary>Whether this server run issued tokens under that name.</summary>
         internal static bool IsCurrentIssuer(string issuer)
@@ -95,8 +90,6 @@ namespace Nakama
             _offline = false;
             _sequence = 0;
             ClockOffset = TimeSpan.Zero;
-            TokenLifetime = TimeSpan.FromSeconds(60);
-            FacebookIdFromToken = null;
         }
 
         /// <summary>Creates a device account and returns its user id.</summary>
@@ -164,35 +157,6 @@ namespace Nakama
         public static void WriteStorage(string userId, string bucket, string collection, string record, string value)
         {
             HandleStorageWrite(userId, new List<string[]> { new[] { bucket, collection, record, value } });
-        }
-
-        /// <summary>
-        /// Pushes a notification to every open socket of the user; OnNotification runs at the
-        /// client's next ExecuteActions. Returns false when the user has no open socket.
-        /// </summary>
-        public static bool Notify(string userId, long code, string subject = "", string content = "{}")
-        {
-            var createdAt = new DateTimeOffset(Now).ToUnixTimeMilliseconds();
-            var notification = new NNotification
-            {
-                Code = code,
-                Subject = subject,
-                Content = content,
-                SenderId = string.Empty,
-                CreatedAt = createdAt,
-                ExpiresAt = createdAt + (long)TimeSpan.FromDays(1).TotalMilliseconds
-            };
-            var delivered = false;
-            foreach (var client in _clients)
-            {
-                if (client.ConnectedUserId == userId)
-                {
-                    client.Notify(notification);
-                    delivered = true;
-                }
-            }
-
-            return delivered;
         }
 
         /// <summary>The payloads of the user's ban_me calls, oldest first.</summary>
@@ -543,7 +507,8 @@ namespace Nakama
                 return id;
             }
 
-            var facebookId = FacebookIdFromToken == null ? id : FacebookIdFromToken(id);
+            // The Facebook stand-in's access token is the user's Facebook id.
+            var facebookId = id;
             if (string.IsNullOrEmpty(facebookId))
             {
                 throw new NakamaServerException(ErrorCode.AuthError, "The Facebook token was not accepted.");

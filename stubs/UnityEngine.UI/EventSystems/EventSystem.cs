@@ -1,16 +1,13 @@
-// Stand-in for UnityEngine.EventSystems.EventSystem: holds the selected UI object. No scene holds
-// one here, so `current` makes one on demand; it is dropped when the world resets.
+// Stand-in for UnityEngine.EventSystems.EventSystem: no pointer reaches the UI here, so nothing is
+// selected. No scene holds one, so `current` makes one on demand; it is dropped when the world resets.
 namespace UnityEngine.EventSystems
 {
     /// <summary>
-    /// The UI event system: the current selection. There are no devices, so a test or the start
-    /// selects an object through SetSelectedGameObject, as a press on a button would.
+    /// The UI event system: the current selection, which stays empty.
     /// </summary>
     public class EventSystem : UIBehaviour
     {
         private static EventSystem _current;
-
-        private GameObject _currentSelected;
 
         static EventSystem()
         {
@@ -34,15 +31,10 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        /// <summary>The selected object, or null (also once it has been destroyed).</summary>
+        /// <summary>The selected object: none, as no pointer selects one.</summary>
         public GameObject currentSelectedGameObject
         {
-            get { return _currentSelected == null ? null : _currentSelected; }
-        }
-
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            _currentSelected = selected;
+            get { return null; }
         }
 
         protected override void OnEnable()
