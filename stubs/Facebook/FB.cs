@@ -32,8 +32,6 @@ namespace Facebook.Unity
         private const string DefaultUserId = "10000000001";
         private const string DefaultUserName = "Player";
 
-        private static readonly object _lock = new object();
-        private static List<Action> _pending = new List<Action>();
         private static bool _initCalled;
         private static bool _initialized;
         private static AccessToken _token;
@@ -41,7 +39,6 @@ namespace Facebook.Unity
 
         static FB()
         {
-            EngineLoop.BeforeUpdate += Deliver;
             EngineLoop.Resetting += OnResetting;
         }
 
@@ -78,7 +75,7 @@ namespace Facebook.Unity
         public static void Init(InitDelegate onInitComplete)
         {
             _initCalled = true;
-            Enqueue(() =>
+            EngineLoop.Later(() =>
             {
                 _initialized = true;
                 if (onInitComplete != null)
@@ -106,7 +103,7 @@ namespace Facebook.Unity
             NextLoginCancelled = false;
             NextLoginError = null;
 
-            Enqueue(() =>
+            EngineLoop.Later(() =>
             {
                 FacebookResult result;
                 if (cancelled)
@@ -149,7 +146,7 @@ namespace Facebook.Unity
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
         {
             RequireInit();
-            Enqueue(() =>
+            EngineLoop.Later(() =>
             {
                 var result = AnswerGraph(query ?? string.Empty);
                 if (callback != null)
@@ -241,50 +238,9 @@ namespace Facebook.Unity
             }
         }
 
-        internal static void Enqueue(Action action)
-        {
-            lock (_lock)
-            {
-                _pending.Add(action);
-            }
-        }
-
-        /// <summary>Runs the callbacks queued before this frame; those they queue wait for the next.</summary>
-        private static void Deliver()
-        {
-            List<Action> batch;
-            lock (_lock)
-            {
-                if (_pending.Count == 0)
-                {
-                    return;
-                }
-
-                batch = _pending;
-                _pending = new List<Action>();
-            }
-
-            foreach (var action in batch)
-            {
-                try
-                {
-                    action();
-                }
-                catch (Exception e)
-                {
-                    EngineLoop.LogException(e);
-                }
-            }
-        }
-
         /// <summary>A reset is a new start of the app: the SDK is not initialised, the login is kept.</summary>
         private static void OnResetting()
         {
-            lock (_lock)
-            {
-                _pending = new List<Action>();
-            }
-
             _initCalled = false;
             _initialized = false;
             NextLoginCancelled = false;
@@ -298,7 +254,7 @@ namespace Facebook.Unity
             public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl, FacebookDelegate<IAppInviteResult> callback)
             {
                 RequireInit();
-                Enqueue(() =>
+                EngineLoop.Later(() =>
                 {
                     const string message = "App Invites are not available.";
                     var body = new Dictionary<string, object> {{"error", message}, {"app_link_url", appLinkUrl != null ? appLinkUrl.ToString() : null}};

@@ -1,6 +1,7 @@
 // Stand-in for the Google Mobile Ads Unity plug-in (v3 era), GoogleMobileAds.Api.BannerView: a
 // banner that loads on the next frame and shows or hides; nothing is drawn.
 using System;
+using UnityEngine;
 
 namespace GoogleMobileAds.Api
 {
@@ -28,7 +29,7 @@ namespace GoogleMobileAds.Api
         /// <summary>Loads on the next frame: OnAdLoaded.</summary>
         public void LoadAd(AdRequest request)
         {
-            AdEvents.Enqueue(() =>
+            EngineLoop.Later(() =>
             {
                 if (_destroyed)
                 {

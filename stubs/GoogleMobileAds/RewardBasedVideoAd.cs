@@ -47,7 +47,7 @@ namespace GoogleMobileAds.Api
         /// <summary>Loads on the next frame: OnAdLoaded.</summary>
         public void LoadAd(AdRequest request, string adUnitId)
         {
-            AdEvents.Enqueue(() =>
+            EngineLoop.Later(() =>
             {
                 if (_instance != this)
                 {
@@ -73,14 +73,14 @@ namespace GoogleMobileAds.Api
             }
 
             _loaded = false;
-            AdEvents.Enqueue(() =>
+            EngineLoop.Later(() =>
             {
                 if (_instance != this)
                 {
                     return;
                 }
 
-                AdEvents.Enqueue(() =>
+                EngineLoop.Later(() =>
                 {
                     if (_instance != this)
                     {

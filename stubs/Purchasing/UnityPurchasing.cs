@@ -94,7 +94,7 @@ namespace UnityEngine.Purchasing
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             var definitions = builder.products.ToList();
-            BillingQueue.Enqueue(() =>
+            EngineLoop.Later(() =>
             {
                 var controller = new StandInStoreController(listener, ProductCatalog.LoadDefaultCatalog());
                 controller.AddProducts(definitions);
@@ -163,17 +163,17 @@ namespace UnityEngine.Purchasing
 
             if (!_products.Contains(product) || !product.availableToPurchase)
             {
-                BillingQueue.Enqueue(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable));
+                EngineLoop.Later(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable));
                 return;
             }
 
             if (!StandInBilling.TakeArmedPurchase())
             {
-                BillingQueue.Enqueue(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
+                EngineLoop.Later(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
                 return;
             }
 
-            BillingQueue.Enqueue(() =>
+            EngineLoop.Later(() =>
             {
                 string transactionId = "STANDIN." + Guid.NewGuid().ToString("N");
                 product.transactionID = transactionId;
@@ -185,7 +185,7 @@ namespace UnityEngine.Purchasing
         public void FetchAdditionalProducts(HashSet<ProductDefinition> products, Action successCallback, Action<InitializationFailureReason> failCallback)
         {
             var definitions = products.ToList();
-            BillingQueue.Enqueue(() =>
+            EngineLoop.Later(() =>
             {
                 AddProducts(definitions);
                 if (successCallback != null)
@@ -211,69 +211,13 @@ namespace UnityEngine.Purchasing
     {
         public void RestoreTransactions(Action<bool> callback)
         {
-            BillingQueue.Enqueue(() =>
+            EngineLoop.Later(() =>
             {
                 if (callback != null)
                 {
                     callback(true);
                 }
             });
-        }
-    }
-
-    /// <summary>The store's answers, delivered on the next frame (EngineLoop.BeforeUpdate).</summary>
-    internal static class BillingQueue
-    {
-        private static readonly object _lock = new object();
-        private static List<Action> _pending = new List<Action>();
-
-        static BillingQueue()
-        {
-            EngineLoop.BeforeUpdate += Deliver;
-            EngineLoop.Resetting += Clear;
-        }
-
-        internal static void Enqueue(Action action)
-        {
-            lock (_lock)
-            {
-                _pending.Add(action);
-            }
-        }
-
-        internal static void Clear()
-        {
-            lock (_lock)
-            {
-                _pending = new List<Action>();
-            }
-        }
-
-        private static void Deliver()
-        {
-            List<Action> batch;
-            lock (_lock)
-            {
-                if (_pending.Count == 0)
-                {
-                    return;
-                }
-
-                batch = _pending;
-                _pending = new List<Action>();
-            }
-
-            foreach (var action in batch)
-            {
-                try
-                {
-                    action();
-                }
-                catch (Exception e)
-                {
-                    EngineLoop.LogException(e);
-                }
-            }
         }
     }
 }

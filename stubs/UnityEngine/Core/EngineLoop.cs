@@ -22,6 +22,8 @@ namespace UnityEngine
         private static readonly List<GameObject> _bornInTeardown = new List<GameObject>();
         private static int _tearingDown;
         private static float _fixedAccumulator;
+        private static readonly object _laterLock = new object();
+        private static List<Action> _later = new List<Action>();
 
         /// <summary>While above zero, new GameObjects are assets (prefabs), outside the live world.</summary>
         internal static int BuildingAsset;
@@ -117,6 +119,7 @@ namespace UnityEngine
 
             float dt = FrameTime;
             Time.Advance(dt);
+            RunLater();
             BeforeUpdate?.Invoke();
 
             _fixedAccumulator += dt * Time.timeScale;
@@ -143,6 +146,43 @@ namespace UnityEngine
             for (int i = 0; i < count; i++)
             {
                 Frame();
+            }
+        }
+
+        /// <summary>
+        /// Queues an answer of a service stand-in (a login, a purchase, an ad): it arrives at the
+        /// start of the next frame, on the game's loop, as the SDKs deliver theirs.
+        /// </summary>
+        internal static void Later(Action action)
+        {
+            lock (_laterLock)
+            {
+                _later.Add(action);
+            }
+        }
+
+        /// <summary>
+        /// Runs the answers queued before this frame; those they queue wait for the next.
+        /// </summary>
+        private static void RunLater()
+        {
+            List<Action> batch;
+            lock (_laterLock)
+            {
+                batch = _later;
+                _later = new List<Action>();
+            }
+
+            foreach (var action in batch)
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    LogException(e);
+                }
             }
         }
 
@@ -219,6 +259,7 @@ namespace UnityEngine
             _destroyQueue.Clear();
             _fixedAccumulator = 0f;
             Exceptions.Clear();
+            _later = new List<Action>();
             Coroutines.Clear();
             Time.Reset();
             _wallClock.Restart();
