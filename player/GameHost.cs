@@ -61,8 +61,8 @@ public static class GameHost
                 EngineLoop.RunFrames(2);
                 return result;
             case "drag":
-                var from = new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
-                var to = new Vector2(float.Parse(words[3], CultureInfo.InvariantCulture), float.Parse(words[4], CultureInfo.InvariantCulture));
+                var from = Point(words, 1);
+                var to = Point(words, 3);
                 LeanTouch.SimulateDown(from);
                 EngineLoop.RunFrames(2);
                 for (int i = 1; i <= 10; i++)
@@ -75,12 +75,11 @@ public static class GameHost
                 EngineLoop.RunFrames(3);
                 return "dragged " + from + " to " + to;
             case "swipe":
-                LeanTouch.SimulateSwipe(new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture)),
-                    new Vector2(float.Parse(words[3], CultureInfo.InvariantCulture), float.Parse(words[4], CultureInfo.InvariantCulture)));
+                LeanTouch.SimulateSwipe(Point(words, 1), Point(words, 3));
                 EngineLoop.RunFrames(3);
                 return "swiped " + words[1] + " " + words[2] + " to " + words[3] + " " + words[4];
             case "tap":
-                LeanTouch.SimulateTap(new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture)));
+                LeanTouch.SimulateTap(Point(words, 1));
                 EngineLoop.RunFrames(3);
                 return "tapped " + words[1] + " " + words[2];
             case "background":
@@ -110,6 +109,14 @@ public static class GameHost
             default:
                 return "unknown input: " + line;
         }
+    }
+
+    /// <summary>
+    /// The screen point written as the two words from the given one on.
+    /// </summary>
+    private static Vector2 Point(string[] words, int first)
+    {
+        return new Vector2(float.Parse(words[first], CultureInfo.InvariantCulture), float.Parse(words[first + 1], CultureInfo.InvariantCulture));
     }
 
     /// <summary>

@@ -18,7 +18,7 @@ namespace UnityEngine
         private static readonly List<GameObject> _objects = new List<GameObject>();
         private static readonly List<MonoBehaviour> _pendingStart = new List<MonoBehaviour>();
         private static readonly List<KeyValuePair<Object, float>> _destroyQueue = new List<KeyValuePair<Object, float>>();
-        private static readonly Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
+        private static readonly Dictionary<(Type, string, int), MethodInfo> _methods = new Dictionary<(Type, string, int), MethodInfo>();
         private static readonly List<GameObject> _bornInTeardown = new List<GameObject>();
         private static int _tearingDown;
         private static float _fixedAccumulator;
@@ -539,7 +539,7 @@ namespace UnityEngine
 
         private static MethodInfo FindMethod(Type type, string name, int argCount)
         {
-            string key = type.FullName + ":" + name + ":" + argCount;
+            var key = (type, name, argCount);
             if (_methods.TryGetValue(key, out var cached))
             {
                 return cached;
