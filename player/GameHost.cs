@@ -7,6 +7,7 @@ using Locations;
 using Tower;
 using UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Utils;
 
@@ -75,11 +76,26 @@ public static class GameHost
                 EngineLoop.RunFrames(3);
                 return "dragged " + from + " to " + to;
             case "swipe":
-                LeanTouch.SimulateSwipe(Point(words, 1), Point(words, 3));
+                // A swipe over a scrolling list on screen drags the list, as the event system
+                // sends it; elsewhere the finger swipes.
+                var list = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<IDragHandler>()
+                    .FirstOrDefault(h => ((Component) h).gameObject.activeInHierarchy);
+                if (list != null)
+                {
+                    DragList(list, Point(words, 1), Point(words, 3));
+                }
+                else
+                {
+                    LeanTouch.SimulateSwipe(Point(words, 1), Point(words, 3));
+                }
+
                 EngineLoop.RunFrames(3);
                 return "swiped " + words[1] + " " + words[2] + " to " + words[3] + " " + words[4];
             case "tap":
-                LeanTouch.SimulateTap(Point(words, 1));
+                // An open popup's full-screen blocker takes the tap, so it is over the GUI; a
+                // tutorial's screens let the taps it asks for through.
+                var popups = UnityEngine.Object.FindObjectOfType<MainUiSystem>();
+                LeanTouch.SimulateTap(Point(words, 1), popups != null && popups.CurrentPopup != Enums.Popups.None && popups.CurrentPopup != Enums.Popups.Tutorial);
                 EngineLoop.RunFrames(3);
                 return "tapped " + words[1] + " " + words[2];
             case "background":
@@ -109,6 +125,38 @@ public static class GameHost
             default:
                 return "unknown input: " + line;
         }
+    }
+
+    /// <summary>
+    /// Drags a list from one screen point to another, a step a frame, until it ends the drag itself.
+    /// </summary>
+    private static void DragList(IDragHandler list, Vector2 from, Vector2 to)
+    {
+        var data = new PointerEventData(EventSystem.current) {pressPosition = from, position = from, pointerDrag = ((Component) list).gameObject};
+        (list as IBeginDragHandler)?.OnBeginDrag(data);
+        for (int i = 1; i <= 10 && data.pointerDrag != null; i++)
+        {
+            var next = from + (to - from) * (i / 10f);
+            data.delta = next - data.position;
+            data.position = next;
+            list.OnDrag(data);
+            EngineLoop.RunFrames(1);
+        }
+
+        if (data.pointerDrag != null)
+        {
+            (list as IEndDragHandler)?.OnEndDrag(data);
+        }
+    }
+
+    /// <summary>
+    /// The app leaves as a phone's does: it loses focus and is paused, then quits.
+    /// </summary>
+    public static void Quit()
+    {
+        EngineLoop.SetFocus(false);
+        EngineLoop.SetPause(true);
+        EngineLoop.Quit();
     }
 
     /// <summary>
@@ -163,6 +211,9 @@ public static class GameHost
                         + (b.IsoObject.position.x > -50 ? " at " + b.IsoObject.position + ", on screen " + OnScreen(b.transform.position) : " (not built)");
             }
 
+            var debug = UnityEngine.Object.FindObjectOfType<LocationDebugInfo>();
+            text += debug != null ? "\n  debug: " + debug.NeedTowerGamesText.text + " rounds to the next crown, " + debug.TowerGamesTimeText.text + " by rounds, "
+                                    + debug.CpsTimeText.text + " by income, variant " + debug.VariantText.text : "";
             var bonus = UnityEngine.Object.FindObjectOfType<ClickBonuses.ClickBonusObject>();
             text += bonus != null ? "\n  a click bonus on screen " + OnScreen(bonus.transform.position) : "";
 
@@ -184,6 +235,9 @@ public static class GameHost
             var hud = UnityEngine.Object.FindObjectOfType<TowerPlayUiSystem>();
             text += hud.StreakGroup.gameObject.activeSelf ? ", streak " + hud.StreakTypeText.text + (hud.StreakCountText.gameObject.activeSelf ? " " + hud.StreakCountText.text : "") : "";
             text += PersistentSingleton<Ads.AdService>.Instance.BannerOnScreen ? ", ad banner shown" : "";
+            var debug = UnityEngine.Object.FindObjectOfType<TowerDebugInfo>();
+            text += debug != null ? "\n  debug: round " + debug.GameLength.text + ", coins per round " + debug.CoinsPerGame.text + ", coins/s " + debug.CoinsPerSec.text
+                                    + ", per 15 s " + debug.Coins15Sec.text : "";
             var over = UnityEngine.Object.FindObjectOfType<TowerGameOverUiSystem>();
             if (over.MainGroup.gameObject.activeSelf)
             {
@@ -211,46 +265,48 @@ public static class GameHost
     }
 
     /// <summary>
-    /// Calls a handler by name ("Type.Method"), as a scene button's onClick would, on the live
-    /// object of that type.
+    /// Presses the button that the scene wires to a handler ("Type.Method" with the arguments the
+    /// scene gives it), as a finger would: only a live, shown and interactable one, and nothing
+    /// else is called.
     /// </summary>
     public static string Press(string handler, string filter, params string[] args)
     {
         int dot = handler.LastIndexOf('.');
         string typeName = handler.Substring(0, dot);
         string methodName = handler.Substring(dot + 1);
-        var target = UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour))
-            .FirstOrDefault(o => (o.GetType().Name == typeName || o.GetType().FullName == typeName) && (filter == null || Refers((Component) o, filter)));
-        if (target == null)
+        string what = handler + (filter != null ? " for " + filter : "");
+        var buttons = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>()
+            .Where(b => b.gameObject.activeInHierarchy && Calls(b, typeName, methodName, args, filter)).ToList();
+        if (buttons.Count == 0)
         {
-            return "no live " + typeName + (filter != null ? " for " + filter : "");
+            return "no live button for " + what;
         }
 
-        var method = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-            .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length
-                                 && m.GetParameters().All(p => p.ParameterType.IsEnum || p.ParameterType.IsPrimitive || p.ParameterType == typeof(string)));
-        if (method == null)
+        var button = buttons.FirstOrDefault(b => b.interactable);
+        if (button == null)
         {
-            return "no handler " + handler + " taking " + args.Length + " argument(s)";
+            return what + ": the button is not interactable";
         }
 
-        // A scene button that does not take input calls nothing.
-        var button = ((Component) target).GetComponents<UnityEngine.UI.Button>().FirstOrDefault();
-        if (button != null && !button.interactable)
-        {
-            return handler + (filter != null ? " for " + filter : "") + ": the button is not interactable";
-        }
+        button.onClick.Invoke();
+        return "pressed " + what;
+    }
 
-        var parameters = method.GetParameters();
-        var values = new object[args.Length];
-        for (int i = 0; i < args.Length; i++)
-        {
-            var type = parameters[i].ParameterType;
-            values[i] = type.IsEnum ? Enum.Parse(type, args[i], true) : Convert.ChangeType(args[i], type, CultureInfo.InvariantCulture);
-        }
-
-        method.Invoke(target, values);
-        return "pressed " + handler + (filter != null ? " for " + filter : "");
+    /// <summary>
+    /// Whether a button's click calls the handler with these arguments (a call the scene holds, or a
+    /// listener a script added), where the button or the handler's object is the one for the named
+    /// thing.
+    /// </summary>
+    private static bool Calls(UnityEngine.UI.Button button, string typeName, string methodName, string[] args, string filter)
+    {
+        var onClick = button.onClick;
+        var targets = Enumerable.Range(0, onClick.GetPersistentEventCount())
+            .Where(i => onClick.GetPersistentMethodName(i) == methodName && onClick.GetPersistentArguments(i).Length == args.Length
+                        && onClick.GetPersistentArguments(i).Select(a => a.ToString()).SequenceEqual(args, StringComparer.OrdinalIgnoreCase))
+            .Select(i => onClick.GetPersistentTarget(i) as Component)
+            .Concat(onClick.GetRuntimeListeners().Where(l => l.Method.Name == methodName && args.Length == 0).Select(l => l.Target as Component));
+        return targets.Any(c => c != null && (c.GetType().Name == typeName || c.GetType().FullName == typeName)
+                                && (filter == null || Refers(c, filter) || Refers(button, filter)));
     }
 
     /// <summary>

@@ -56,7 +56,7 @@ public static class Program
             }
         }
 
-        EngineLoop.Quit();
+        GameHost.Quit();
         Console.WriteLine("> quit");
         return 0;
     }

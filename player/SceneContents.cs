@@ -84,17 +84,29 @@ public static class SceneContents
     {
         var canvas = CreateCanvas();
         CreateCamera(new Vector3(0f, 0f, -10f), 1000f);
-        Create<Field>("Field");
+        var field = Create<Field>("Field");
         Create<FieldEditor>("FieldEditor");
         Create<BuildingsOverlaySystem>("BuildingsOverlaySystem", null, canvas);
         var tabsSystem = Create<LocationTabsSystem>("LocationTabsSystem", tabs =>
         {
             tabs.BuildButton.name = "Building_Button";
-            Add<BuildingsTab>(tabs.BuildTab);
+            // The bottom menu's buttons open their tabs (Build to Upgrades); a tab's close button closes it.
+            var buttons = new[] {tabs.BuildButton, tabs.MiraclesButton, tabs.ProfileButton, tabs.StoreButton, tabs.UpgradesTabButton};
+            var panels = new[] {tabs.BuildTab, tabs.MiraclesTab, tabs.ProfileTab, tabs.StoreTab, tabs.UpgradesTab};
+            for (int i = 0; i < buttons.Length; i++)
+            {
+                Wire(buttons[i], tabs, "set_CurrentTab", (Enums.MenuTabs) (i + 1));
+                Wire(Child(panels[i], "CloseButton"), tabs, "set_CurrentTab", Enums.MenuTabs.None);
+            }
+
+            var build = Add<BuildingsTab>(tabs.BuildTab);
+            build.BuildingPanelPrefab = ResourceLoader.GetData<GameObject>("UI/BuildingPanel");
+            Wire(Child(tabs.BuildTab, "MultiplierButton"), build, "SwitchMultiplier");
+            Wire(build.MainBuildingPanel.UpgradeButton, build.MainBuildingPanel.UpgradeButton, "OnClick");
             // The improvements tab shows the next open improvements on its panels.
             var improvements = Add<ImprovementsTab>(tabs.UpgradesTab);
             improvements.PanelsList = Enumerable.Range(1, 3)
-                .Select(i => Create<ImprovementPanel>("Improvement" + i, null, improvements.RegularPanel)).ToArray();
+                .Select(i => Create<ImprovementPanel>("Improvement" + i, panel => Wire(panel.ActionButton, panel, "ActivateImprovement"), improvements.RegularPanel)).ToArray();
             // The profile's login panel holds the Facebook reward badge, which hides once the reward
             // is taken; friends' cards come from their prefab.
             var profile = Add<ProfileTab>(tabs.ProfileTab);
@@ -104,7 +116,10 @@ public static class SceneContents
             profile.FriendsScrollPanel.FriendPrefab = ResourceLoader.GetData<GameObject>("UI/FriendPanel");
             // The player's name and picture, which the profile edits.
             profile.PrestigeNA = "Profile/RatingNA";
-            Create<DisplayNameText>("DisplayName", name => name.gameObject.AddComponent<Text>(), profile.transform);
+            Wire(Child(profile.AnonPanel.transform, "LoginButton"), profile, "FacebookLogin");
+            Wire(Child(profile.FbNotHaveFriendsPanel.transform, "LogoutButton"), profile, "FacebookLogout");
+            Wire(Child(profile.FbFriendsPanel.transform, "LogoutButton"), profile, "FacebookLogout");
+            Create<DisplayNameText>("DisplayName", name => Wire(name.gameObject.AddComponent<Text>(), name, "ChangeName"), profile.transform);
             Create<CurrentAvatarPanel>("CurrentAvatar", null, profile.transform);
         }, canvas);
         // The wonders tab holds a panel for each wonder, with the wonder's own button.
@@ -115,11 +130,12 @@ public static class SceneContents
             panel.GetComponent<BuildingPanel>().SetBuilding(wonder);
         }
 
-        Create<LocationUiSystem>("LocationUiSystem", ui =>
+        var cityUi = Create<LocationUiSystem>("LocationUiSystem", ui =>
         {
-            Add<AchievementsUi>(ui.AchievementsPanel);
+            Add<AchievementsUi>(ui.AchievementsPanel).RowPrefab = ResourceLoader.GetData<GameObject>("UI/AchievementRow");
             Add<LeaderboardUi>(ui.LeaderboardsPanel).RowPrefab = ResourceLoader.GetData<GameObject>("UI/LeaderboardRow");
-            Add<AvatarsPopup>(ui.AvatarsPanel);
+            var avatars = Add<AvatarsPopup>(ui.AvatarsPanel);
+            Wire(avatars.BuyButton, avatars, "OnSelectClick");
             Add<WorkerWonderPanel>(ui.WorkersPanel);
             var specials = Add<SpecialsUi>(ui.SpecialsPanel);
             Special<SpecialNovicePopup>(specials.NoviceSpecial, "special_novice");
@@ -127,19 +143,65 @@ public static class SceneContents
             Special<SpecialsPopup>(specials.BuyerSpecial, "special_buyer");
             // The quests popup shows the active quests on its rows.
             var quests = Add<QuestsPopup>(ui.QuestsPanel);
-            quests.QuestRows = Enumerable.Range(1, 3).Select(i => Create<QuestRow>("QuestRow" + i, null, quests.QuestsPanel)).ToArray();
+            quests.QuestRows = Enumerable.Range(1, 3).Select(i => Create<QuestRow>("QuestRow" + i, row => Wire(row, row, "FinishQuest"), quests.QuestsPanel)).ToArray();
             Add<PrestigePanel>(ui.PrestigePanel);
             Add<PassiveSidePanel>(ui.PassiveSidePanel);
             Add<X2BoosterIcon>(ui.X2BoosterIcon);
+            // The building's popup: upgrade, move, finish by a video, close; the other panels close too.
+            Wire(ui.BuildingPopup.UpgradeButton, ui.BuildingPopup.UpgradeButton, "OnClick");
+            Wire(ui.BuildingPopup.MoveButton, ui, "MoveBuilding");
+            Wire(ui.BuildingPopup.VideoAdButton, ui.BuildingPopup, "VideoAdForceComplete");
+            foreach (Component panel in new Component[] {ui.BuildingPopup, ui.AchievementsPanel, ui.LeaderboardsPanel, ui.AvatarsPanel, ui.WorkersPanel, ui.SpecialsPanel, ui.QuestsPanel, ui.X2SuccessPanel, ui.PrestigePanel})
+            {
+                Wire(Child(panel, "CloseButton"), ui, "ClosePopup");
+            }
+
+            Wire(ui.CancelMoveButton, ui, "ClosePopup");
+            Wire(Child(ui.X2PopupPanel, "WatchButton"), ui, "ShowX2BoosterAd");
+            Wire(ui.TowerButton, tabsSystem, "LoadTowerScene");
         }, canvas);
+        // The profile's buttons that open the achievements, the leaderboards and the avatars.
+        Wire(Child(tabsSystem.ProfileTab, "AchievementsButton"), cityUi, "ShowAchivementsPanel");
+        Wire(Child(tabsSystem.ProfileTab, "LeaderboardsButton"), cityUi, "ShowLeaderboardsPanel");
+        Wire(Child(tabsSystem.ProfileTab, "AvatarButton"), cityUi, "ShowAvatarsPanel");
         // The buttons at the sides of the city view: quests, specials, the daily gift, workers, x2 video.
-        Create<LocationSideButtons>("LocationSideButtons", null, canvas);
+        Create<LocationSideButtons>("LocationSideButtons", side =>
+        {
+            Wire(side.QuestsButton, cityUi, "ShowQuestsPanel");
+            Wire(side.SpecialsButton, cityUi, "ShowSpecialsPanel");
+            Wire(side.DailyGiftButton, side, "GiftClick");
+            Wire(side.WorkersButton, cityUi, "ShowWorkersPanel");
+            Wire(side.VideoAdButton, cityUi, "ShowX2VideoPanel");
+            Wire(Child(cityUi.X2PopupPanel, "CancelButton"), side, "VideoAdCancelClick");
+        }, canvas);
         // The city's name over the field, which the player may change.
-        Create<LocationNameText>("LocationName", name => name.gameObject.AddComponent<Text>(), canvas);
+        Create<LocationNameText>("LocationName", name => Wire(name.gameObject.AddComponent<Text>(), name, "ChangeLocationName"), canvas);
         // The gems that fly to the gems counter when a reward is claimed.
         Create<GemsPickAnimation>("GemsPickAnimation", gems => gems.BalancePanel.ShowCurrency = Enums.Currency.Gems, canvas);
         Create<ClickBonusSpawner>("ClickBonusSpawner", spawner => spawner.BonusPrefab = ResourceLoader.GetData<GameObject>("ClickBonuses/BonusObject"));
         Create<ClickBonusesUi>("ClickBonusesUi", null, canvas);
+        // A debug build's city also shows the figures to the next crown, and the grid's size and
+        // switches.
+        if (Debug.isDebugBuild)
+        {
+            Create<LocationDebugInfo>("LocationDebugInfo", null, canvas);
+            Create<LocationDebug>("LocationDebug", view =>
+            {
+                view.World = field.World;
+                view.GridDrawer.World = field.World;
+                view.Background = field.Background.gameObject;
+                view.SizeInput.onEndEdit.AddListener(view.ChangeGridSize);
+                foreach (var (name, handler) in new (string, UnityEngine.Events.UnityAction<bool>)[] {("GridToggle", view.ToggleGrid), ("BackgroundToggle", view.ToggleBackground)})
+                {
+                    Create<Toggle>(name, toggle =>
+                    {
+                        toggle.group = null;
+                        toggle.isOn = true;
+                        toggle.onValueChanged.AddListener(handler);
+                    }, view.transform);
+                }
+            }, canvas);
+        }
     }
 
     /// <summary>
@@ -155,7 +217,13 @@ public static class SceneContents
         camera.tag = "MainCamera";
         camera.AddComponent<TowerCamera>().Background = game.Background;
         camera.SetActive(true);
-        Create<TowerPlayUiSystem>("TowerPlayUiSystem", null, canvas);
+        Create<TowerPlayUiSystem>("TowerPlayUiSystem", hud => Wire(hud.UndoBtn, hud, "UndoBlock"), canvas);
+        if (Debug.isDebugBuild)
+        {
+            // A debug build's round also shows its length and coins.
+            Create<TowerDebugInfo>("TowerDebugInfo", null, canvas);
+        }
+
         Create<TowerGameOverUiSystem>("TowerGameOverUiSystem", ui =>
         {
             // The panel and its tip are groups of their own that show and hide; the system's own
@@ -164,6 +232,18 @@ public static class SceneContents
             ui.MainGroup.transform.SetParent(ui.transform, false);
             ui.TipGroup = new GameObject("TipGroup", typeof(RectTransform)).AddComponent<CanvasGroup>();
             ui.TipGroup.transform.SetParent(ui.MainGroup.transform, false);
+            Wire(ui.ContinueButton, ui, "ContinueGame");
+            Wire(ui.X2BoosterButton, ui, "UseX2Booster");
+            Wire(ui.MoneyRainButton, ui, "UseMoneyRain");
+            Wire(Child(ui.MainGroup, "BoostersButton"), ui, "ToogleBoosters");
+            Wire(ui.VideoAdButton, ui, "ShowVideoAd");
+            Wire(ui.RemoveAdsButton, ui, "ReturnToShop");
+            Wire(Child(ui.MainGroup, "CityButton"), ui, "BackToCity");
+            // A button for each city's tower, to play there next.
+            foreach (var location in ResourceLoader.GetData<LocationsList>("LocationsList").Locations.Array.Where(l => !l.Hidden))
+            {
+                Wire(Child(ui.MainGroup, location.Name + "Button"), ui, "ChangeCity", location.Name);
+            }
         }, canvas);
     }
 
@@ -181,13 +261,16 @@ public static class SceneContents
         EngineLoop.FillIn(menu);
         menu.LocationBtn = ResourceLoader.GetData<GameObject>("UI/LocationButton");
 
-        Add<SettingsUiSystem>(ui.SettingsScreen);
+        var settings = Add<SettingsUiSystem>(ui.SettingsScreen);
+        Wire(Child(ui.SettingsScreen, "MusicButton"), settings, "SwitchMusic");
+        Wire(Child(ui.SettingsScreen, "SoundButton"), settings, "SwitchSound");
         var gifts = ui.GiftsScreen.gameObject.AddComponent<DailyGiftsUiSystem>();
         gifts.GiftSuccessPanel = Add<GiftSuccessPanel>(ui.DailyGiftBoxScreen);
         // The gift box holds its own wonder card, beside the one of the wonder popup, and the money
         // rain's label of coins.
         gifts.GiftSuccessPanel.MiracleBonus = Create<MiracleSimplePanel>("MiracleBonus", null, ui.DailyGiftBoxScreen);
         Create<Text>("Coins", null, gifts.GiftSuccessPanel.MoneyRainBonus.transform);
+        gifts.GiftButton = ResourceLoader.GetData<GameObject>("UI/DailyGiftButton").GetComponent<DailyGiftButton>();
         EngineLoop.FillIn(gifts);
         // The calendar's texts: the claim errors and the countdown.
         gifts.InternetErrorTerm = "DailyGifts/InternetError";
@@ -210,14 +293,29 @@ public static class SceneContents
         // The wonder popup, which the observer made before this UI finds by its name.
         ui.WonderScreen.name = "GetWonder_Popup";
         PersistentSingleton<WonderPopupObserver>.Instance.WonderPanel = Add<MiracleSimplePanel>(ui.WonderScreen);
-        Add<SaveSettingsScreen>(ui.CloudSettingsScreen);
+        var cloud = Add<SaveSettingsScreen>(ui.CloudSettingsScreen);
+        Wire(Child(ui.CloudSettingsScreen, "SaveButton"), cloud, "SaveButton");
+        Wire(Child(ui.CloudSettingsScreen, "LoadButton"), cloud, "LoadButton");
         // The cloud screen's autosave switch, which takes the click itself.
         Create<AutosaveToggle>("AutosaveToggle", null, ui.CloudSettingsScreen);
-        Add<NeedFacebookPopup>(ui.CloudNeedFacebookScreen);
+        var needFacebook = Add<NeedFacebookPopup>(ui.CloudNeedFacebookScreen);
+        Wire(Child(ui.CloudNeedFacebookScreen, "LoginButton"), needFacebook, "FacebookLogin");
         Add<AutosaveTogglePopup>(ui.CloudAutoSaveScreen);
-        Add<SaveSyncPopup>(ui.SaveSyncScreen);
-        ui.CityUnlockedPopup.gameObject.AddComponent<CityUnlockPopup>().MainMenu = menu;
-        Add<PassiveIncomePopup>(ui.PassiveIncomePopup);
+        var sync = Add<SaveSyncPopup>(ui.SaveSyncScreen);
+        Wire(Child(ui.SaveSyncScreen, "YesButton"), sync, "YesClick");
+        Wire(Child(ui.SaveSyncScreen, "NoButton"), sync, "NoClick");
+        var unlocked = ui.CityUnlockedPopup.gameObject.AddComponent<CityUnlockPopup>();
+        unlocked.MainMenu = menu;
+        Wire(Child(ui.CityUnlockedPopup, "BackButton"), unlocked, "BackToLocations");
+        // The popups that a close button hides.
+        foreach (var popup in new[] {ui.PurchaseSuccessScreen, ui.NeedMoneyScreen, ui.DailyGiftBoxScreen, ui.GiftSuccessScreen, ui.WonderScreen, ui.CloudNeedFacebookScreen})
+        {
+            Wire(Child(popup, "CloseButton"), ui, "HideCurrentPopup");
+        }
+
+        var passive = Add<PassiveIncomePopup>(ui.PassiveIncomePopup);
+        Wire(Child(ui.PassiveIncomePopup, "OkButton"), passive, "OkClick");
+        Wire(Child(ui.PassiveIncomePopup, "CancelButton"), passive, "CancelClick");
 
         foreach (var screen in new[] {ui.SettingsScreen, ui.LanguagesScreen, ui.GiftsScreen, ui.StoreScreen, ui.CloudSettingsScreen})
         {
@@ -243,6 +341,7 @@ public static class SceneContents
         button.transform.SetParent(screen, false);
         button.TargetScreen = target;
         button.Direction = direction;
+        Wire(button, button, "GoToNextScreen");
     }
 
     /// <summary>
@@ -253,6 +352,31 @@ public static class SceneContents
         var popup = Add<T>(panel);
         popup.Item = ResourceLoader.GetData<StoreItem>("Store/Items/" + itemName);
         popup.BuyButton.gameObject.AddComponent<BuyButton>().BuyItem = popup.Item;
+    }
+
+    /// <summary>
+    /// A button of the scene on the given part that calls a handler with the arguments the scene
+    /// gives it.
+    /// </summary>
+    private static void Wire(Component part, UnityEngine.Object target, string handler, params object[] args)
+    {
+        var button = part.GetComponent<UnityEngine.UI.Button>();
+        if (button == null)
+        {
+            button = part.gameObject.AddComponent<UnityEngine.UI.Button>();
+        }
+
+        button.onClick.AddPersistentListener(target, handler, args);
+    }
+
+    /// <summary>
+    /// A part of its own under another part of the scene.
+    /// </summary>
+    private static Transform Child(Component parent, string name)
+    {
+        var child = new GameObject(name, typeof(RectTransform));
+        child.transform.SetParent(parent.transform, false);
+        return child.transform;
     }
 
     private static Transform CreateCanvas()

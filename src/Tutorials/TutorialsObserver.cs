@@ -5,7 +5,9 @@ using Locations;
 using Saves;
 using UI;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Utils;
 
 namespace Tutorials
@@ -139,6 +141,8 @@ namespace Tutorials
                 }
 
                 tutorial.Init(bonusObject);
+                AddButton(tutorial.FirstScreen, tutorial.FirstScreenOk);
+                AddButton(tutorial.SecondScreen, tutorial.ClickedScreenOk);
                 MarkShown(BonusesTutorialName);
             });
         }
@@ -192,7 +196,12 @@ namespace Tutorials
             }
 
             Track(tutorial, true);
-            Queue(tutorial, () => AddHands(tutorial));
+            Queue(tutorial, () =>
+            {
+                AddHands(tutorial);
+                AddButton(tutorial.FinishScreen1, tutorial.Finish1);
+                AddButton(tutorial.FinishScreen2, tutorial.Finish2);
+            });
         }
 
         private void StartPassiveTutorial(UserBuilding building)
@@ -209,6 +218,7 @@ namespace Tutorials
             Queue(tutorial, () =>
             {
                 tutorial.SetValue(coins);
+                AddButton(tutorial.Popup, tutorial.Popup.Hide);
                 MarkShown(PassiveTutorialName);
             });
         }
@@ -264,6 +274,16 @@ namespace Tutorials
             var hand = new GameObject("Hand", typeof(RectTransform));
             hand.transform.SetParent(screen, false);
             hand.AddComponent<HandScript>();
+        }
+
+        /// <summary>
+        /// A screen's button, which a prefab holds; a blank tutorial gets it here.
+        /// </summary>
+        private static void AddButton(Component screen, UnityAction handler)
+        {
+            var button = new GameObject("OkButton", typeof(RectTransform)).AddComponent<Button>();
+            button.transform.SetParent(screen.transform, false);
+            button.onClick.AddListener(handler);
         }
 
         /// <summary>

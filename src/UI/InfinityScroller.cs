@@ -303,8 +303,13 @@ namespace UI
                     // The direction must be set before MoveScroll, because the border checks only
                     // test the side being moved toward.
                     _dragDirection = deltaX <= 0 ? Direction.Left : Direction.Right;
+                    var prevSelectedNode = SelectedIndex;
                     MoveScroll(deltaX);
                     currentX = value;
+                    // A snap that wraps a node changes the selection too, as a drag does.
+                    if (prevSelectedNode != SelectedIndex && OnScrollChanged != null) {
+                        OnScrollChanged(SelectedIndex);
+                    }
                 }, toX, TransitionTime)
                 .SetEase(TransitionCurve);
 

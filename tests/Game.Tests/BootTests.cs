@@ -85,7 +85,7 @@ public class BootTests : GameTest
     public void ATapOnALockedLocationOnlyShakesTheCrowns()
     {
         Boot();
-        Input("press SnapScroller.ScrollToElement 1");
+        Input("swipe 800 960 200 960");
         Input("wait 1");
         SoundManager.PlayedUISounds.Clear();
 
@@ -127,7 +127,7 @@ public class BootTests : GameTest
         Assert.True(GameHost.RunUntilScene("Location"));
         var field = Find<Field>();
 
-        Input("press MainUiSystem.ShowScreen Locations Left");
+        Input("key Escape");
         Input("wait 1");
         Input("tap 540 960");
         Input("wait 1");

@@ -38,7 +38,7 @@ public class CityProgressTests : CityTest
     {
         BootIntoCity(save =>
         {
-            City(save).Capital = 100;
+            City(save).Capital = 10;
             City(save).UserBuildings = new[] {Built("CityHall", 2, -2, -2)};
         });
         var hall = Building("CityHall").PassiveComponent;
@@ -51,6 +51,9 @@ public class CityProgressTests : CityTest
         Assert.Equal(20, hall.GetPassiveCoins(DateTime.UtcNow));
         Assert.Equal("1/3", Find<ImprovementsTab>().ProgressText.text);
         Assert.Equal(ModificatorTypes.PassiveCoins, ImprovementPanel(0).Data.ModType);
+        // The next one needs two crowns: its button does not take the press.
+        Assert.EndsWith("not interactable", Input("press ImprovementPanel.ActivateImprovement @Improvement2"));
+        Assert.Equal("1/3", Find<ImprovementsTab>().ProgressText.text);
 
         Restart();
         Input("tap 540 960");
@@ -152,8 +155,12 @@ public class CityProgressTests : CityTest
         {
             save.Gems = 200;
             City(save).UserBuildings = new[] {Built("Skyscraper", 1, 2, -4)};
+            // The workers come with three crowns.
+            City(save).Capital = 1000;
         });
         var sky = Wonder("Skyscraper");
+        // The workers' side button slides in a moment after the city opens.
+        Input("wait 2");
         Input("press LocationUiSystem.ShowWorkersPanel");
         Assert.Equal(LocationUiStates.Workers, CityUi);
 

@@ -22,6 +22,7 @@ public abstract class GameTest : IDisposable
         DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataPath);
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+        Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", null);
         Debug.WriteToConsole = false;
         EngineLoop.PaceToWallClock = false;
         EngineLoop.Reset();

@@ -27,9 +27,7 @@ public class MetaGiftTests : MetaTest
         Assert.StartsWith("pressed", Input("press ScreenChangeButton.GoToNextScreen @GiftsButton"));
         Assert.Equal(MenuScreens.Gifts, Find<MainUiSystem>().CurrentScreen);
         EngineLoop.RunSeconds(0.6f);
-        var today = UnityEngine.Object.FindObjectsOfType<DailyGiftButton>()
-            .Single(b => b.DayText.text == ((int) Gifts.CurrentDay).ToString());
-        today.OnClick();
+        Input("press DailyGiftButton.OnClick");
         EngineLoop.RunSeconds(1f);
     }
 
@@ -60,7 +58,7 @@ public class MetaGiftTests : MetaTest
         Assert.Equal(1, (int) Gifts.GiftsStreak);
 
         Input("press MainUiSystem.HideCurrentPopup");
-        Input("press DailyGiftsService.ActivateTodayGift");
+        Assert.EndsWith("not interactable", Input("press DailyGiftButton.OnClick"));
         EngineLoop.RunSeconds(1f);
         Assert.Equal(5, (int) Score.Gems);
         Assert.Equal(2, (int) Gifts.CurrentDay);

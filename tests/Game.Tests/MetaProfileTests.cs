@@ -17,13 +17,22 @@ using Xunit;
 public class MetaProfileTests : MetaTest
 {
     /// <summary>
-    /// The avatars popup scrolled to one avatar (in list order: free, priced, secret).
+    /// The avatars popup, opened from the profile and swiped card by card to the named avatar, as
+    /// the player watches the card in the middle.
     /// </summary>
-    private static AvatarsPopup ShowAvatar(int index)
+    internal static AvatarsPopup ShowAvatar(string avatar)
     {
+        Input("press LocationTabsSystem.set_CurrentTab Profile");
         Input("press LocationUiSystem.ShowAvatarsPanel");
-        Input("press InfinityScroller.SetSelected " + index);
-        return Find<AvatarsPopup>();
+        var popup = Find<AvatarsPopup>();
+        for (int i = 0; i < 30 && popup.Scroller.GetSelected<AvatarPanel>().AvatarData.SystemName != avatar; i++)
+        {
+            Input("swipe 600 960 540 960");
+            Input("wait 1");
+        }
+
+        Assert.Equal(avatar, popup.Scroller.GetSelected<AvatarPanel>().AvatarData.SystemName);
+        return popup;
     }
 
     [Fact]
@@ -32,7 +41,7 @@ public class MetaProfileTests : MetaTest
         BootIntoCityWith(save => { });
         Input("press LocationTabsSystem.set_CurrentTab Profile");
         EngineLoop.RunSeconds(0.5f);
-        ShowAvatar(1);
+        ShowAvatar("CommonGirl1");
 
         Input("press AvatarsPopup.OnSelectClick");
 
@@ -47,7 +56,7 @@ public class MetaProfileTests : MetaTest
     public void APricedAvatarIsBoughtWithGemsThenSelected()
     {
         BootIntoCityWith(save => save.Gems = 60);
-        var popup = ShowAvatar(2);
+        var popup = ShowAvatar("RichGuy");
         Assert.True(popup.GemsCostPanel.gameObject.activeSelf);
         Assert.Equal("50", popup.GemsCostPanel.Count.text);
 
@@ -76,7 +85,7 @@ public class MetaProfileTests : MetaTest
         var avatars = ResourceLoader.GetData<AvatarsFullList>("Avatars/_AvatarsList").List.SelectMany(l => l.Avatars.Array).ToList();
 
         string before = Save.SelectedAvatar;
-        var popup = ShowAvatar(avatars.FindIndex(a => a.SystemName == avatar));
+        var popup = ShowAvatar(avatar);
 
         Assert.Equal(view == "select", avatars.Single(a => a.SystemName == avatar).Unlocked);
         Assert.Equal(view == "select", popup.BuyButton.gameObject.activeSelf);

@@ -118,7 +118,7 @@ public class MetaProgressTests : MetaTest
             MetaSave.Build(save, "Egypt", "Market", 1);
             MetaSave.Build(save, "Egypt", "Canal", canalLevel, 8f, 8f);
         });
-        Input("press SnapScroller.ScrollToElement 1");
+        Input("swipe 800 960 200 960");
         Input("wait 1");
         Input("tap 540 960");
         Assert.True(GameHost.RunUntilScene("Location"));
@@ -132,6 +132,7 @@ public class MetaProgressTests : MetaTest
     public void ClaimingAnAchievementPaysItsLevelsGemsAndMovesToTheNextLevel()
     {
         BootIntoCityWith(save => MetaSave.Capital(save, "Megapolis", 100));
+        Input("press LocationTabsSystem.set_CurrentTab Profile");
         Input("press LocationUiSystem.ShowAchivementsPanel");
         EngineLoop.RunSeconds(0.5f);
         var prestige = Achievement("Prestige");

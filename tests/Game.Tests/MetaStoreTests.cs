@@ -73,8 +73,7 @@ public class MetaStoreTests : MetaTest
     public void TheNeedMoneyPopupOffersTheClosestItemAndBuyingItClosesIt()
     {
         BootIntoCityWith(save => { });
-        Input("press LocationUiSystem.ShowAvatarsPanel");
-        Input("press InfinityScroller.SetSelected 2");
+        MetaProfileTests.ShowAvatar("RichGuy");
         Input("press AvatarsPopup.OnSelectClick");
         EngineLoop.RunSeconds(1f);
 
@@ -123,6 +122,8 @@ public class MetaStoreTests : MetaTest
         });
         double coinsBefore = Score.GetCoins("Megapolis");
 
+        // The offer's side button slides in a moment after the city opens.
+        Input("wait 2");
         Input("press LocationUiSystem.ShowSpecialsPanel");
         EngineLoop.RunSeconds(1f);
 

@@ -49,7 +49,9 @@ public class OnlineCloudSaveTests : OnlineTest
     /// <summary>On the main menu: opens the cloud settings screen.</summary>
     private static void OpenCloudSettings()
     {
-        Input("press MainUiSystem.ShowScreen CloudSettings Left");
+        Input("press ScreenChangeButton.GoToNextScreen @SettingsButton");
+        Input("wait 1");
+        Input("press ScreenChangeButton.GoToNextScreen @CloudSettingsButton");
         EngineLoop.RunSeconds(0.5f);
     }
 
@@ -135,7 +137,8 @@ public class OnlineCloudSaveTests : OnlineTest
         Assert.True(GameHost.RunUntilScene("Location"));
         RunUntil(() => CloudSave.DeviceId != "marker");
 
-        Input("press MainUiSystem.ShowScreen CloudSettings Left");
+        Restart();
+        OpenCloudSettings();
         Input("click AutosaveToggle");
         Assert.False(ObscuredPrefs.GetBool(PrefNames.AutosaveEnabled, true));
         AssertNoExceptions();

@@ -38,6 +38,7 @@ public class OnlineLeaderboardTests : OnlineTest
 
     private static LeaderboardUi OpenLeaderboard()
     {
+        Input("press LocationTabsSystem.set_CurrentTab Profile");
         Input("press LocationUiSystem.ShowLeaderboardsPanel");
         EngineLoop.RunSeconds(1f);
         return Find<LeaderboardUi>();
@@ -92,7 +93,7 @@ public class OnlineLeaderboardTests : OnlineTest
         Assert.True(GameHost.RunUntilScene("Location"));
         EngineLoop.RunSeconds(1f);
         var board = OpenLeaderboard();
-        Input("press Toggle.set_isOn True @TowerTabBtn");
+        Input("click TowerTabBtn");
         EngineLoop.RunSeconds(1f);
 
         Assert.True(board.TowersTooltip.gameObject.activeSelf);

@@ -41,7 +41,7 @@ public class SoundTests : GameTest
         Input("wait 1");
         Assert.Equal("MegapolisTheme", Music().clip.name);
 
-        Input("press MainUiSystem.ShowScreen Locations Left");
+        Input("key Escape");
         Input("wait 1");
         Assert.Equal("MainMenuTheme", Music().clip.name);
         Input("tap 540 960");

@@ -11,10 +11,15 @@ using Xunit;
 
 /// <summary>
 /// Job 35: the debug views a debug build's scenes hold; job 36: the economy simulation, driven
-/// with the game's BuidingParams.
+/// with the game's BuidingParams. The build here is a debug one.
 /// </summary>
 public class ToolsTests : GameTest
 {
+    public ToolsTests()
+    {
+        Environment.SetEnvironmentVariable("UNITY_DEBUG_BUILD", "1");
+    }
+
     private static ScoreSystem Score
     {
         get { return PersistentSingleton<ScoreSystem>.Instance; }
@@ -41,18 +46,6 @@ public class ToolsTests : GameTest
         BootIntoCity();
     }
 
-    /// <summary>A debug view as a debug build's scene holds it: its parts wired, then woken.</summary>
-    private static T AddDebugView<T>(Action<T> wire = null) where T : MonoBehaviour
-    {
-        var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-        go.SetActive(false);
-        var view = go.AddComponent<T>();
-        EngineLoop.FillIn(view);
-        wire?.Invoke(view);
-        go.SetActive(true);
-        return view;
-    }
-
     private static UserBuilding Building(string name)
     {
         return PersistentSingleton<BuildingsPool>.Instance.GetUserBuildingsByLocation("Megapolis").Find(b => b.Name == name);
@@ -63,7 +56,7 @@ public class ToolsTests : GameTest
     {
         BootIntoCityWith(100, ("Houses", 1, 4f));
 
-        var info = AddDebugView<LocationDebugInfo>();
+        var info = Find<LocationDebugInfo>();
 
         // 100 coins earned make 2 crowns; the third needs 900 more: 0.9 tower rounds of 1000 coins
         // (15 s each), or 2700 s of Houses' 2 coins every 6 s.
@@ -81,18 +74,13 @@ public class ToolsTests : GameTest
         BootIntoCityWith(0, ("Houses", 1, 4f));
         var field = Find<Field>();
         float tileSize = field.World.tileSize;
-        var debug = AddDebugView<LocationDebug>(view =>
-        {
-            view.World = field.World;
-            view.GridDrawer.World = field.World;
-            view.Background = field.Background.gameObject;
-        });
-        EngineLoop.RunFrames(2);
+        var debug = Find<LocationDebug>();
         Assert.Equal(tileSize.ToString(CultureInfo.CurrentCulture), debug.SizeInput.text);
 
-        Input("press LocationDebug.ChangeGridSize " + (tileSize * 2).ToString(CultureInfo.InvariantCulture));
-        Input("press LocationDebug.ToggleGrid False");
-        Input("press LocationDebug.ToggleBackground False");
+        Input("click SizeInput");
+        Input("type " + (tileSize * 2).ToString(CultureInfo.InvariantCulture));
+        Input("click GridToggle");
+        Input("click BackgroundToggle");
 
         Assert.Equal(tileSize * 2, field.World.tileSize);
         Assert.Equal(new Vector3(2f, 2f, 1f), field.Background.transform.localScale);
@@ -107,7 +95,7 @@ public class ToolsTests : GameTest
         BootIntoCityWith(0);
         Input("press LocationTabsSystem.LoadTowerScene");
         Assert.True(GameHost.RunUntilScene("Tower"));
-        var info = AddDebugView<TowerDebugInfo>();
+        var info = Find<TowerDebugInfo>();
         EngineLoop.RunSeconds(1f);
         double coins = Score.GetCoins("Megapolis");
 

@@ -75,7 +75,13 @@ public class TowerGameOverTests : TowerTest
     public void ShortOfGemsTheStoreIsOffered(string handler, bool afterGameOver)
     {
         BootIntoTower(null, save => save.Gems = 3);
-        Hit(HitTypes.Perfect);
+        // Continue is offered from a checkpoint, four blocks up.
+        int hits = afterGameOver ? 4 : 1;
+        for (int i = 0; i < hits; i++)
+        {
+            Hit(HitTypes.Perfect);
+        }
+
         if (afterGameOver)
         {
             Lose();
@@ -87,7 +93,7 @@ public class TowerGameOverTests : TowerTest
         var costs = Find<TowerPlayUiSystem>().ActionsCost;
         var offer = PersistentSingleton<ScoreSystem>.Instance.StoreItemsList.GetClosestToPrice(3, afterGameOver ? costs.Continue : costs.Undo);
         Assert.Same(offer, Find<NeedMoneyPopup>().BuyPanel.Item);
-        Assert.Equal(2, Tower.Count);
+        Assert.Equal(hits + 1, Tower.Count);
         Assert.Equal(3, Gems);
         AssertNoExceptions();
     }

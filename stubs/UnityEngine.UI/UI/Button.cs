@@ -8,9 +8,10 @@ namespace UnityEngine.UI
     /// </summary>
     public class Button : Selectable
     {
-        private readonly UnityEvent _onClick = new UnityEvent();
+        [SerializeField]
+        private UnityEvent _onClick = new UnityEvent();
 
-        /// <summary>The listeners a press calls (runtime listeners; a clone starts with none).</summary>
+        /// <summary>What a press calls: the scene's calls (a clone holds them) and runtime listeners (a clone starts with none).</summary>
         public UnityEvent onClick
         {
             get { return _onClick; }

@@ -1,14 +1,16 @@
 // Stand-in for UnityEngine.UI.Toggle: an on/off control whose isOn raises onValueChanged and keeps
 // its ToggleGroup consistent, as Unity's does; the checkmark graphic is only held.
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
     /// <summary>
     /// An on/off switch. Setting isOn to a new value raises onValueChanged; in a group, turning one
-    /// on turns the others off, and the last one on stays on unless the group allows all off.
+    /// on turns the others off, and the last one on stays on unless the group allows all off. A tap
+    /// on it switches it, as Unity's does.
     /// </summary>
-    public class Toggle : Selectable
+    public class Toggle : Selectable, IPointerClickHandler
     {
         [SerializeField]
         private bool _isOn;
@@ -36,6 +38,19 @@ namespace UnityEngine.UI
         public ToggleGroup group
         {
             get { return _group; }
+            set
+            {
+                if (_group != null)
+                {
+                    _group.UnregisterToggle(this);
+                }
+
+                _group = value;
+                if (_group != null && isActiveAndEnabled)
+                {
+                    _group.RegisterToggle(this);
+                }
+            }
         }
 
         /// <summary>
@@ -54,6 +69,14 @@ namespace UnityEngine.UI
                 }
 
                 return _graphic;
+            }
+        }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (isActiveAndEnabled && interactable)
+            {
+                isOn = !isOn;
             }
         }
 

@@ -257,7 +257,8 @@ namespace UnityEngine
 
         /// <summary>
         /// A reference in data: {"$ref": "path"} loads another asset; {"$child": "a/b"} names a part
-        /// of the prefab being read ("" is its root); a string is a path for prefab and
+        /// of the prefab being read ("" is its root), with "$type" the component of that type on it
+        /// (as a button's call names its target); a string is a path for prefab and
         /// ScriptableObject fields, else the name of a blank placeholder or a named object.
         /// </summary>
         internal static Object ResolveReference(JToken token, Type type)
@@ -296,7 +297,7 @@ namespace UnityEngine
                 var root = _context.Peek().Value;
                 string path = (string) obj["$child"];
                 var t = string.IsNullOrEmpty(path) ? root.transform : root.transform.Find(path);
-                return t == null ? null : Pick(t.gameObject, type);
+                return t == null ? null : Pick(t.gameObject, obj["$type"] != null ? FindType((string) obj["$type"]) : type);
             }
 
             return null;

@@ -14,9 +14,10 @@ namespace UnityEngine
         /// <summary>When false, lines are not written to standard output (Logged still hears them).</summary>
         public static bool WriteToConsole = true;
 
+        /// <summary>A debug build when the setting UNITY_DEBUG_BUILD is 1.</summary>
         public static bool isDebugBuild
         {
-            get { return false; }
+            get { return Environment.GetEnvironmentVariable("UNITY_DEBUG_BUILD") == "1"; }
         }
 
         public static void Log(object message)
