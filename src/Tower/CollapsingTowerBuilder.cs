@@ -144,8 +144,8 @@ namespace Tower
 
         /// <summary>
         /// Scans downward for the highest block that is still active, above its floor, not falling
-        /// fast (|vy| under one block height per second) and not tilted. Returns 0 when none
-        /// qualifies.
+        /// fast (|vy| under one block height per second) and not tilted, and returns the count of
+        /// blocks up to it. Returns 0 when none qualifies.
         /// </summary>
         public override int GetCheckpointHeight()
         {
@@ -164,7 +164,7 @@ namespace Tower
                     && Mathf.Abs(vel.y) < block.transform.localScale.y
                     && !angleBlough)
                 {
-                    return i;
+                    return i + 1;
                 }
             }
             return 0;

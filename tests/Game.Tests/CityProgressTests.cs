@@ -118,6 +118,11 @@ public class CityProgressTests : CityTest
         Assert.Equal("Megapolis", sky.Location.Name);
         EngineLoop.RunSeconds(30.5f);
         Assert.Equal(1, (int) sky.UpgradeComponent.Level);
+
+        // The Pyramid has no card: its button is not taken.
+        Input("press LocationTabsSystem.set_CurrentTab Miracles");
+        Assert.EndsWith("not interactable", Input("press WonderBuildingButton.OnClick @Pyramid"));
+        Assert.Equal(LocationUiStates.Playing, CityUi);
         AssertNoExceptions();
     }
 

@@ -183,8 +183,8 @@ public class TowerRulesTests : TowerTest
 
         Input("press TowerGameOverUiSystem.ContinueGame");
 
-        // The fallen block is gone; what is left stands.
-        Assert.True(Tower.Count < 7);
+        // The fallen block is gone; the ground and the five placed blocks stand.
+        Assert.Equal(6, Tower.Count);
         Assert.True(Tower.Skip(1).All(b => b.activeSelf && b.transform.localPosition.y > 0f));
         Hit(HitTypes.Perfect);
         EngineLoop.RunSeconds(3.5f);

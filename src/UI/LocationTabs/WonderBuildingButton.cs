@@ -37,6 +37,9 @@ namespace UI.LocationTabs
                 _state = ButtonStates.Upgrade;
             }
 
+            // CanUpgrade decides build and upgrade; finishing with gems stays clickable.
+            _button.interactable = _state == ButtonStates.CompleteUpgrade || (_building as Locations.WonderBuilding).CanUpgrade;
+
             // Everything is hidden first so each frame shows only the parts for the current state.
             CurrencyGroup.gameObject.SetActive(false);
             Icon.gameObject.SetActive(false);
