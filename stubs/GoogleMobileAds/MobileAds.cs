@@ -24,11 +24,6 @@ namespace GoogleMobileAds.Api
         /// <summary>Builds a request.</summary>
         public class Builder
         {
-            public Builder AddTestDevice(string deviceId)
-            {
-                return this;
-            }
-
             public AdRequest Build()
             {
                 return new AdRequest();

@@ -1,7 +1,7 @@
 // Stand-in for the Google Mobile Ads Unity plug-in (v3 era), GoogleMobileAds.Api.RewardBasedVideoAd:
 // a rewarded video that loads on the next frame after LoadAd and,
-// shown, plays to its end at once: OnAdOpening and OnAdStarted on the next frame, then
-// OnAdCompleted, OnAdRewarded and OnAdClosed on the frame after.
+// shown, plays to its end at once: OnAdOpening on the next frame, then OnAdRewarded and OnAdClosed
+// on the frame after.
 using System;
 using UnityEngine;
 
@@ -34,15 +34,9 @@ namespace GoogleMobileAds.Api
 
         public event EventHandler<EventArgs> OnAdOpening;
 
-        public event EventHandler<EventArgs> OnAdStarted;
-
         public event EventHandler<Reward> OnAdRewarded;
 
         public event EventHandler<EventArgs> OnAdClosed;
-
-        public event EventHandler<EventArgs> OnAdCompleted;
-
-        public event EventHandler<EventArgs> OnAdLeavingApplication;
 
         /// <summary>Loads on the next frame: OnAdLoaded.</summary>
         public void LoadAd(AdRequest request, string adUnitId)
@@ -87,12 +81,10 @@ namespace GoogleMobileAds.Api
                         return;
                     }
 
-                    OnAdCompleted?.Invoke(this, EventArgs.Empty);
                     OnAdRewarded?.Invoke(this, new Reward {Type = "reward", Amount = 1});
                     OnAdClosed?.Invoke(this, EventArgs.Empty);
                 });
                 OnAdOpening?.Invoke(this, EventArgs.Empty);
-                OnAdStarted?.Invoke(this, EventArgs.Empty);
             });
         }
     }

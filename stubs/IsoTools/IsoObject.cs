@@ -42,11 +42,6 @@ namespace IsoTools
             get { return _size.y; }
         }
 
-        public float sizeZ
-        {
-            get { return _size.z; }
-        }
-
         private void OnEnable()
         {
             FixTransform();

@@ -25,16 +25,7 @@ namespace Lean.Touch
 
         public Vector2 StartScreenPosition { get; internal set; }
 
-        /// <summary>The screen position on the previous frame.</summary>
-        public Vector2 LastScreenPosition { get; internal set; }
-
         public Vector2 ScreenPosition { get; internal set; }
-
-        /// <summary>The move since the previous frame.</summary>
-        public Vector2 ScreenDelta
-        {
-            get { return ScreenPosition - LastScreenPosition; }
-        }
 
         /// <summary>The move from the start of the touch to now (to its end, once released).</summary>
         public Vector2 SwipeScreenDelta

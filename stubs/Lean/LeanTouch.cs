@@ -83,7 +83,6 @@ namespace Lean.Touch
         {
             if (_finger != null)
             {
-                _finger.LastScreenPosition = _finger.ScreenPosition;
                 _finger.Age += Time.unscaledDeltaTime;
             }
 
@@ -114,7 +113,6 @@ namespace Lean.Touch
                         Index = 0,
                         IsOverGui = step.OverGui,
                         StartScreenPosition = step.Position.Value,
-                        LastScreenPosition = step.Position.Value,
                         ScreenPosition = step.Position.Value
                     };
                     Raise(OnFingerDown, _finger);

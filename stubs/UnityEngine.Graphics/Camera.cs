@@ -1,11 +1,11 @@
 // Stand-in for UnityEngine.Camera: screen, viewport and world conversion around the camera's
-// transform (orthographic, or a plain pinhole for a perspective camera); draws nothing.
+// transform (orthographic); draws nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     /// <summary>
-    /// A view of the world. Orthographic by default (the game is 2D and isometric): the view is
+    /// A view of the world. Orthographic (the game is 2D and isometric): the view is
     /// 2 * orthographicSize world units high and aspect times that wide, centred on the camera and
     /// looking along its forward axis. Screen (0, 0) is the bottom-left corner; the viewport runs
     /// from (0, 0) to (1, 1); z is the distance in front of the camera.
@@ -16,13 +16,7 @@ namespace UnityEngine
         private static readonly List<Camera> _cameras = new List<Camera>();
 
         [SerializeField]
-        private bool _orthographic = true;
-
-        [SerializeField]
         private float _orthographicSize = 5f;
-
-        [SerializeField]
-        private float _fieldOfView = 60f;
 
         static Camera()
         {
@@ -66,24 +60,11 @@ namespace UnityEngine
             }
         }
 
-        public bool orthographic
-        {
-            get { return _orthographic; }
-            set { _orthographic = value; }
-        }
-
-        /// <summary>Half the view's height in world units (orthographic).</summary>
+        /// <summary>Half the view's height in world units.</summary>
         public float orthographicSize
         {
             get { return _orthographicSize; }
             set { _orthographicSize = value; }
-        }
-
-        /// <summary>The vertical field of view in degrees (perspective).</summary>
-        public float fieldOfView
-        {
-            get { return _fieldOfView; }
-            set { _fieldOfView = value; }
         }
 
         /// <summary>Screen.width / Screen.height.</summary>
@@ -95,14 +76,14 @@ namespace UnityEngine
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            float height = ViewHeight(local.z);
+            float height = 2f * _orthographicSize;
             float width = height * aspect;
             return new Vector3(Ratio(local.x, width) + 0.5f, Ratio(local.y, height) + 0.5f, local.z);
         }
 
         public Vector3 ViewportToWorldPoint(Vector3 position)
         {
-            float height = ViewHeight(position.z);
+            float height = 2f * _orthographicSize;
             float width = height * aspect;
             var local = new Vector3((position.x - 0.5f) * width, (position.y - 0.5f) * height, position.z);
             return transform.position + transform.rotation * local;
@@ -122,19 +103,6 @@ namespace UnityEngine
         public Vector3 ScreenToViewportPoint(Vector3 position)
         {
             return new Vector3(Ratio(position.x, Screen.width), Ratio(position.y, Screen.height), position.z);
-        }
-
-        /// <summary>
-        /// The height in world units that the view spans at this distance in front of the camera.
-        /// </summary>
-        private float ViewHeight(float distance)
-        {
-            if (_orthographic)
-            {
-                return 2f * _orthographicSize;
-            }
-
-            return 2f * distance * (float) System.Math.Tan(_fieldOfView * 0.5f * Mathf.Deg2Rad);
         }
 
         private static float Ratio(float a, float b)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Physics and the physics engine: each fixed step, non-kinematic bodies fall
+// Stand-in for the physics engine: each fixed step, non-kinematic bodies fall
 // under gravity, come to rest on the axis-aligned boxes below them, and both sides of a new contact
 // hear OnCollisionEnter. No more than the tower's physics mode needs (no rotation; a body whose
 // centre is past the edge of the box below tips off it and falls).
@@ -7,19 +7,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    /// <summary>
-    /// Global physics settings.
-    /// </summary>
-    public static class Physics
-    {
-        /// <summary>World units per second squared; (0, -9.81, 0) by default.</summary>
-        public static Vector3 gravity
-        {
-            get { return PhysicsWorld.Gravity; }
-            set { PhysicsWorld.Gravity = value; }
-        }
-    }
-
     /// <summary>
     /// The stepped world. After each FixedUpdate pass (dt = Time.fixedDeltaTime), every live
     /// non-kinematic Rigidbody, lowest first, gains gravity (if useGravity) and moves by its
@@ -31,7 +18,8 @@ namespace UnityEngine
     /// </summary>
     internal static class PhysicsWorld
     {
-        private static readonly Vector3 DefaultGravity = new Vector3(0f, -9.81f, 0f);
+        /// <summary>World units per second squared.</summary>
+        private static readonly Vector3 Gravity = new Vector3(0f, -9.81f, 0f);
 
         /// <summary>Overlaps and gaps smaller than this share of the boxes' size do not count.</summary>
         private const float Tolerance = 1e-4f;
@@ -42,8 +30,6 @@ namespace UnityEngine
         private static readonly List<Rigidbody> _bodies = new List<Rigidbody>();
         private static readonly List<Collider> _colliders = new List<Collider>();
         private static HashSet<long> _contacts = new HashSet<long>();
-
-        internal static Vector3 Gravity = DefaultGravity;
 
         static PhysicsWorld()
         {
@@ -66,7 +52,6 @@ namespace UnityEngine
             _bodies.Clear();
             _colliders.Clear();
             _contacts.Clear();
-            Gravity = DefaultGravity;
         }
 
         private static void Step()

@@ -3,7 +3,7 @@
 namespace UnityEngine
 {
     /// <summary>
-    /// A body moved by the physics step: a non-kinematic body falls under Physics.gravity, moves by
+    /// A body moved by the physics step: a non-kinematic body falls under gravity, moves by
     /// its velocity and comes to rest on the boxes below it; a kinematic one is moved only by code
     /// and tweens.
     /// </summary>

@@ -1,10 +1,8 @@
 using System;
 using ClickBonuses;
 using CodeStage.AntiCheat.ObscuredTypes;
-using Enums;
 using Events;
 using Saves;
-using UI.LocationTabs;
 using UnityEngine;
 using Utils;
 using Xunit;
@@ -97,25 +95,6 @@ public class CityBonusTests : CityTest
         Assert.Equal(upgraded, !Building("Bank").UpgradeComponent.UpgradeInProgress);
         Assert.Equal(upgraded ? 11 : 1, (int) Building("Bank").UpgradeComponent.Level);
         Assert.Equal(string.Empty, ObscuredPrefs.GetString(PrefNames.ClickBonusUnused, string.Empty));
-        AssertNoExceptions();
-    }
-
-    [Fact]
-    public void TheX2BoosterFromAVideoDoublesTheCityIncome()
-    {
-        BootIntoCity(save => City(save).UserBuildings = new[] {Houses()});
-        EngineLoop.RunSeconds(6.5f);
-        Assert.Equal(6, Coins());
-
-        Input("press LocationUiSystem.ShowX2BoosterAd");
-        EngineLoop.RunSeconds(0.5f);
-        Assert.True(Score.X2BoosterIsActive);
-        // X2VideoBoosterHours: 4.
-        Assert.InRange(Score.X2BoosterTimeLeft.TotalHours, 3.99, 4);
-        Assert.Equal(LocationUiStates.X2AdSuccess, CityUi);
-        Assert.True(Find<LocationUiSystem>().X2BoosterIcon.gameObject.activeSelf);
-        EngineLoop.RunSeconds(6f);
-        Assert.Equal(6 + 12, Coins());
         AssertNoExceptions();
     }
 

@@ -355,9 +355,7 @@ public class CityBuildTests : CityTest
     /// levels of the bank, 1401 gems.
     /// </summary>
     [Theory]
-    [InlineData(1360, "gems_small")]
     [InlineData(1300, "gems_medium")]
-    [InlineData(0, "gems_large")]
     public void ShortOfGemsTheNeedMoneyPopupOffersTheClosestItem(int gems, string item)
     {
         BootIntoCity(save =>

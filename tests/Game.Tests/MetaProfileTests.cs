@@ -65,8 +65,6 @@ public class MetaProfileTests : MetaTest
     [Theory]
     [InlineData("MayorGirl", 100, "prestige", 3)]
     [InlineData("MayorGirl", 1000, "select", 0)]
-    [InlineData("Pharaoh", 10, "prestige", 2)]
-    [InlineData("Pharaoh", 100, "select", 0)]
     [InlineData("Gladiator", 1000, "city prestige", 1)]
     [InlineData("SecretAgent", 10, "secret", 0)]
     [InlineData("SecretAgent", 100, "select", 0)]

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using Assets.Scripts.UI.LocationTabs;
 using Enums;
 using Locations;
@@ -28,6 +30,27 @@ public class MetaStoreTests : MetaTest
         Assert.True(Find<StoreScreen>().AdTip.gameObject.activeSelf);
 
         Assert.Equal("pressed BuyButton.OnClick for gems_small", Input("press BuyButton.OnClick @gems_small"));
+        EngineLoop.RunSeconds(1f);
+
+        Assert.Equal(0, (int) Score.Gems);
+        Assert.False(Save.Donated);
+        Assert.Empty(Save.Purchases);
+        Assert.Equal(Popups.None, Find<MainUiSystem>().CurrentPopup);
+        AssertNoExceptions();
+    }
+
+    /// <summary>
+    /// A receipt the store did not sign is not taken as paid.
+    /// </summary>
+    [Fact]
+    public void AForgedReceiptGrantsNothing()
+    {
+        Boot();
+        var product = PersistentSingleton<IapManager>.Instance.GetProductById("gems_large");
+        typeof(Product).GetProperty("receipt").SetValue(product, "{\"Store\":\"StandInBilling\",\"TransactionID\":\"T1\",\"ProductID\":\"gems_large\","
+            + "\"PurchaseDate\":\"2024-01-01T00:00:00Z\",\"BundleID\":\"" + Application.identifier + "\",\"Signature\":\"AAAA\"}");
+        var args = (PurchaseEventArgs) Activator.CreateInstance(typeof(PurchaseEventArgs), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] {product}, null);
+        PersistentSingleton<IapManager>.Instance.ProcessPurchase(args);
         EngineLoop.RunSeconds(1f);
 
         Assert.Equal(0, (int) Score.Gems);

@@ -173,6 +173,7 @@ public class OnlineCloudSaveTests : OnlineTest
         {
             Restart();
             EngineLoop.RunSeconds(1f);
+            Assert.Equal(Enums.Popups.SaveSync, Popup);
             Input("press SaveSyncPopup.NoClick");
         }
 

@@ -1,4 +1,5 @@
 using System.Linq;
+using Ads;
 using EazyTools.SoundManager;
 using Enums;
 using Events;
@@ -79,10 +80,12 @@ public class SoundTests : GameTest
     {
         Boot();
 
-        Trigger(new VideoAdOpenedEvent());
+        PersistentSingleton<AdService>.Instance.ShowVideo(VideoAdSources.TowerGameOver);
+        EngineLoop.RunFrames(1);
         Assert.False(Music().isPlaying);
-        Trigger(new VideoAdClosedEvent());
+        EngineLoop.RunSeconds(0.5f);
         Assert.True(Music().isPlaying);
+        AssertNoExceptions();
     }
 
     [Theory]

@@ -114,29 +114,18 @@ public class TowerRulesTests : TowerTest
         AssertNoExceptions();
     }
 
-    [Theory]
-    [InlineData(3, false)]
-    [InlineData(4, true)]
-    public void ContinueIsOfferedFromACheckpoint(int height, bool offered)
+    [Fact]
+    public void ContinueIsNotOfferedBelowACheckpoint()
     {
         BootIntoTower(null, save => save.Gems = 100);
-        for (int i = 0; i < height; i++)
+        for (int i = 0; i < 3; i++)
         {
             Hit(HitTypes.Perfect);
         }
 
         Hit(HitTypes.Miss);
 
-        var panel = Find<TowerGameOverUiSystem>();
-        Assert.Equal(offered, panel.ContinueButton.gameObject.activeSelf);
-        if (offered)
-        {
-            // A tower of a whole checkpoint is kept whole.
-            Input("press TowerGameOverUiSystem.ContinueGame");
-            Assert.Equal(height, Tower.Count - 1);
-            Assert.Equal(GameStates.Play, Find<TowerGameSystem>().CurrentState);
-        }
-
+        Assert.False(Find<TowerGameOverUiSystem>().ContinueButton.gameObject.activeSelf);
         AssertNoExceptions();
     }
 

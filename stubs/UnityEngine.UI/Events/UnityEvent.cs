@@ -28,11 +28,6 @@ namespace UnityEngine.Events
             _listeners.RemoveAll(l => l == call);
         }
 
-        public void RemoveAllListeners()
-        {
-            _listeners.Clear();
-        }
-
         /// <summary>Calls the listeners in order; a listener added meanwhile waits for the next call.</summary>
         public void Invoke()
         {

@@ -29,12 +29,6 @@ namespace UnityEngine.UI
             set { _text = value ?? string.Empty; }
         }
 
-        public int fontSize
-        {
-            get { return _fontSize; }
-            set { _fontSize = value; }
-        }
-
         public TextAnchor alignment
         {
             get { return _alignment; }

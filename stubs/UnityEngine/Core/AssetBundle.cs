@@ -65,11 +65,6 @@ namespace UnityEngine
             return request;
         }
 
-        public T[] LoadAllAssets<T>() where T : Object
-        {
-            return Folder.NamesOfType(typeof(T)).Select(n => LoadAsset<T>(n)).Where(a => a != null).ToArray();
-        }
-
         public string[] GetAllAssetNames()
         {
             return Folder.AssetNames().ToArray();

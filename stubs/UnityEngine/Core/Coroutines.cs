@@ -25,10 +25,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -60,21 +56,6 @@ namespace UnityEngine
         public override bool keepWaiting
         {
             get { return !_predicate(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return _predicate(); }
         }
     }
 
@@ -248,8 +229,6 @@ namespace UnityEngine
                         return;
                     case WaitForEndOfFrame _:
                         co.WakePhase = Phase.EndOfFrame;
-                        return;
-                    case WaitForFixedUpdate _:
                         return;
                     case Coroutine other:
                         co.Waiting = () => other.Done;

@@ -313,11 +313,6 @@ namespace UnityEngine
             }
         }
 
-        internal static bool HasMethod(Type type, string message)
-        {
-            return FindMethod(type, message, 0) != null || FindMethod(type, message, 1) != null;
-        }
-
         internal static void LogException(Exception e)
         {
             Exceptions.Add(e);

@@ -298,16 +298,6 @@ namespace UnityEngine
             return EngineLoop.LiveObjects().FirstOrDefault(o => o._tag == tag && o.activeInHierarchy);
         }
 
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return EngineLoop.LiveObjects().Where(o => o._tag == tag && o.activeInHierarchy).ToArray();
-        }
-
         internal void RemoveComponent(Component component)
         {
             ComponentList.Remove(component);

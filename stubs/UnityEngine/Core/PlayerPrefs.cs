@@ -58,11 +58,6 @@ namespace UnityEngine
             Set(key, value);
         }
 
-        public static bool HasKey(string key)
-        {
-            return Store().ContainsKey(key);
-        }
-
         public static void DeleteKey(string key)
         {
             if (Store().Remove(key))

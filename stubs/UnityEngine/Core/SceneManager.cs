@@ -9,8 +9,7 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode
     {
-        Single,
-        Additive
+        Single
     }
 
     public struct Scene
@@ -25,11 +24,6 @@ namespace UnityEngine.SceneManagement
         public string name
         {
             get { return _name; }
-        }
-
-        public bool IsValid()
-        {
-            return _name != null;
         }
     }
 

@@ -16,15 +16,12 @@ namespace UnityEngine
 
         public static float realtimeSinceStartup { get; private set; }
 
-        public static int frameCount { get; private set; }
-
         public static float timeScale { get; set; } = 1f;
 
         public static float fixedDeltaTime { get; set; } = 0.02f;
 
         internal static void Advance(float dt)
         {
-            frameCount++;
             unscaledDeltaTime = dt;
             unscaledTime += dt;
             realtimeSinceStartup += dt;
@@ -39,7 +36,6 @@ namespace UnityEngine
             unscaledDeltaTime = 0f;
             unscaledTime = 0f;
             realtimeSinceStartup = 0f;
-            frameCount = 0;
             timeScale = 1f;
         }
     }

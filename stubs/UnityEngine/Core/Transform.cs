@@ -106,16 +106,6 @@ namespace UnityEngine
             return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
         }
 
-        public void Translate(Vector3 translation)
-        {
-            position += rotation * translation;
-        }
-
-        public void Rotate(Vector3 eulers)
-        {
-            _localRotation = _localRotation * Quaternion.Euler(eulers);
-        }
-
         public void SetParent(Transform newParent)
         {
             SetParent(newParent, true);
@@ -202,11 +192,6 @@ namespace UnityEngine
             }
 
             return current;
-        }
-
-        public int GetSiblingIndex()
-        {
-            return _parent == null ? 0 : _parent.Children.IndexOf(this);
         }
 
         public void SetSiblingIndex(int index)
@@ -314,16 +299,6 @@ namespace UnityEngine
             {
                 Vector2 reference = AnchorReference();
                 localPosition = new Vector3(value.x + reference.x, value.y + reference.y, localPosition.z);
-            }
-        }
-
-        public Vector3 anchoredPosition3D
-        {
-            get { return new Vector3(anchoredPosition.x, anchoredPosition.y, localPosition.z); }
-            set
-            {
-                anchoredPosition = new Vector2(value.x, value.y);
-                localPosition = new Vector3(localPosition.x, localPosition.y, value.z);
             }
         }
 

@@ -67,18 +67,6 @@ namespace UnityEngine
                 && point.z >= lo.z && point.z <= hi.z;
         }
 
-        /// <summary>True when the two boxes overlap or touch.</summary>
-        public bool Intersects(Bounds other)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            Vector3 otherLo = other.min;
-            Vector3 otherHi = other.max;
-            return lo.x <= otherHi.x && hi.x >= otherLo.x
-                && lo.y <= otherHi.y && hi.y >= otherLo.y
-                && lo.z <= otherHi.z && hi.z >= otherLo.z;
-        }
-
         /// <summary>Grows the box to hold the point.</summary>
         public void Encapsulate(Vector3 point)
         {

@@ -9,10 +9,6 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Deg2Rad = (float)(Math.PI / 180.0);
-        public const float Rad2Deg = (float)(180.0 / Math.PI);
-        /// <summary>The smallest positive float, as Unity's Mathf.Epsilon.</summary>
-        public const float Epsilon = float.Epsilon;
         public const float Infinity = float.PositiveInfinity;
         public const float NegativeInfinity = float.NegativeInfinity;
 
@@ -77,18 +73,6 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t)
         {
             return a + (b - a) * Clamp01(t);
-        }
-
-        /// <summary>Where value lies between a and b, as a fraction clamped to [0, 1]; 0 when a == b.</summary>
-        public static float InverseLerp(float a, float b, float value)
-        {
-            return a != b ? Clamp01((value - a) / (b - a)) : 0f;
-        }
-
-        /// <summary>True when a and b differ by less than a millionth of the larger (or a tiny absolute amount).</summary>
-        public static bool Approximately(float a, float b)
-        {
-            return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
         }
 
         public static float Floor(float f)

@@ -159,12 +159,6 @@ namespace UnityEngine
             return Contains(new Vector2(point.x, point.y));
         }
 
-        /// <summary>True when the two rects share some area.</summary>
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
-
         public static bool operator ==(Rect a, Rect b)
         {
             return a.Equals(b);

@@ -60,11 +60,6 @@ namespace UnityEngine
             get { return new Vector3(0f, 1f, 0f); }
         }
 
-        public static Vector3 down
-        {
-            get { return new Vector3(0f, -1f, 0f); }
-        }
-
         public static Vector3 forward
         {
             get { return new Vector3(0f, 0f, 1f); }
