@@ -79,11 +79,6 @@ namespace UnityEngine.Events
             _listeners.RemoveAll(l => l == call);
         }
 
-        public void RemoveAllListeners()
-        {
-            _listeners.Clear();
-        }
-
         /// <summary>
         /// Calls the scene's calls (skipping a destroyed target), then the listeners in order; a
         /// listener added meanwhile waits for the next call.
