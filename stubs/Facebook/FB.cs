@@ -1,10 +1,13 @@
 // Stand-in for the Facebook SDK for Unity (7.x), Facebook.Unity.FB: a sign-in stand-in. Login
 // succeeds as a local user whose id and name come from settings (FACEBOOK_USER_ID, default
-// "10000000001"; FACEBOOK_USER_NAME, default "Player"); the Graph calls the game makes answer from
-// that user; no request leaves the machine. Callbacks arrive on the next frame, as the SDK's do.
+// "10000000001"; FACEBOOK_USER_NAME, default "Player"); its friends are the Facebook ids in
+// FACEBOOK_USER_FRIENDS (comma-separated), which the Nakama stand-in takes on a Facebook sign-in or
+// link. The Graph calls the game makes answer from that user; no request leaves the machine.
+// Callbacks arrive on the next frame, as the SDK's do.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -36,6 +39,7 @@ namespace Facebook.Unity
         private static bool _initialized;
         private static AccessToken _token;
         private static string _userName;
+        private static string[] _friendIds;
 
         static FB()
         {
@@ -119,6 +123,9 @@ namespace Facebook.Unity
                     string id = Setting("FACEBOOK_USER_ID", DefaultUserId);
                     _token = new AccessToken(id, id);
                     _userName = Setting("FACEBOOK_USER_NAME", DefaultUserName);
+                    _friendIds = permissions.Contains("user_friends")
+                        ? Setting("FACEBOOK_USER_FRIENDS", string.Empty).Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries)
+                        : new string[0];
                     var data = new Dictionary<string, object> {{"user_id", id}, {"access_token", id}};
                     result = new FacebookResult {ResultDictionary = data, RawResult = JsonConvert.SerializeObject(data)};
                 }
@@ -162,6 +169,15 @@ namespace Facebook.Unity
             OnResetting();
             _token = null;
             _userName = null;
+        }
+
+        /// <summary>
+        /// The Facebook ids of the friends of the login that holds the token (none for another
+        /// token), if the login was granted user_friends: what a server learns with the token.
+        /// </summary>
+        internal static string[] FriendIds(string tokenString)
+        {
+            return _token != null && _token.TokenString == tokenString ? _friendIds : new string[0];
         }
 
         private static FacebookResult AnswerGraph(string query)

@@ -79,7 +79,7 @@ namespace Nakama
         public string Reason { get; }
     }
 
-    /// <summary>Thrown inside the in-memory server; the client turns it into an INError.</summary>
+    /// <summary>Thrown inside the server; the client turns it into an INError.</summary>
     internal sealed class NakamaServerException : Exception
     {
         public NakamaServerException(ErrorCode code, string message) : base(message)

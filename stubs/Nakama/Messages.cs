@@ -1,6 +1,6 @@
 // Stand-in for the old Nakama Unity client (nakama-unity 0.10.x, for Nakama server 1.x): the
 // request messages and their builders. A message only carries its data; NManagedClient hands it
-// to the in-memory NakamaServer, which answers it.
+// to the NakamaServer, which answers it.
 using System.Collections.Generic;
 
 namespace Nakama

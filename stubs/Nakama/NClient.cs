@@ -1,6 +1,6 @@
 // Stand-in for the old Nakama Unity client (nakama-unity 0.10.x, for Nakama server 1.x): the
 // client settings and their builder. Nothing goes on the network: NManagedClient talks to the
-// in-memory NakamaServer, so these settings are only kept.
+// in-process NakamaServer, so these settings are only kept.
 namespace Nakama
 {
     /// <summary>How the client reaches the server.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the old Nakama Unity client (nakama-unity 0.10.x, for Nakama server 1.x): the
-// managed client. It talks to the in-memory NakamaServer in this process (no socket is opened).
+// managed client. It talks to the NakamaServer in this process (no socket is opened).
 // As with the real client, every callback (success, error, OnDisconnect, OnNotification) is queued
 // and runs only when the game calls ExecuteActions.
 using System;
@@ -50,7 +50,7 @@ namespace Nakama
         public void Connect(INSession session, Action<bool> callback)
         {
             NakamaServer.Track(this);
-            var userId = NakamaServer.HandleConnect(session);
+            var userId = NakamaServer.Serve(() => NakamaServer.HandleConnect(session));
             if (userId != null)
             {
                 ConnectedUserId = userId;
@@ -87,7 +87,7 @@ namespace Nakama
                     throw new NakamaServerException(ErrorCode.BadInput, "Unknown message.");
                 }
 
-                result = request.Execute(ConnectedUserId);
+                result = NakamaServer.Serve(() => request.Execute(ConnectedUserId));
             }
             catch (NakamaServerException ex)
             {
@@ -182,7 +182,7 @@ namespace Nakama
             INSession session;
             try
             {
-                session = NakamaServer.HandleAuthenticate(message as NAuthenticateMessage, create);
+                session = NakamaServer.Serve(() => NakamaServer.HandleAuthenticate(message as NAuthenticateMessage, create));
             }
             catch (NakamaServerException ex)
             {

@@ -1,7 +1,7 @@
 // Stand-in for the old Nakama Unity client (nakama-unity 0.10.x, for Nakama server 1.x): sessions.
-// A token is issued by the in-memory NakamaServer and names its user, its expiry and the server
-// run that issued it; Restore reads those back from the token alone, as the client decodes a JWT.
-// A token of a server run that is gone counts as expired.
+// A token is issued by the NakamaServer and names its user, its expiry and the server that issued
+// it; Restore reads those back from the token alone, as the client decodes a JWT. A token of a
+// server that is gone (emptied, or another server folder) counts as expired.
 using System;
 using System.Globalization;
 
@@ -37,7 +37,7 @@ namespace Nakama
 
         internal DateTime ExpiresAtUtc { get; }
 
-        /// <summary>The server run that issued the token (changes on NakamaServer.Reset).</summary>
+        /// <summary>The server that issued the token (changes on NakamaServer.Reset).</summary>
         internal string Issuer { get; }
 
         /// <summary>Reads a token this server issued. A malformed token throws ArgumentException.</summary>
@@ -56,8 +56,8 @@ namespace Nakama
         }
 
         /// <summary>
-        /// Past its expiry, or issued by a server run that is gone: the in-memory server of an
-        /// earlier start knows none of today's sessions, so the game logs in again.
+        /// Past its expiry, or issued by a server that is gone: the server now reached knows none of
+        /// its sessions, so the game logs in again.
         /// </summary>
         public bool HasExpired(DateTime dateTime)
         {

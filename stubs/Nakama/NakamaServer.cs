@@ -1,32 +1,32 @@
-// Stand-in for the game's Nakama server (Nakama 1.x with the game's runtime functions): kept in
-// memory, in this process. No socket is opened; NManagedClient calls it directly. It keeps
-// accounts (device, custom and Facebook ids), session tokens, the users' own fields, storage
-// records, leaderboards, friends, bans, and the RPCs get_time and ban_me. The public static members
-// are for tests: Reset, Offline, the clock and a few ways to seed or read its state.
+// Stand-in for the game's Nakama server (Nakama 1.x with the game's runtime functions): it runs in
+// this process and keeps its state in one JSON file, in the folder NAKAMA_SERVER_PATH names (by
+// default "nakama-server" beside the player's data folder), so every start and every phone (data
+// folder) meets the same server. No socket is opened; NManagedClient calls it directly. It keeps
+// accounts (device, custom and Facebook ids, with the Facebook friends who play), session tokens,
+// the users' own fields, storage records, leaderboards, friends, bans, and the RPCs get_time and
+// ban_me. Its clock is the machine's shifted by NAKAMA_CLOCK_OFFSET seconds. The public static
+// members are for tests: Reset, Offline, the clock and a few ways to seed or read its state.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using Facebook.Unity;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 
 namespace Nakama
 {
-    /// <summary>The in-memory game server behind NManagedClient.</summary>
+    /// <summary>The game server behind NManagedClient, its state kept in a file.</summary>
     public static class NakamaServer
     {
-        private static readonly Dictionary<string, Account> _accounts = new Dictionary<string, Account>();
-        private static readonly Dictionary<string, string> _deviceOwners = new Dictionary<string, string>();
-        private static readonly Dictionary<string, string> _customOwners = new Dictionary<string, string>();
-        private static readonly Dictionary<string, string> _facebookOwners = new Dictionary<string, string>();
-        private static readonly Dictionary<string, string> _storage = new Dictionary<string, string>();
-        private static readonly Dictionary<string, Dictionary<string, BoardRecord>> _leaderboards =
-            new Dictionary<string, Dictionary<string, BoardRecord>>();
-        private static readonly Dictionary<string, List<string>> _bans = new Dictionary<string, List<string>>();
         private static readonly HashSet<NManagedClient> _clients = new HashSet<NManagedClient>();
+        private static readonly JsonSerializerSettings FileSettings =
+            new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, Formatting = Formatting.Indented };
 
-        private static string _issuer = Guid.NewGuid().ToString("N");
+        private static State _state = new State();
+        private static string _stateText;
         private static bool _offline;
-        private static long _sequence;
 
         /// <summary>
         /// While true, every request fails as if the server could not be reached: Login/Register and
@@ -49,16 +49,19 @@ namespace Nakama
             }
         }
 
-        /// <summary>Shifts the server's clock (get_time, token expiry) from the machine's.</summary>
-        public static TimeSpan ClockOffset { get; set; }
+        /// <summary>
+        /// Shifts the server's clock (get_time, token expiry) from the machine's; at first, and after
+        /// a Reset, by the NAKAMA_CLOCK_OFFSET setting (seconds).
+        /// </summary>
+        public static TimeSpan ClockOffset { get; set; } = SettingClockOffset();
 
         /// <summary>How long an issued session token lasts (Nakama 1.x default: 60 seconds).</summary>
         private static readonly TimeSpan TokenLifetime = TimeSpan.FromSeconds(60);
 
-        /// <summary>Whether this server run issued tokens under that name.</summary>
+        /// <summary>Whether this server (not an emptied or another one) issued tokens under that name.</summary>
         internal static bool IsCurrentIssuer(string issuer)
         {
-            return issuer == _issuer;
+            return Serve(() => issuer == _state.Issuer);
         }
 
         /// <summary>The server's current time (UTC).</summary>
@@ -68,8 +71,9 @@ namespace Nakama
         }
 
         /// <summary>
-        /// Empties the server and restores the settings. Tokens issued before no longer connect;
-        /// open sockets close without an event and queued callbacks are dropped.
+        /// Empties the server (its file in the folder the setting now names) and restores the
+        /// settings. Tokens issued before no longer connect; open sockets close without an event and
+        /// queued callbacks are dropped.
         /// </summary>
         public static void Reset()
         {
@@ -79,93 +83,87 @@ namespace Nakama
             }
 
             _clients.Clear();
-            _accounts.Clear();
-            _deviceOwners.Clear();
-            _customOwners.Clear();
-            _facebookOwners.Clear();
-            _storage.Clear();
-            _leaderboards.Clear();
-            _bans.Clear();
-            _issuer = Guid.NewGuid().ToString("N");
+            _state = new State();
+            Store();
             _offline = false;
-            _sequence = 0;
-            ClockOffset = TimeSpan.Zero;
+            ClockOffset = SettingClockOffset();
+        }
+
+        /// <summary>
+        /// Carries out a request on the state in the server's file, which another start or phone may
+        /// have changed, and writes the file back if the request changed the state.
+        /// </summary>
+        internal static T Serve<T>(Func<T> request)
+        {
+            Load();
+            var result = request();
+            Store();
+            return result;
         }
 
         /// <summary>Creates a device account and returns its user id.</summary>
         public static string CreateUser(string deviceId, string fullname = "", string metadata = "{}")
         {
-            var account = Register(AuthKind.Device, deviceId);
-            account.Fullname = fullname ?? string.Empty;
-            account.Metadata = metadata ?? "{}";
-            return account.Id;
+            return Serve(() =>
+            {
+                var account = Register(AuthKind.Device, deviceId);
+                account.Fullname = fullname ?? string.Empty;
+                account.Metadata = metadata ?? "{}";
+                return account.Id;
+            });
         }
 
         /// <summary>The user id that owns the device id, or null.</summary>
         public static string FindUserByDevice(string deviceId)
         {
-            return Owner(_deviceOwners, deviceId);
+            return Serve(() => Owner(_state.DeviceOwners, deviceId));
         }
 
         /// <summary>The user id linked to the Facebook id, or null.</summary>
         public static string FindUserByFacebook(string facebookId)
         {
-            return Owner(_facebookOwners, facebookId);
+            return Serve(() => Owner(_state.FacebookOwners, facebookId));
         }
 
         /// <summary>A copy of the user's own fields, or null for an unknown user.</summary>
         public static INSelf GetSelf(string userId)
         {
-            Account account;
-            return userId != null && _accounts.TryGetValue(userId, out account) ? account.ToSelf() : null;
-        }
-
-        /// <summary>Puts friendUserId in userId's friends list; a Friend state is made mutual.</summary>
-        public static void AddFriend(string userId, string friendUserId, FriendState state = FriendState.Friend)
-        {
-            RequireAccount(userId).Friends[friendUserId] = state;
-            if (state == FriendState.Friend)
-            {
-                RequireAccount(friendUserId).Friends[userId] = FriendState.Friend;
-            }
+            return Serve(() => userId != null && _state.Accounts.TryGetValue(userId, out var account) ? account.ToSelf() : null);
         }
 
         /// <summary>Writes a leaderboard record for the user, as a Best write does.</summary>
         public static void WriteLeaderboardRecord(string leaderboardId, string userId, long score,
             string location = "", string metadata = "{}")
         {
-            HandleLeaderboardWrite(userId, leaderboardId, score, location, metadata);
+            Serve(() => HandleLeaderboardWrite(userId, leaderboardId, score, location, metadata));
         }
 
         /// <summary>The user's record on the leaderboard (with its rank), or null.</summary>
         public static INLeaderboardRecord GetLeaderboardRecord(string leaderboardId, string userId)
         {
-            Dictionary<string, BoardRecord> board;
-            return leaderboardId != null && _leaderboards.TryGetValue(leaderboardId, out board)
+            return Serve(() => leaderboardId != null && _state.Leaderboards.TryGetValue(leaderboardId, out var board)
                 ? Ranked(board).Find(r => r.OwnerId == userId)
-                : null;
+                : null);
         }
 
         /// <summary>The value of the user's storage record, or null.</summary>
         public static string ReadStorage(string userId, string bucket, string collection, string record)
         {
-            string value;
-            return _storage.TryGetValue(StorageKey(userId, bucket, collection, record), out value) ? value : null;
+            return Serve(() => _state.Storage.TryGetValue(StorageKey(userId, bucket, collection, record), out var value) ? value : null);
         }
 
         /// <summary>Writes the user's storage record (the value must be a JSON object).</summary>
         public static void WriteStorage(string userId, string bucket, string collection, string record, string value)
         {
-            HandleStorageWrite(userId, new List<string[]> { new[] { bucket, collection, record, value } });
+            Serve(() => HandleStorageWrite(userId, new List<string[]> { new[] { bucket, collection, record, value } }));
         }
 
         /// <summary>The payloads of the user's ban_me calls, oldest first.</summary>
         public static IList<string> GetBans(string userId)
         {
-            List<string> bans;
-            return userId != null && _bans.TryGetValue(userId, out bans)
+            return Serve(() => userId != null && _state.Bans.TryGetValue(userId, out var bans)
                 ? new List<string>(bans)
-                : new List<string>();
+                : new List<string>());
         }
 
         internal static void Track(NManagedClient client)
@@ -198,18 +196,23 @@ namespace Nakama
                     throw new NakamaServerException(ErrorCode.UserNotFound, "User account not found.");
                 }
 
-                account = _accounts[userId];
+                account = _state.Accounts[userId];
             }
 
-            return NSession.Issue(account.Id, Now + TokenLifetime, _issuer);
+            if (message.Kind == AuthKind.Facebook)
+            {
+                ImportFacebookFriends(account, message.Id);
+            }
+
+            return NSession.Issue(account.Id, Now + TokenLifetime, _state.Issuer);
         }
 
         /// <summary>The user id if the session may open a socket, or null.</summary>
         internal static string HandleConnect(INSession session)
         {
             var nSession = session as NSession;
-            if (_offline || nSession == null || nSession.Issuer != _issuer ||
-                !_accounts.ContainsKey(nSession.Id) || nSession.HasExpired(Now))
+            if (_offline || nSession == null || nSession.Issuer != _state.Issuer ||
+                !_state.Accounts.ContainsKey(nSession.Id) || nSession.HasExpired(Now))
             {
                 return null;
             }
@@ -258,10 +261,11 @@ namespace Nakama
             {
                 if (account.FacebookId != null)
                 {
-                    _facebookOwners.Remove(account.FacebookId);
+                    _state.FacebookOwners.Remove(account.FacebookId);
                 }
 
                 account.FacebookId = identity;
+                ImportFacebookFriends(account, id);
             }
             else if (!account.DeviceIds.Contains(identity))
             {
@@ -286,7 +290,7 @@ namespace Nakama
                     "The user would have no way to log in.");
             }
 
-            _facebookOwners.Remove(facebookId);
+            _state.FacebookOwners.Remove(facebookId);
             account.FacebookId = null;
             return true;
         }
@@ -306,22 +310,22 @@ namespace Nakama
             }
 
             Dictionary<string, BoardRecord> board;
-            if (!_leaderboards.TryGetValue(leaderboardId, out board))
+            if (!_state.Leaderboards.TryGetValue(leaderboardId, out board))
             {
                 board = new Dictionary<string, BoardRecord>();
-                _leaderboards[leaderboardId] = board;
+                _state.Leaderboards[leaderboardId] = board;
             }
 
             BoardRecord record;
             if (!board.TryGetValue(userId, out record))
             {
-                record = new BoardRecord { OwnerId = userId, Score = best, Sequence = ++_sequence };
+                record = new BoardRecord { OwnerId = userId, Score = best, Sequence = ++_state.Sequence };
                 board[userId] = record;
             }
             else if (best > record.Score)
             {
                 record.Score = best;
-                record.Sequence = ++_sequence;
+                record.Sequence = ++_state.Sequence;
             }
 
             record.Location = location ?? record.Location;
@@ -358,7 +362,7 @@ namespace Nakama
             }
 
             Dictionary<string, BoardRecord> board;
-            var ranked = _leaderboards.TryGetValue(leaderboardId ?? string.Empty, out board)
+            var ranked = _state.Leaderboards.TryGetValue(leaderboardId ?? string.Empty, out board)
                 ? Ranked(board)
                 : new List<NLeaderboardRecord>();
             if (ownerIds != null && ownerIds.Count > 0)
@@ -383,7 +387,7 @@ namespace Nakama
             foreach (var pair in RequireAccount(userId).Friends)
             {
                 Account friend;
-                if (_accounts.TryGetValue(pair.Key, out friend))
+                if (_state.Accounts.TryGetValue(pair.Key, out friend))
                 {
                     friends.Add(new NFriend
                     {
@@ -414,7 +418,7 @@ namespace Nakama
             var keys = new List<INStorageKey>();
             foreach (var write in writes)
             {
-                _storage[StorageKey(userId, write[0], write[1], write[2])] = write[3];
+                _state.Storage[StorageKey(userId, write[0], write[1], write[2])] = write[3];
                 keys.Add(new NStorageKey { Record = write[2] });
             }
 
@@ -429,7 +433,7 @@ namespace Nakama
             foreach (var key in keys)
             {
                 string value;
-                if (key[3] == userId && _storage.TryGetValue(StorageKey(key[3], key[0], key[1], key[2]), out value))
+                if (key[3] == userId && _state.Storage.TryGetValue(StorageKey(key[3], key[0], key[1], key[2]), out value))
                 {
                     data.Add(new NStorageData { Record = key[2], Value = value });
                 }
@@ -449,10 +453,10 @@ namespace Nakama
                     break;
                 case "ban_me":
                     List<string> bans;
-                    if (!_bans.TryGetValue(userId, out bans))
+                    if (!_state.Bans.TryGetValue(userId, out bans))
                     {
                         bans = new List<string>();
-                        _bans[userId] = bans;
+                        _state.Bans[userId] = bans;
                     }
 
                     bans.Add(payload ?? string.Empty);
@@ -464,6 +468,23 @@ namespace Nakama
             }
 
             return new NRuntimeRpc { Id = id, Payload = answer };
+        }
+
+        /// <summary>
+        /// Makes the user's Facebook friends who play here (their Facebook id linked to an account)
+        /// friends of the account, both ways; Facebook tells them to the token's holder.
+        /// </summary>
+        private static void ImportFacebookFriends(Account account, string token)
+        {
+            foreach (var facebookId in FB.FriendIds(token))
+            {
+                var friendId = Owner(_state.FacebookOwners, facebookId);
+                if (friendId != null && friendId != account.Id)
+                {
+                    account.Friends[friendId] = FriendState.Friend;
+                    _state.Accounts[friendId].Friends[account.Id] = FriendState.Friend;
+                }
+            }
         }
 
         private static Account Register(AuthKind kind, string id)
@@ -495,7 +516,7 @@ namespace Nakama
             }
 
             owners[identity] = account.Id;
-            _accounts[account.Id] = account;
+            _state.Accounts[account.Id] = account;
             return account;
         }
 
@@ -522,11 +543,11 @@ namespace Nakama
             switch (kind)
             {
                 case AuthKind.Device:
-                    return _deviceOwners;
+                    return _state.DeviceOwners;
                 case AuthKind.Custom:
-                    return _customOwners;
+                    return _state.CustomOwners;
                 default:
-                    return _facebookOwners;
+                    return _state.FacebookOwners;
             }
         }
 
@@ -539,7 +560,7 @@ namespace Nakama
         private static Account RequireAccount(string userId)
         {
             Account account;
-            if (userId == null || !_accounts.TryGetValue(userId, out account))
+            if (userId == null || !_state.Accounts.TryGetValue(userId, out account))
             {
                 throw new NakamaServerException(ErrorCode.UserNotFound, "User account not found.");
             }
@@ -586,15 +607,75 @@ namespace Nakama
             return ranked;
         }
 
+        /// <summary>Reads the server's file, unless it is as this process last read or wrote it.</summary>
+        private static void Load()
+        {
+            var path = StatePath();
+            var text = File.Exists(path) ? File.ReadAllText(path) : null;
+            if (text != _stateText)
+            {
+                _state = text == null ? new State() : JsonConvert.DeserializeObject<State>(text, FileSettings);
+                _stateText = text;
+            }
+        }
+
+        /// <summary>Writes the state to the server's file if it changed, as a whole.</summary>
+        private static void Store()
+        {
+            var text = JsonConvert.SerializeObject(_state, FileSettings);
+            if (text != _stateText)
+            {
+                var path = StatePath();
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path + "." + Environment.ProcessId, text);
+                File.Move(path + "." + Environment.ProcessId, path, true);
+                _stateText = text;
+            }
+        }
+
+        private static string StatePath()
+        {
+            var folder = Environment.GetEnvironmentVariable("NAKAMA_SERVER_PATH");
+            if (string.IsNullOrEmpty(folder))
+            {
+                folder = Path.Combine(Application.persistentDataPath, "..", "nakama-server");
+            }
+
+            return Path.GetFullPath(Path.Combine(folder, "server.json"));
+        }
+
+        private static TimeSpan SettingClockOffset()
+        {
+            double seconds;
+            double.TryParse(Environment.GetEnvironmentVariable("NAKAMA_CLOCK_OFFSET"), NumberStyles.Float,
+                CultureInfo.InvariantCulture, out seconds);
+            return TimeSpan.FromSeconds(seconds);
+        }
+
         private static string StorageKey(string userId, string bucket, string collection, string record)
         {
             return string.Join("\u0000", userId, bucket, collection, record);
         }
 
+        /// <summary>What the server keeps in its file.</summary>
+        private sealed class State
+        {
+            public string Issuer = Guid.NewGuid().ToString("N");
+            public long Sequence;
+            public Dictionary<string, Account> Accounts = new Dictionary<string, Account>();
+            public Dictionary<string, string> DeviceOwners = new Dictionary<string, string>();
+            public Dictionary<string, string> CustomOwners = new Dictionary<string, string>();
+            public Dictionary<string, string> FacebookOwners = new Dictionary<string, string>();
+            public Dictionary<string, string> Storage = new Dictionary<string, string>();
+            public Dictionary<string, Dictionary<string, BoardRecord>> Leaderboards =
+                new Dictionary<string, Dictionary<string, BoardRecord>>();
+            public Dictionary<string, List<string>> Bans = new Dictionary<string, List<string>>();
+        }
+
         private sealed class Account
         {
-            public readonly List<string> DeviceIds = new List<string>();
-            public readonly Dictionary<string, FriendState> Friends = new Dictionary<string, FriendState>();
+            public List<string> DeviceIds = new List<string>();
+            public Dictionary<string, FriendState> Friends = new Dictionary<string, FriendState>();
             public string Id;
             public string CustomId;
             public string FacebookId;

@@ -11,17 +11,20 @@ using Xunit;
 
 /// <summary>
 /// Each test starts in a new stand-in world with its prefs and saves in a temporary folder, an
-/// empty game server and no Facebook login.
+/// empty game server with its own folder beside it, and no Facebook login.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
     protected readonly string DataPath;
+    private readonly string _serverPath;
 
     protected GameTest()
     {
         DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        _serverPath = DataPath + "-server";
         Directory.CreateDirectory(DataPath);
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+        Environment.SetEnvironmentVariable("NAKAMA_SERVER_PATH", _serverPath);
         Debug.WriteToConsole = false;
         EngineLoop.PaceToWallClock = false;
         EngineLoop.Reset();
@@ -35,6 +38,7 @@ public abstract class GameTest : IDisposable
         try
         {
             Directory.Delete(DataPath, true);
+            Directory.Delete(_serverPath, true);
         }
         catch (IOException)
         {

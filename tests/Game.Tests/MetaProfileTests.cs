@@ -195,6 +195,19 @@ public class MetaProfileTests : MetaTest
     }
 
     [Fact]
+    public void TheFirstStartTimeReadBackFromThePrefsFileStillBringsThePrompt()
+    {
+        BootPastTutorial();
+        ObscuredPrefs.SetString(PrefNames.FirstStartTime, DateTime.UtcNow.AddHours(-6).ToString("O"));
+        Restart();
+        EnterCity();
+        EngineLoop.RunSeconds(1f);
+
+        Assert.NotNull(Find<RateGameScreen>());
+        AssertNoExceptions();
+    }
+
+    [Fact]
     public void NotLikingTheGameOpensTheMailAndThePromptComesAgainLater()
     {
         BootPastTutorial();

@@ -139,15 +139,30 @@ public class OnlineLoginTests : OnlineTest
     }
 
     [Fact]
-    public void FacebookLoginShowsTheFriendsWithTheirPrestige()
+    public void FacebookLoginShowsTheFacebookFriendsWhoPlayWithTheirPrestige()
     {
-        BootIntoProfile();
-        string friend = NakamaServer.CreateUser("friend-device", "Friend", "{\"FacebookId\":\"20000000002\"}");
-        NakamaServer.AddFriend(DeviceUser, friend);
-        NakamaServer.WriteLeaderboardRecord(PrestigeBoard, friend, 1234);
+        try
+        {
+            // A friend has logged in with Facebook on another phone.
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", System.IO.Path.Combine(DataPath, "friend"));
+            Environment.SetEnvironmentVariable("FACEBOOK_USER_ID", "20000000002");
+            BootIntoProfile();
+            LogInFromProfile();
+            NakamaServer.WriteLeaderboardRecord(PrestigeBoard, SessionUser, 1234);
 
-        LogInFromProfile();
-        EngineLoop.RunSeconds(1f);
+            FB.ResetAll();
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+            Environment.SetEnvironmentVariable("FACEBOOK_USER_ID", null);
+            Environment.SetEnvironmentVariable("FACEBOOK_USER_FRIENDS", "20000000002");
+            BootIntoProfile();
+            LogInFromProfile();
+            EngineLoop.RunSeconds(1f);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("FACEBOOK_USER_ID", null);
+            Environment.SetEnvironmentVariable("FACEBOOK_USER_FRIENDS", null);
+        }
 
         var profile = Find<ProfileTab>();
         Assert.True(profile.FbFriendsPanel.activeSelf);

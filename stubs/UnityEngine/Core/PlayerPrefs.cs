@@ -15,6 +15,9 @@ namespace UnityEngine
         private static string _path;
         private static bool _dirty;
 
+        /// <summary>A string is read back as a string, even one that looks like a date.</summary>
+        private static readonly JsonSerializerSettings ReadSettings = new JsonSerializerSettings {DateParseHandling = DateParseHandling.None};
+
         static PlayerPrefs()
         {
             EngineLoop.EndOfFrame += Flush;
@@ -97,7 +100,7 @@ namespace UnityEngine
                 Flush();
                 _path = path;
                 _values = File.Exists(path)
-                    ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(path)) ?? new Dictionary<string, object>()
+                    ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(path), ReadSettings) ?? new Dictionary<string, object>()
                     : new Dictionary<string, object>();
             }
 
