@@ -115,8 +115,10 @@ public static class SceneContents
             panel.GetComponent<BuildingPanel>().SetBuilding(wonder);
         }
 
-        Create<LocationUiSystem>("LocationUiSystem", ui =>
+        var locationUi = Create<LocationUiSystem>("LocationUiSystem", ui =>
         {
+            ui.HeaderTransforms = new[] {new GameObject("Header", typeof(RectTransform)).GetComponent<RectTransform>()};
+            ui.HeaderTransforms[0].SetParent(ui.transform, false);
             Add<AchievementsUi>(ui.AchievementsPanel);
             Add<LeaderboardUi>(ui.LeaderboardsPanel).RowPrefab = ResourceLoader.GetData<GameObject>("UI/LeaderboardRow");
             Add<AvatarsPopup>(ui.AvatarsPanel);
@@ -132,6 +134,9 @@ public static class SceneContents
             Add<PassiveSidePanel>(ui.PassiveSidePanel);
             Add<X2BoosterIcon>(ui.X2BoosterIcon);
         }, canvas);
+        // The header, which the city's screenshot leaves out, holds the share button.
+        var share = Create<ShareSystem>("ShareSystem");
+        Create<UnityEngine.UI.Button>("ShareButton", null, locationUi.HeaderTransforms[0]).onClick.AddListener(share.ShareCity);
         // The buttons at the sides of the city view: quests, specials, the daily gift, workers, x2 video.
         Create<LocationSideButtons>("LocationSideButtons", null, canvas);
         // The city's name over the field, which the player may change.
@@ -156,6 +161,7 @@ public static class SceneContents
         camera.AddComponent<TowerCamera>().Background = game.Background;
         camera.SetActive(true);
         Create<TowerPlayUiSystem>("TowerPlayUiSystem", null, canvas);
+        var share = Create<ShareSystem>("ShareSystem");
         Create<TowerGameOverUiSystem>("TowerGameOverUiSystem", ui =>
         {
             // The panel and its tip are groups of their own that show and hide; the system's own
@@ -164,6 +170,9 @@ public static class SceneContents
             ui.MainGroup.transform.SetParent(ui.transform, false);
             ui.TipGroup = new GameObject("TipGroup", typeof(RectTransform)).AddComponent<CanvasGroup>();
             ui.TipGroup.transform.SetParent(ui.MainGroup.transform, false);
+            // The panel's share button.
+            ui.ShareButton.SetParent(ui.MainGroup.transform, false);
+            ui.ShareButton.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(share.ShareTower);
         }, canvas);
     }
 

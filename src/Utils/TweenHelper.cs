@@ -5,7 +5,7 @@ namespace Utils
 {
     /// <summary>
     /// Fades of UI groups, callable as TweenHelper.FadeIn(group) or group.FadeIn(), and the
-    /// screenshot used behind the UI while the tower scene loads.
+    /// screenshot used behind the UI while the tower scene loads and for the share buttons.
     /// </summary>
     public static class TweenHelper
     {
@@ -51,13 +51,14 @@ namespace Utils
         }
 
         /// <summary>
-        /// A capture of the screen at its current size. Nothing is rendered here, so the texture
-        /// is blank.
+        /// The screen read into a texture of its size. Called after WaitForEndOfFrame, so the
+        /// frame it reads is complete.
         /// </summary>
         public static Texture2D TakeScreenshoot()
         {
             var texture = new Texture2D(Screen.width, Screen.height);
-            texture.name = "Screenshot";
+            texture.ReadPixels(new Rect(0f, 0f, Screen.width, Screen.height), 0, 0);
+            texture.Apply();
             return texture;
         }
     }

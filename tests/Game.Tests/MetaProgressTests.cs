@@ -2,9 +2,10 @@ using System;
 using System.Linq;
 using Achievements;
 using Assets.Scripts.UI.LocationTabs;
-using CodeStage.AntiCheat.ObscuredTypes;
+using Enums;
 using Quests;
 using Saves;
+using Tower;
 using UnityEngine;
 using Utils;
 using Xunit;
@@ -57,6 +58,24 @@ public class MetaProgressTests : MetaTest
         BootIntoCityWith(save => { });
         Assert.False(Quest(quest).CanFinish);
 
+        // A share quest waits for a share from its button: in the city, or at the tower's game over.
+        if (quest == "ShareTower")
+        {
+            Input("press LocationTabsSystem.LoadTowerScene");
+            Assert.True(GameHost.RunUntilScene("Tower"));
+            for (int i = 0; i < 100 && Find<TowerGameSystem>().CurrentState != GameStates.GameOver; i++)
+            {
+                Input("tap 540 960");
+                EngineLoop.RunSeconds(0.37f);
+            }
+        }
+
+        if (quest.StartsWith("Share"))
+        {
+            Assert.StartsWith("pressed", Input("press ShareSystem." + quest));
+            EngineLoop.RunSeconds(0.1f);
+        }
+
         RestartWithSave(save =>
         {
             switch (quest)
@@ -74,12 +93,6 @@ public class MetaProgressTests : MetaTest
                 case "EnterTop100":
                     MetaSave.Capital(save, "Megapolis", 1000);
                     save.LeaderboardTopResult = 100;
-                    break;
-                case "ShareCity":
-                    ObscuredPrefs.SetBool(PrefNames.CityScreenShared, true);
-                    break;
-                case "ShareTower":
-                    ObscuredPrefs.SetBool(PrefNames.TowerScreenShared, true);
                     break;
             }
         });

@@ -59,6 +59,16 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
+
+        /// <summary>Reads the screen into the texture: nothing is drawn, so no pixels are read.</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+        }
+
+        /// <summary>Uploads the pixels to the graphics card: there is none.</summary>
+        public void Apply()
+        {
+        }
     }
 
     /// <summary>
