@@ -132,6 +132,8 @@ public static class SceneContents
 
         var cityUi = Create<LocationUiSystem>("LocationUiSystem", ui =>
         {
+            // The header, which the city's screenshot leaves out, holds the share button.
+            ui.HeaderTransforms = new[] {(RectTransform) Child(ui, "Header")};
             Add<AchievementsUi>(ui.AchievementsPanel).RowPrefab = ResourceLoader.GetData<GameObject>("UI/AchievementRow");
             Add<LeaderboardUi>(ui.LeaderboardsPanel).RowPrefab = ResourceLoader.GetData<GameObject>("UI/LeaderboardRow");
             var avatars = Add<AvatarsPopup>(ui.AvatarsPanel);
@@ -164,6 +166,7 @@ public static class SceneContents
         Wire(Child(tabsSystem.ProfileTab, "AchievementsButton"), cityUi, "ShowAchivementsPanel");
         Wire(Child(tabsSystem.ProfileTab, "LeaderboardsButton"), cityUi, "ShowLeaderboardsPanel");
         Wire(Child(tabsSystem.ProfileTab, "AvatarButton"), cityUi, "ShowAvatarsPanel");
+        Wire(Child(cityUi.HeaderTransforms[0], "ShareButton"), Create<ShareSystem>("ShareSystem"), "ShareCity");
         // The buttons at the sides of the city view: quests, specials, the daily gift, workers, x2 video.
         Create<LocationSideButtons>("LocationSideButtons", side =>
         {
@@ -224,6 +227,7 @@ public static class SceneContents
             Create<TowerDebugInfo>("TowerDebugInfo", null, canvas);
         }
 
+        var share = Create<ShareSystem>("ShareSystem");
         Create<TowerGameOverUiSystem>("TowerGameOverUiSystem", ui =>
         {
             // The panel and its tip are groups of their own that show and hide; the system's own
@@ -239,6 +243,8 @@ public static class SceneContents
             Wire(ui.VideoAdButton, ui, "ShowVideoAd");
             Wire(ui.RemoveAdsButton, ui, "ReturnToShop");
             Wire(Child(ui.MainGroup, "CityButton"), ui, "BackToCity");
+            ui.ShareButton.SetParent(ui.MainGroup.transform, false);
+            Wire(ui.ShareButton, share, "ShareTower");
             // A button for each city's tower, to play there next.
             foreach (var location in ResourceLoader.GetData<LocationsList>("LocationsList").Locations.Array.Where(l => !l.Hidden))
             {
