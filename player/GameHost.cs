@@ -211,6 +211,9 @@ public static class GameHost
                         + (b.IsoObject.position.x > -50 ? " at " + b.IsoObject.position + ", on screen " + OnScreen(b.transform.position) : " (not built)");
             }
 
+            // The way to the next free wonder, as its side button's bar and tooltip show it.
+            var free = UnityEngine.Object.FindObjectOfType<Assets.Scripts.UI.LocationTabs.FreeWondersSideButton>();
+            text += free != null ? "\n  next free wonder at " + free.TooltipGroup.GetComponent<UI.LocationTabs.FreeWondersTooltip>().Count.Count.text + " crowns, " + Mathf.RoundToInt(free.ProgressBar.ProgressImage.rect.width) + "% of the way" : "";
             var debug = UnityEngine.Object.FindObjectOfType<LocationDebugInfo>();
             text += debug != null ? "\n  debug: " + debug.NeedTowerGamesText.text + " rounds to the next crown, " + debug.TowerGamesTimeText.text + " by rounds, "
                                     + debug.CpsTimeText.text + " by income, variant " + debug.VariantText.text : "";

@@ -103,8 +103,14 @@ public static class SceneContents
             build.BuildingPanelPrefab = ResourceLoader.GetData<GameObject>("UI/BuildingPanel");
             Wire(Child(tabs.BuildTab, "MultiplierButton"), build, "SwitchMultiplier");
             Wire(build.MainBuildingPanel.UpgradeButton, build.MainBuildingPanel.UpgradeButton, "OnClick");
-            // The improvements tab shows the next open improvements on its panels.
-            var improvements = Add<ImprovementsTab>(tabs.UpgradesTab);
+            // The improvements tab shows the next open improvements on its panels; its script sits
+            // on the tab's button, whose badge counts what can be bought while the tab is closed.
+            var improvements = Add<ImprovementsTab>(tabs.UpgradesTabButton);
+            foreach (Component part in new Component[] {improvements.LockedPanel, improvements.NeedPrestigeText, improvements.CompletePanel, improvements.RegularPanel, improvements.ProgressText})
+            {
+                part.transform.SetParent(tabs.UpgradesTab, false);
+            }
+
             improvements.PanelsList = Enumerable.Range(1, 3)
                 .Select(i => Create<ImprovementPanel>("Improvement" + i, panel => Wire(panel.ActionButton, panel, "ActivateImprovement"), improvements.RegularPanel)).ToArray();
             // The profile's login panel holds the Facebook reward badge, which hides once the reward
@@ -135,7 +141,11 @@ public static class SceneContents
             // The header, which the city's screenshot leaves out, holds the share button.
             ui.HeaderTransforms = new[] {(RectTransform) Child(ui, "Header")};
             Add<AchievementsUi>(ui.AchievementsPanel).RowPrefab = ResourceLoader.GetData<GameObject>("UI/AchievementRow");
-            Add<LeaderboardUi>(ui.LeaderboardsPanel).RowPrefab = ResourceLoader.GetData<GameObject>("UI/LeaderboardRow");
+            // The board's two tabs are one group; a player under the rating threshold has no place.
+            var board = Add<LeaderboardUi>(ui.LeaderboardsPanel);
+            board.RowPrefab = ResourceLoader.GetData<GameObject>("UI/LeaderboardRow");
+            board.TowerTabBtn.group = board.PrestigeTabBtn.group;
+            board.PrestigeNA = "Profile/RatingNA";
             var avatars = Add<AvatarsPopup>(ui.AvatarsPanel);
             Wire(avatars.BuyButton, avatars, "OnSelectClick");
             Add<WorkerWonderPanel>(ui.WorkersPanel);
@@ -167,6 +177,13 @@ public static class SceneContents
         Wire(Child(tabsSystem.ProfileTab, "LeaderboardsButton"), cityUi, "ShowLeaderboardsPanel");
         Wire(Child(tabsSystem.ProfileTab, "AvatarButton"), cityUi, "ShowAvatarsPanel");
         Wire(Child(cityUi.HeaderTransforms[0], "ShareButton"), Create<ShareSystem>("ShareSystem"), "ShareCity");
+        // The side button with the way to the next free wonder, and its tooltip with that wonder's
+        // crowns.
+        Create<FreeWondersSideButton>("FreeWondersSideButton", side =>
+        {
+            side.ProgressBar.BackgroundImage.sizeDelta = new Vector2(100f, 10f);
+            Add<FreeWondersTooltip>(side.TooltipGroup).TooltipGroup = side.TooltipGroup;
+        }, canvas);
         // The buttons at the sides of the city view: quests, specials, the daily gift, workers, x2 video.
         Create<LocationSideButtons>("LocationSideButtons", side =>
         {

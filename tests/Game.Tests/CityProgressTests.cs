@@ -43,6 +43,9 @@ public class CityProgressTests : CityTest
         });
         var hall = Building("CityHall").PassiveComponent;
         Assert.Equal(10, hall.GetPassiveCoins(DateTime.UtcNow));
+        // The tab's button counts the two that one crown can buy while the tab is closed.
+        var badge = Find<ImprovementsTab>().CountPanel;
+        Assert.Equal("2", badge.CountText.text);
 
         Input("press LocationTabsSystem.set_CurrentTab Upgrades");
         Assert.Equal("0/3", Find<ImprovementsTab>().ProgressText.text);
@@ -54,6 +57,8 @@ public class CityProgressTests : CityTest
         // The next one needs two crowns: its button does not take the press.
         Assert.EndsWith("not interactable", Input("press ImprovementPanel.ActivateImprovement @Improvement2"));
         Assert.Equal("1/3", Find<ImprovementsTab>().ProgressText.text);
+        Input("press LocationTabsSystem.set_CurrentTab None");
+        Assert.Equal("1", badge.CountText.text);
 
         Restart();
         Input("tap 540 960");

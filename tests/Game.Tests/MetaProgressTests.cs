@@ -63,11 +63,14 @@ public class MetaProgressTests : MetaTest
         {
             Input("press LocationTabsSystem.LoadTowerScene");
             Assert.True(GameHost.RunUntilScene("Tower"));
-            for (int i = 0; i < 100 && Find<TowerGameSystem>().CurrentState != GameStates.GameOver; i++)
+            EngineLoop.RunSeconds(1f);
+            Assert.True(EngineLoop.RunUntil(() =>
             {
                 Input("tap 540 960");
-                EngineLoop.RunSeconds(0.37f);
-            }
+                EngineLoop.RunSeconds(0.5f);
+                return Find<TowerGameSystem>().CurrentState == GameStates.GameOver;
+            }));
+            EngineLoop.RunSeconds(1f);
         }
 
         if (quest.StartsWith("Share"))

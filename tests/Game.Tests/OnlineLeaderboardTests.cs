@@ -100,6 +100,15 @@ public class OnlineLeaderboardTests : OnlineTest
         Assert.Equal(ListHeight(board, 4), board.Scroller.ScrollRect.content.sizeDelta.y);
         int place = 1 + Array.FindAll(new[] {60, 35, 10}, score => score >= best).Length;
         Assert.Equal(place + ".", board.MeRow.PlaceText.text);
+
+        // Back to the prestige tab in the same visit: with crowns under the rating threshold my row
+        // there has no place.
+        NakamaServer.WriteLeaderboardRecord(PrestigeBoard, DeviceUser, 100);
+        Input("click PrestigeTabBtn");
+        EngineLoop.RunSeconds(1f);
+        Assert.True(board.PrestigeTabBtn.isOn);
+        Assert.False(board.TowerTabBtn.isOn);
+        Assert.Equal("Profile/RatingNA", board.MeRow.PlaceText.text);
         AssertNoExceptions();
     }
 
