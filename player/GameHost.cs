@@ -304,8 +304,7 @@ public static class GameHost
     {
         var onClick = button.onClick;
         var targets = Enumerable.Range(0, onClick.GetPersistentEventCount())
-            .Where(i => onClick.GetPersistentMethodName(i) == methodName && onClick.GetPersistentArguments(i).Length == args.Length
-                        && onClick.GetPersistentArguments(i).Select(a => a.ToString()).SequenceEqual(args, StringComparer.OrdinalIgnoreCase))
+            .Where(i => onClick.GetPersistentMethodName(i) == methodName && onClick.GetPersistentArguments(i).SequenceEqual(args, StringComparer.OrdinalIgnoreCase))
             .Select(i => onClick.GetPersistentTarget(i) as Component)
             .Concat(onClick.GetRuntimeListeners().Where(l => l.Method.Name == methodName && args.Length == 0).Select(l => l.Target as Component));
         return targets.Any(c => c != null && (c.GetType().Name == typeName || c.GetType().FullName == typeName)

@@ -212,7 +212,7 @@ namespace Nakama
         {
             var nSession = session as NSession;
             if (_offline || nSession == null || nSession.Issuer != _state.Issuer ||
-                !_state.Accounts.ContainsKey(nSession.Id) || nSession.HasExpired(Now))
+                !_state.Accounts.ContainsKey(nSession.Id) || Now >= nSession.ExpiresAtUtc)
             {
                 return null;
             }
