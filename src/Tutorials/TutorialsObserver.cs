@@ -14,7 +14,7 @@ namespace Tutorials
 {
     /// <summary>
     /// Starts each tutorial when its moment first comes: the city tutorial on entering a city while
-    /// the save's Tutorials flag is set (a new game), the bonuses tutorial on the first click bonus
+    /// the save's Tutorials flag is set and nothing is built there (a new game), the bonuses tutorial on the first click bonus
     /// after it, the passive tutorial when a building first has coins to be picked by hand. A
     /// tutorial is made under the "MainCanvas" object and shown as MainUiSystem's Tutorial popup,
     /// one at a time. The city tutorial clears the Tutorials flag when it finishes; the others are
@@ -107,8 +107,34 @@ namespace Tutorials
             var save = GetSave();
             if (save != null && save.Tutorials)
             {
-                StartCityTutorial();
+                // The tutorial begins by placing the city's first building; a city already built
+                // on (the player left during it) counts it as done, as at its end.
+                if (IsNewCity())
+                {
+                    StartCityTutorial();
+                }
+                else
+                {
+                    save.Tutorials = false;
+                }
             }
+        }
+
+        /// <summary>
+        /// Every building of the open city at level 0 with no build under way, as in a new game.
+        /// </summary>
+        private static bool IsNewCity()
+        {
+            var location = PersistentSingleton<DataShareSystem>.Instance.CurrentLocation;
+            foreach (var building in PersistentSingleton<BuildingsPool>.Instance.GetUserBuildingsByLocation(location.Name))
+            {
+                if (building.UpgradeComponent.Level > 0 || building.UpgradeComponent.UpgradeInProgress)
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
 
         /// <summary>

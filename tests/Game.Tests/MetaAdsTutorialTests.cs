@@ -138,6 +138,33 @@ public class MetaAdsTutorialTests : MetaTest
     }
 
     [Fact]
+    public void APlayerWhoLeftDuringTheCityTutorialPlaysTheCityAtTheNextStart()
+    {
+        BootIntoCity();
+        Input("press LocationTabsSystem.set_CurrentTab Build");
+        EngineLoop.RunSeconds(0.5f);
+        Input("press BuildingPanelButton.OnClick @CityHall");
+        EngineLoop.RunSeconds(0.5f);
+        Input("drag " + ScreenPoint(Building("CityHall")) + " 540 900");
+        EngineLoop.RunSeconds(0.5f);
+        Assert.True(Building("CityHall").UpgradeComponent.UpgradeInProgress);
+        Input("background");
+        Restart();
+        EnterCity();
+
+        Assert.Null(Find<CityTutorial>());
+        Assert.False(Save.Tutorials);
+        Assert.Equal(Popups.None, Popup);
+        // City Hall is built and its coins come, with the passive tutorial that shows their picking.
+        EngineLoop.RunSeconds(16f);
+        Input("press TutorialPopup.Hide");
+        EngineLoop.RunSeconds(1f);
+        Input("tap " + ScreenPoint(Building("CityHall")));
+        Assert.True(Score.GetCoins("Megapolis") > 0);
+        AssertNoExceptions();
+    }
+
+    [Fact]
     public void TheBonusesTutorialComesWithTheFirstClickBonusAndLetsItBePickedWhenItSaysSo()
     {
         BootIntoCityWith(save =>
@@ -187,7 +214,6 @@ public class MetaAdsTutorialTests : MetaTest
     [Theory]
     [InlineData("CityHall", false, false, true)]
     [InlineData("Houses", false, false, false)]
-    [InlineData("CityHall", true, false, false)]
     [InlineData("CityHall", false, true, false)]
     public void ThePassiveTutorialComesOnceWhenABuildingFirstHasCoinsToPickByHand(string building, bool cityTutorial, bool seen, bool shown)
     {
