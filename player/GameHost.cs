@@ -92,10 +92,11 @@ public static class GameHost
                 EngineLoop.RunFrames(3);
                 return "swiped " + words[1] + " " + words[2] + " to " + words[3] + " " + words[4];
             case "tap":
-                // An open popup's full-screen blocker takes the tap, so it is over the GUI; a
-                // tutorial's screens let the taps it asks for through.
-                var popups = UnityEngine.Object.FindObjectOfType<MainUiSystem>();
-                LeanTouch.SimulateTap(Point(words, 1), popups != null && popups.CurrentPopup != Enums.Popups.None && popups.CurrentPopup != Enums.Popups.Tutorial);
+                // An open popup's full-screen blocker takes the tap, and so does a menu screen over
+                // the city, so it is over the GUI; a tutorial's screens let the taps it asks for through.
+                var menu = UnityEngine.Object.FindObjectOfType<MainUiSystem>();
+                LeanTouch.SimulateTap(Point(words, 1), OpenPopup() != null
+                                                       || menu != null && SceneManager.GetActiveScene().name == "Location" && menu.CurrentScreen != Enums.MenuScreens.Empty);
                 EngineLoop.RunFrames(3);
                 return "tapped " + words[1] + " " + words[2];
             case "background":
@@ -285,7 +286,19 @@ public static class GameHost
             return "no live button for " + what;
         }
 
-        var button = buttons.FirstOrDefault(b => b.interactable);
+        // An open popup covers the rest of the screen.
+        var popup = OpenPopup();
+        if (popup != null)
+        {
+            var onPopup = popup.GetComponentsInChildren<UnityEngine.UI.Button>();
+            buttons = buttons.Where(onPopup.Contains).ToList();
+            if (buttons.Count == 0)
+            {
+                return what + ": the button is under the open popup " + popup.name;
+            }
+        }
+
+        var button = buttons.FirstOrDefault(Interactable);
         if (button == null)
         {
             return what + ": the button is not interactable";
@@ -293,6 +306,27 @@ public static class GameHost
 
         button.onClick.Invoke();
         return "pressed " + what;
+    }
+
+    /// <summary>
+    /// The popup of the menu's queue that is open, other than a tutorial, whose screens let through
+    /// what they ask for.
+    /// </summary>
+    private static CanvasGroup OpenPopup()
+    {
+        var ui = UnityEngine.Object.FindObjectOfType<MainUiSystem>();
+        return ui != null && ui.CurrentPopup != Enums.Popups.None && ui.CurrentPopup != Enums.Popups.Tutorial
+            ? (CanvasGroup) typeof(MainUiSystem).GetField("_currentPopup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui)
+            : null;
+    }
+
+    /// <summary>
+    /// Whether a button takes a click: its own switch and those of the groups it sits in, as
+    /// Unity's Selectable.IsInteractable has it.
+    /// </summary>
+    private static bool Interactable(UnityEngine.UI.Button button)
+    {
+        return button.interactable && button.GetComponentsInParent<CanvasGroup>().All(g => g.interactable);
     }
 
     /// <summary>

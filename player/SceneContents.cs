@@ -95,6 +95,7 @@ public static class SceneContents
             var panels = new[] {tabs.BuildTab, tabs.MiraclesTab, tabs.ProfileTab, tabs.StoreTab, tabs.UpgradesTab};
             for (int i = 0; i < buttons.Length; i++)
             {
+                buttons[i].SetParent(tabs.BottomMenu.transform, false);
                 Wire(buttons[i], tabs, "set_CurrentTab", (Enums.MenuTabs) (i + 1));
                 Wire(Child(panels[i], "CloseButton"), tabs, "set_CurrentTab", Enums.MenuTabs.None);
             }

@@ -119,6 +119,28 @@ public class CityBuildTests : CityTest
         AssertNoExceptions();
     }
 
+    /// <summary>
+    /// After the game stalls, game time does not run ahead to catch up: a building placed then is
+    /// done by its timer no sooner than by its end date.
+    /// </summary>
+    [Fact]
+    public void AfterAStallABuildIsDoneByItsTimerNoSoonerThanByTheClock()
+    {
+        BootIntoCity(save => { });
+        EngineLoop.PaceToWallClock = true;
+        EngineLoop.Frame();
+        System.Threading.Thread.Sleep(3000);
+
+        Input("press LocationTabsSystem.set_CurrentTab Build");
+        Input("press BuildingPanelButton.OnClick @CityHall");
+        Input("drag " + ScreenPoint(Building("CityHall")) + " 540 900");
+        var hall = Building("CityHall").UpgradeComponent;
+        Assert.True(EngineLoop.RunUntil(() => hall.Level == 1, 10f));
+        // To within the work of the frame that placed it.
+        Assert.Equal(1, hall.GetLevel(DateTime.UtcNow.AddSeconds(0.5)));
+        AssertNoExceptions();
+    }
+
     [Fact]
     public void ADropOnATakenSpotSnapsBackAndCancelParksTheNewBuildingUnpaid()
     {
@@ -171,6 +193,9 @@ public class CityBuildTests : CityTest
         Assert.Equal(LocationUiStates.Popup, CityUi);
         Input("press LocationUiSystem.MoveBuilding");
         Assert.Equal(LocationUiStates.Moving, CityUi);
+        // The bottom menu with its tabs is gone while the building moves.
+        Input("wait 0.5");
+        Assert.StartsWith("no live button", Input("press LocationTabsSystem.set_CurrentTab Build"));
         Input("drag " + ScreenPoint(hall) + " 300 1000");
         Assert.Equal(LocationUiStates.Playing, CityUi);
         var moved = hall.IsoObject.position;

@@ -37,6 +37,18 @@ public class CityIncomeTests : CityTest
         var passive = Building("CityHall").PassiveComponent;
         // However long it waited, one cycle is ready.
         Assert.Equal(10, passive.CoinsPool);
+        // Under a menu screen the city takes no tap.
+        Input("key Escape");
+        Input("press ScreenChangeButton.GoToNextScreen @SettingsButton");
+        Input("tap " + ScreenPoint(Building("CityHall")));
+        Assert.Equal(0, Coins());
+        Assert.Equal(LocationUiStates.Playing, CityUi);
+        Input("press ScreenChangeButton.GoToNextScreen @BackButton");
+        Input("wait 1");
+        Input("tap 540 960");
+        Input("wait 1");
+        Assert.Equal(0, Coins());
+        Assert.Equal(LocationUiStates.Playing, CityUi);
 
         Input("tap " + ScreenPoint(Building("CityHall")));
         Assert.Equal(10, Coins());
@@ -105,7 +117,8 @@ public class CityIncomeTests : CityTest
 
         Assert.Equal(paid, Coins() >= 3600);
         Assert.Equal(collectionOff, PersistentSingleton<SaveSystem>.Instance.GetLastSave().AutocollectOff);
-        Assert.InRange(ObscuredPrefs.GetDouble(PrefNames.LastTimeDelta, 0), serverAhead - 1, serverAhead + 1);
+        // The server answers whole seconds, and the device reads its clock after the answer.
+        Assert.InRange(ObscuredPrefs.GetDouble(PrefNames.LastTimeDelta, 0), serverAhead - 2, serverAhead + 2);
         var me = NakamaServer.FindUserByDevice(ObscuredPrefs.GetString(PrefNames.NakamaUsedId));
         Assert.Equal(banned, NakamaServer.GetBans(me).Any());
         AssertNoExceptions();

@@ -209,16 +209,21 @@ public class CityProgressTests : CityTest
         Assert.True(Score.LocationsList.GetByName("Egypt").Unlocked);
         Assert.Equal(Popups.CityUnlocked, Popup);
 
-        // Spending takes coins, not crowns.
-        Input("press LocationTabsSystem.set_CurrentTab Build");
-        Input("press BuildingPanelButton.OnClick @CityHall");
-        Assert.Equal(70, Coins());
-        Assert.Equal(2f, Score.GetCrowns("Megapolis"));
-
         Input("press CityUnlockPopup.BackToLocations");
         EngineLoop.RunSeconds(1f);
         Assert.Equal(MenuScreens.Locations, PersistentSingleton<MainUiSystem>.Instance.CurrentScreen);
         Assert.Equal(1, Find<MainMenuSystem>().LocationScroller.CurrentIndex);
+
+        // Back in the city, spending takes coins, not crowns.
+        Input("swipe 300 960 800 960");
+        EngineLoop.RunSeconds(1f);
+        Input("tap 540 960");
+        Assert.True(GameHost.RunUntilScene("Location"));
+        EngineLoop.RunSeconds(1f);
+        Input("press LocationTabsSystem.set_CurrentTab Build");
+        Input("press BuildingPanelButton.OnClick @CityHall");
+        Assert.Equal(70, Coins());
+        Assert.Equal(2f, Score.GetCrowns("Megapolis"));
         AssertNoExceptions();
     }
 }

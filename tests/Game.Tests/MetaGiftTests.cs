@@ -56,8 +56,11 @@ public class MetaGiftTests : MetaTest
         Assert.True(Find<GiftSuccessPanel>().GemsBonus.gameObject.activeSelf);
         Assert.Equal(2, (int) Gifts.CurrentDay);
         Assert.Equal(1, (int) Gifts.GiftsStreak);
+        // The box covers the screen under it.
+        Assert.Contains("under the open popup", Input("press ScreenChangeButton.GoToNextScreen @BackButton"));
 
         Input("press MainUiSystem.HideCurrentPopup");
+        EngineLoop.RunSeconds(0.5f);
         Assert.EndsWith("not interactable", Input("press DailyGiftButton.OnClick"));
         EngineLoop.RunSeconds(1f);
         Assert.Equal(5, (int) Score.Gems);

@@ -42,6 +42,8 @@ public class MetaProfileTests : MetaTest
         Input("press LocationTabsSystem.set_CurrentTab Profile");
         EngineLoop.RunSeconds(0.5f);
         ShowAvatar("CommonGirl1");
+        // The bottom menu takes no press under the avatars.
+        Assert.EndsWith("not interactable", Input("press LocationTabsSystem.set_CurrentTab Build"));
 
         Input("press AvatarsPopup.OnSelectClick");
 

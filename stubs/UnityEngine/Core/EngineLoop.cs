@@ -22,6 +22,7 @@ namespace UnityEngine
         private static readonly List<GameObject> _bornInTeardown = new List<GameObject>();
         private static int _tearingDown;
         private static float _fixedAccumulator;
+        private static double _lostTime;
         private static readonly object _laterLock = new object();
         private static List<Action> _later = new List<Action>();
 
@@ -52,7 +53,8 @@ namespace UnityEngine
 
         /// <summary>
         /// When true, a frame waits until the wall clock has caught up with game time, so that the
-        /// game's dates (DateTime.UtcNow) and its timers (Time) go at the same pace, as on a device.
+        /// game's dates (DateTime.UtcNow) and its timers (Time) go at the same pace, as on a device;
+        /// a frame that comes late runs at once, and game time does not catch up what it lost.
         /// </summary>
         public static bool PaceToWallClock;
 
@@ -110,10 +112,16 @@ namespace UnityEngine
         {
             if (PaceToWallClock)
             {
-                double ahead = Time.realtimeSinceStartup + FrameTime - _wallClock.Elapsed.TotalSeconds;
+                double ahead = Time.realtimeSinceStartup + FrameTime - _wallClock.Elapsed.TotalSeconds + _lostTime;
                 if (ahead > 0)
                 {
                     System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
+                }
+                else
+                {
+                    // A late frame's lost time is dropped, as Unity's maximumDeltaTime does: game
+                    // time never runs ahead of real time to catch up.
+                    _lostTime -= ahead;
                 }
             }
 
@@ -263,6 +271,7 @@ namespace UnityEngine
             Coroutines.Clear();
             Time.Reset();
             _wallClock.Restart();
+            _lostTime = 0d;
             SceneManager.Reset();
             Resetting?.Invoke();
         }
