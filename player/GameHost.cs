@@ -76,10 +76,12 @@ public static class GameHost
                 EngineLoop.RunFrames(3);
                 return "dragged " + from + " to " + to;
             case "swipe":
-                // A swipe over a scrolling list on screen drags the list, as the event system
-                // sends it; elsewhere the finger swipes.
-                var list = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<IDragHandler>()
-                    .FirstOrDefault(h => ((Component) h).gameObject.activeInHierarchy);
+                // A swipe over a scrolling list on screen drags the list, as the event system sends
+                // it to the list's object: the topmost one under the finger, else the one on screen
+                // (the city carousel); elsewhere the finger swipes.
+                var lists = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<IDragHandler>()
+                    .Select(h => ((Component) h).gameObject).Where(o => o.activeInHierarchy).Distinct().ToList();
+                var list = lists.Where(o => Covers(o, Point(words, 1))).OrderBy(DrawOrder).LastOrDefault() ?? lists.FirstOrDefault();
                 if (list != null)
                 {
                     DragList(list, Point(words, 1), Point(words, 3));
@@ -129,25 +131,56 @@ public static class GameHost
     }
 
     /// <summary>
-    /// Drags a list from one screen point to another, a step a frame, until it ends the drag itself.
+    /// Drags a list's object from one screen point to another, a step a frame, until it ends the
+    /// drag itself; each of its drag handlers hears each step, as the event system sends them.
     /// </summary>
-    private static void DragList(IDragHandler list, Vector2 from, Vector2 to)
+    private static void DragList(GameObject list, Vector2 from, Vector2 to)
     {
-        var data = new PointerEventData(EventSystem.current) {pressPosition = from, position = from, pointerDrag = ((Component) list).gameObject};
-        (list as IBeginDragHandler)?.OnBeginDrag(data);
+        var data = new PointerEventData(EventSystem.current) {pressPosition = from, position = from, pointerDrag = list};
+        foreach (var handler in list.GetComponents<IBeginDragHandler>())
+        {
+            handler.OnBeginDrag(data);
+        }
+
         for (int i = 1; i <= 10 && data.pointerDrag != null; i++)
         {
             var next = from + (to - from) * (i / 10f);
             data.delta = next - data.position;
             data.position = next;
-            list.OnDrag(data);
+            foreach (var handler in list.GetComponents<IDragHandler>())
+            {
+                handler.OnDrag(data);
+            }
+
             EngineLoop.RunFrames(1);
         }
 
         if (data.pointerDrag != null)
         {
-            (list as IEndDragHandler)?.OnEndDrag(data);
+            foreach (var handler in list.GetComponents<IEndDragHandler>())
+            {
+                handler.OnEndDrag(data);
+            }
         }
+    }
+
+    /// <summary>
+    /// Whether an object's rect holds a screen point.
+    /// </summary>
+    private static bool Covers(GameObject part, Vector2 point)
+    {
+        var corners = new Vector3[4];
+        ((RectTransform) part.transform).GetWorldCorners(corners);
+        return point.x >= corners[0].x && point.x <= corners[2].x && point.y >= corners[0].y && point.y <= corners[2].y;
+    }
+
+    /// <summary>
+    /// Where an object comes in the order the screen draws them, the later on top.
+    /// </summary>
+    private static int DrawOrder(GameObject part)
+    {
+        return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
+            .SelectMany(root => root.GetComponentsInChildren<Transform>(true)).ToList().IndexOf(part.transform);
     }
 
     /// <summary>
@@ -212,21 +245,24 @@ public static class GameHost
                         + (b.IsoObject.position.x > -50 ? " at " + b.IsoObject.position + ", on screen " + OnScreen(b.transform.position) : " (not built)");
             }
 
-            // The way to the next free wonder, as its side button's bar and tooltip show it.
+            // The way to the next free wonder, as its side button's bar shows it, and its crowns
+            // while the tooltip shows them.
             var free = UnityEngine.Object.FindObjectOfType<Assets.Scripts.UI.LocationTabs.FreeWondersSideButton>();
-            text += free != null ? "\n  next free wonder at " + free.TooltipGroup.GetComponent<UI.LocationTabs.FreeWondersTooltip>().Count.Count.text + " crowns, " + Mathf.RoundToInt(free.ProgressBar.ProgressImage.rect.width) + "% of the way" : "";
+            text += free != null ? "\n  next free wonder " + (free.TooltipGroup.gameObject.activeInHierarchy ? "at " + free.TooltipGroup.GetComponent<UI.LocationTabs.FreeWondersTooltip>().Count.Count.text + " crowns, " : "")
+                                   + Mathf.RoundToInt(free.ProgressBar.ProgressImage.rect.width) + "% of the way" : "";
             var debug = UnityEngine.Object.FindObjectOfType<LocationDebugInfo>();
             text += debug != null ? "\n  debug: " + debug.NeedTowerGamesText.text + " rounds to the next crown, " + debug.TowerGamesTimeText.text + " by rounds, "
                                     + debug.CpsTimeText.text + " by income, variant " + debug.VariantText.text : "";
             var bonus = UnityEngine.Object.FindObjectOfType<ClickBonuses.ClickBonusObject>();
             text += bonus != null ? "\n  a click bonus on screen " + OnScreen(bonus.transform.position) : "";
 
-            // The leaderboard panel, when it is open: its first rows and the player's own.
+            // The leaderboard panel, when it is open: its rows on screen, top down, and the player's own.
             var board = UnityEngine.Object.FindObjectOfType<UI.LocationTabs.LeaderboardUi>();
             if (board != null && board.MainPanel.gameObject.activeInHierarchy)
             {
-                var rows = board.Scroller.ScrollRect.content.GetComponentsInChildren<UI.LocationTabs.LeaderboardRow>();
-                text += "\n  leaderboard: " + string.Join(", ", rows.Take(3).Select(Row)) + (rows.Length > 3 ? ", ... (" + rows.Length + " rows)" : "")
+                var rows = board.Scroller.ScrollRect.content.GetComponentsInChildren<UI.LocationTabs.LeaderboardRow>()
+                    .OrderByDescending(r => ((RectTransform) r.transform).anchoredPosition.y);
+                text += "\n  leaderboard: " + string.Join(", ", rows.Select(Row))
                         + (board.MePanel.gameObject.activeSelf ? "; me " + Row(board.MeRow) : "");
             }
         }
@@ -339,10 +375,10 @@ public static class GameHost
         var onClick = button.onClick;
         var targets = Enumerable.Range(0, onClick.GetPersistentEventCount())
             .Where(i => onClick.GetPersistentMethodName(i) == methodName && onClick.GetPersistentArguments(i).SequenceEqual(args, StringComparer.OrdinalIgnoreCase))
-            .Select(i => onClick.GetPersistentTarget(i) as Component)
-            .Concat(onClick.GetRuntimeListeners().Where(l => l.Method.Name == methodName && args.Length == 0).Select(l => l.Target as Component));
-        return targets.Any(c => c != null && (c.GetType().Name == typeName || c.GetType().FullName == typeName)
-                                && (filter == null || Refers(c, filter) || Refers(button, filter)));
+            .Select(i => onClick.GetPersistentTarget(i))
+            .Concat(onClick.GetRuntimeListeners().Where(l => l.Method.Name == methodName && args.Length == 0).Select(l => l.Target as UnityEngine.Object));
+        return targets.Any(t => t != null && (t.GetType().Name == typeName || t.GetType().FullName == typeName)
+                                && (filter == null || t is Component c && Refers(c, filter) || Refers(button, filter)));
     }
 
     /// <summary>

@@ -100,6 +100,8 @@ public static class SceneContents
                 Wire(Child(panels[i], "CloseButton"), tabs, "set_CurrentTab", Enums.MenuTabs.None);
             }
 
+            // The city's store tab holds the store's items, as the menu's store screen does.
+            StoreItems(tabs.StoreTab);
             var build = Add<BuildingsTab>(tabs.BuildTab);
             build.BuildingPanelPrefab = ResourceLoader.GetData<GameObject>("UI/BuildingPanel");
             Wire(Child(tabs.BuildTab, "MultiplierButton"), build, "SwitchMultiplier");
@@ -145,9 +147,23 @@ public static class SceneContents
             // The board's two tabs are one group; a player under the rating threshold has no place.
             var board = Add<LeaderboardUi>(ui.LeaderboardsPanel);
             board.RowPrefab = ResourceLoader.GetData<GameObject>("UI/LeaderboardRow");
+            // The board fills the screen and its list fills the board, the rows listed down from
+            // its top, scrolling up and down.
+            var boardRect = (RectTransform) ui.LeaderboardsPanel.transform;
+            boardRect.sizeDelta = new Vector2(Screen.width, Screen.height);
+            var list = board.Scroller.ScrollRect;
+            list.horizontal = false;
+            ((RectTransform) list.transform).sizeDelta = boardRect.sizeDelta;
+            list.content.anchorMin = list.content.anchorMax = list.content.pivot = new Vector2(0.5f, 1f);
+            list.content.sizeDelta = new Vector2(boardRect.sizeDelta.x, 0f);
             board.TowerTabBtn.group = board.PrestigeTabBtn.group;
             board.PrestigeNA = "Profile/RatingNA";
             var avatars = Add<AvatarsPopup>(ui.AvatarsPanel);
+            // The list and its cards' strip hold the cards on screen, placed from the strip's left edge.
+            var strip = avatars.Scroller.Content;
+            strip.sizeDelta = new Vector2(avatars.Scroller.ElementsOnScreenCount * avatars.Scroller.ElementWidth, strip.sizeDelta.y);
+            strip.pivot = new Vector2(0f, 0.5f);
+            ((RectTransform) avatars.Scroller.transform).sizeDelta = strip.sizeDelta;
             Wire(avatars.BuyButton, avatars, "OnSelectClick");
             Add<WorkerWonderPanel>(ui.WorkersPanel);
             var specials = Add<SpecialsUi>(ui.SpecialsPanel);
@@ -178,12 +194,15 @@ public static class SceneContents
         Wire(Child(tabsSystem.ProfileTab, "LeaderboardsButton"), cityUi, "ShowLeaderboardsPanel");
         Wire(Child(tabsSystem.ProfileTab, "AvatarButton"), cityUi, "ShowAvatarsPanel");
         Wire(Child(cityUi.HeaderTransforms[0], "ShareButton"), Create<ShareSystem>("ShareSystem"), "ShareCity");
-        // The side button with the way to the next free wonder, and its tooltip with that wonder's
-        // crowns.
+        // The side button with the way to the next free wonder; a tap shows its tooltip with that
+        // wonder's crowns for a while.
         Create<FreeWondersSideButton>("FreeWondersSideButton", side =>
         {
             side.ProgressBar.BackgroundImage.sizeDelta = new Vector2(100f, 10f);
-            Add<FreeWondersTooltip>(side.TooltipGroup).TooltipGroup = side.TooltipGroup;
+            var tooltip = Add<FreeWondersTooltip>(side.TooltipGroup);
+            tooltip.TooltipGroup = side.TooltipGroup;
+            tooltip.HideAfterSec = 3f;
+            Wire(side, side.TooltipGroup.gameObject, "SetActive", true);
         }, canvas);
         // The buttons at the sides of the city view: quests, specials, the daily gift, workers, x2 video.
         Create<LocationSideButtons>("LocationSideButtons", side =>
@@ -301,16 +320,7 @@ public static class SceneContents
         gifts.TimeErrorTerm = "DailyGifts/TimeError";
         gifts.TimeLeftTerm = "DailyGifts/TimeLeft";
         gifts.GenerateGrid();
-        // The store lists its items, each on a panel with its buy button.
-        var store = Add<StoreScreen>(ui.StoreScreen);
-        foreach (var item in ResourceLoader.GetData<StoreItemsList>("Store/Items_StoreTab").StoreItems)
-        {
-            Create<BuyPanel>(item.SystemName, panel =>
-            {
-                panel.gameObject.AddComponent<BuyButton>();
-                panel.Item = item;
-            }, store.ItemsRows);
-        }
+        StoreItems(Add<StoreScreen>(ui.StoreScreen).ItemsRows);
 
         Add<PurchaseSuccessPopup>(ui.PurchaseSuccessScreen);
         Add<NeedMoneyPopup>(ui.NeedMoneyScreen);
@@ -324,7 +334,9 @@ public static class SceneContents
         Create<AutosaveToggle>("AutosaveToggle", null, ui.CloudSettingsScreen);
         var needFacebook = Add<NeedFacebookPopup>(ui.CloudNeedFacebookScreen);
         Wire(Child(ui.CloudNeedFacebookScreen, "LoginButton"), needFacebook, "FacebookLogin");
-        Add<AutosaveTogglePopup>(ui.CloudAutoSaveScreen);
+        var autosave = Add<AutosaveTogglePopup>(ui.CloudAutoSaveScreen);
+        Wire(Child(ui.CloudAutoSaveScreen, "YesButton"), autosave, "TurnOnAutoSave");
+        Wire(Child(ui.CloudAutoSaveScreen, "NoButton"), autosave, "TurnOffAutoSave");
         var sync = Add<SaveSyncPopup>(ui.SaveSyncScreen);
         Wire(Child(ui.SaveSyncScreen, "YesButton"), sync, "YesClick");
         Wire(Child(ui.SaveSyncScreen, "NoButton"), sync, "NoClick");
@@ -332,7 +344,7 @@ public static class SceneContents
         unlocked.MainMenu = menu;
         Wire(Child(ui.CityUnlockedPopup, "BackButton"), unlocked, "BackToLocations");
         // The popups that a close button hides.
-        foreach (var popup in new[] {ui.PurchaseSuccessScreen, ui.NeedMoneyScreen, ui.DailyGiftBoxScreen, ui.GiftSuccessScreen, ui.WonderScreen, ui.CloudNeedFacebookScreen})
+        foreach (var popup in new[] {ui.PurchaseSuccessScreen, ui.NeedMoneyScreen, ui.DailyGiftBoxScreen, ui.GiftSuccessScreen, ui.WonderScreen, ui.CloudNeedFacebookScreen, ui.CloudErrorPopup, ui.CloudSavedPopup, ui.CloudLoadedPopup})
         {
             Wire(Child(popup, "CloseButton"), ui, "HideCurrentPopup");
         }
@@ -353,6 +365,21 @@ public static class SceneContents
         ScreenButton(ui.SettingsScreen, "LanguagesButton", Enums.MenuScreens.Languages, Enums.Direction.Left);
         ScreenButton(ui.SettingsScreen, "CloudSettingsButton", Enums.MenuScreens.CloudSettings, Enums.Direction.Left);
         ui.LoadingScreenPrefab = ResourceLoader.GetData<GameObject>("UI/LoadingScreen");
+    }
+
+    /// <summary>
+    /// The store lists its items, each on a panel with its buy button.
+    /// </summary>
+    private static void StoreItems(Transform rows)
+    {
+        foreach (var item in ResourceLoader.GetData<StoreItemsList>("Store/Items_StoreTab").StoreItems)
+        {
+            Create<BuyPanel>(item.SystemName, panel =>
+            {
+                panel.gameObject.AddComponent<BuyButton>();
+                panel.Item = item;
+            }, rows);
+        }
     }
 
     /// <summary>

@@ -117,6 +117,11 @@ public class CityProgressTests : CityTest
         Assert.Equal(sky.Icon, Find<MiracleSimplePanel>().Icon.sprite);
         Input("press MainUiSystem.HideCurrentPopup");
         EngineLoop.RunSeconds(0.5f);
+        // A tap on the side button shows its tooltip again, with the next free wonder's crowns.
+        EngineLoop.RunSeconds(3f);
+        Assert.Contains("next free wonder 5% of the way", Input("show"));
+        Assert.Equal("pressed GameObject.SetActive for FreeWondersSideButton", Input("press GameObject.SetActive True @FreeWondersSideButton"));
+        Assert.Contains("next free wonder at 3 crowns, 5% of the way", Input("show"));
 
         Input("press LocationTabsSystem.set_CurrentTab Miracles");
         Input("press WonderBuildingButton.OnClick @Skyscraper");

@@ -17,17 +17,19 @@ using Xunit;
 public class MetaProfileTests : MetaTest
 {
     /// <summary>
-    /// The avatars popup, opened from the profile and swiped card by card to the named avatar, as
-    /// the player watches the card in the middle.
+    /// The avatars popup, opened from the profile and swiped to the named avatar the shorter way
+    /// round: a swipe to the left moves one card forward, one to the right one card back.
     /// </summary>
     internal static AvatarsPopup ShowAvatar(string avatar)
     {
         Input("press LocationTabsSystem.set_CurrentTab Profile");
         Input("press LocationUiSystem.ShowAvatarsPanel");
         var popup = Find<AvatarsPopup>();
-        for (int i = 0; i < 30 && popup.Scroller.GetSelected<AvatarPanel>().AvatarData.SystemName != avatar; i++)
+        var avatars = ResourceLoader.GetData<AvatarsFullList>("Avatars/_AvatarsList").List.SelectMany(l => l.Avatars.Array).Select(a => a.SystemName).ToList();
+        int forward = (avatars.IndexOf(avatar) - avatars.IndexOf(popup.Scroller.GetSelected<AvatarPanel>().AvatarData.SystemName) + avatars.Count) % avatars.Count;
+        for (int i = 0; i < Math.Min(forward, avatars.Count - forward); i++)
         {
-            Input("swipe 600 960 540 960");
+            Input(forward <= avatars.Count / 2 ? "swipe 600 960 540 960" : "swipe 540 960 600 960");
             Input("wait 1");
         }
 

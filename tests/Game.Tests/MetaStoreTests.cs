@@ -39,6 +39,19 @@ public class MetaStoreTests : MetaTest
         AssertNoExceptions();
     }
 
+    [Fact]
+    public void TheCitysStoreTabSellsTheStoresItems()
+    {
+        BootIntoCityWith(save => { });
+        Input("press LocationTabsSystem.set_CurrentTab Store");
+
+        StandInBilling.PayNextPurchase();
+        Assert.Equal("pressed BuyButton.OnClick for gems_small", Input("press BuyButton.OnClick @gems_small"));
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(50, (int) Score.Gems);
+        AssertNoExceptions();
+    }
+
     /// <summary>
     /// A receipt the store did not sign is not taken as paid.
     /// </summary>

@@ -79,6 +79,9 @@ public class OnlineCloudSaveTests : OnlineTest
         Assert.Equal(Enums.Popups.CloudSaved, Popup);
         RunUntil(() => CloudSave != null);
         Assert.Equal(gems, CloudSave.Gems);
+        Input("press MainUiSystem.HideCurrentPopup");
+        EngineLoop.RunSeconds(0.5f);
+        Assert.Equal(Enums.Popups.None, Popup);
         Assert.Equal(ObscuredPrefs.GetString(PrefNames.NakamaUsedId), CloudSave.DeviceId);
 
         // A new phone: its own prefs and saves, nobody logged in to Facebook yet.
@@ -203,6 +206,26 @@ public class OnlineCloudSaveTests : OnlineTest
         EngineLoop.RunSeconds(6f);
 
         Assert.Equal(Enums.Popups.CloudError, Popup);
+        Input("press MainUiSystem.HideCurrentPopup");
+        EngineLoop.RunSeconds(0.5f);
+        Assert.Equal(Enums.Popups.None, Popup);
+        AssertNoExceptions();
+    }
+
+    [Theory]
+    [InlineData("TurnOnAutoSave", true)]
+    [InlineData("TurnOffAutoSave", false)]
+    public void AfterAFacebookLoginTheAutosaveQuestionSetsTheSwitch(string answer, bool on)
+    {
+        EditSave(save => save.Tutorials = false);
+        BootIntoProfile();
+        LogInFromProfile();
+        Assert.Equal(Enums.Popups.CloudAutosave, Popup);
+
+        Input("press AutosaveTogglePopup." + answer);
+        EngineLoop.RunSeconds(0.5f);
+        Assert.Equal(on, ObscuredPrefs.GetBool(PrefNames.AutosaveEnabled, !on));
+        Assert.Equal(Enums.Popups.None, Popup);
         AssertNoExceptions();
     }
 }

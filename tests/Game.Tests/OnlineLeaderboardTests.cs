@@ -74,6 +74,11 @@ public class OnlineLeaderboardTests : OnlineTest
         Assert.Equal(ListHeight(board, 151), board.Scroller.ScrollRect.content.sizeDelta.y);
         Assert.Equal("151.", board.MeRow.PlaceText.text);
         Assert.Equal("4.00", board.MeRow.ScoreText.text);
+        // The rows that fit the board's height show; a swipe up scrolls the list on.
+        Assert.Contains("leaderboard: 1. Bot 0 1000.00, 2. ", Input("show"));
+        Assert.Contains(", 17. Bot 16 998.40; me 151.", Input("show"));
+        Input("swipe 540 300 540 1500");
+        Assert.Contains("leaderboard: 11. Bot 10 999.00, 12. ", Input("show"));
         AssertNoExceptions();
     }
 

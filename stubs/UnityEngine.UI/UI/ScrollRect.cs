@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.UI.ScrollRect: holds its content, viewport and scrolling settings and
-// reports the content's position; it does not drag or coast (the game moves content itself).
+// Stand-in for UnityEngine.UI.ScrollRect: holds its content, viewport and scrolling settings,
+// reports the content's position, and drags the content within its bounds; it does not coast.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -10,7 +10,7 @@ namespace UnityEngine.UI
     /// onValueChanged is raised after a frame in which the content moved or resized, as in Unity.
     /// </summary>
     [RequireComponent(typeof(RectTransform))]
-    public class ScrollRect : UIBehaviour
+    public class ScrollRect : UIBehaviour, IDragHandler
     {
         /// <summary>How the content may move past its bounds (Unity's default is Elastic).</summary>
         public enum MovementType
@@ -143,6 +143,25 @@ namespace UnityEngine.UI
                 _prevView = view;
                 _onValueChanged.Invoke(normalizedPosition);
             }
+        }
+
+        /// <summary>
+        /// The content follows the finger, across where the rect scrolls horizontally and up and
+        /// down, kept within its bounds: a larger content covers the view, a smaller one keeps to
+        /// its top left.
+        /// </summary>
+        public void OnDrag(PointerEventData eventData)
+        {
+            if (_content == null)
+            {
+                return;
+            }
+
+            _content.anchoredPosition += new Vector2(_horizontal ? eventData.delta.x : 0f, eventData.delta.y);
+            Rect contentRect = ContentInView();
+            Rect view = ViewRect.rect;
+            _content.anchoredPosition += new Vector2(Mathf.Min(view.xMin - contentRect.xMin, Mathf.Max(0f, view.xMax - contentRect.xMax)),
+                Mathf.Max(view.yMax - contentRect.yMax, Mathf.Min(0f, view.yMin - contentRect.yMin)));
         }
 
         private bool IsBlank(RectTransform rect, string fieldName)
