@@ -14,11 +14,11 @@ namespace Tutorials
 {
     /// <summary>
     /// Starts each tutorial when its moment first comes: the city tutorial on entering a city while
-    /// the save's Tutorials flag is set and nothing is built there (a new game), the bonuses tutorial on the first click bonus
-    /// after it, the passive tutorial when a building first has coins to be picked by hand. A
-    /// tutorial is made under the "MainCanvas" object and shown as MainUiSystem's Tutorial popup,
-    /// one at a time. The city tutorial clears the Tutorials flag when it finishes; the others are
-    /// noted in the save's TutorialScreens when shown.
+    /// the save's Tutorials flag is set and nothing is built there (a new game), the bonuses
+    /// tutorial on the first click bonus after it, the passive tutorial when a building first has
+    /// coins to be picked by hand. A tutorial is made under the "MainCanvas" object and shown as
+    /// MainUiSystem's Tutorial popup, one at a time. The city tutorial clears the Tutorials flag
+    /// when it finishes; the others are noted in the save's TutorialScreens when shown.
     /// </summary>
     public class TutorialsObserver : PersistentSingleton<TutorialsObserver>
     {
