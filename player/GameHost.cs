@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -81,7 +82,8 @@ public static class GameHost
                 // (the city carousel); elsewhere the finger swipes.
                 var lists = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<IDragHandler>()
                     .Select(h => ((Component) h).gameObject).Where(o => o.activeInHierarchy).Distinct().ToList();
-                var list = lists.Where(o => Covers(o, Point(words, 1))).OrderBy(DrawOrder).LastOrDefault() ?? lists.FirstOrDefault();
+                var start = Point(words, 1);
+                var list = Topmost(lists.Where(o => Covers(o, start)).ToList()) ?? lists.FirstOrDefault();
                 if (list != null)
                 {
                     DragList(list, Point(words, 1), Point(words, 3));
@@ -97,7 +99,7 @@ public static class GameHost
                 // An open popup's full-screen blocker takes the tap, and so does a menu screen over
                 // the city, so it is over the GUI; a tutorial's screens let the taps it asks for through.
                 var menu = UnityEngine.Object.FindObjectOfType<MainUiSystem>();
-                LeanTouch.SimulateTap(Point(words, 1), OpenPopup() != null
+                LeanTouch.SimulateTap(Point(words, 1), OpenPopup(menu) != null
                                                        || menu != null && SceneManager.GetActiveScene().name == "Location" && menu.CurrentScreen != Enums.MenuScreens.Empty);
                 EngineLoop.RunFrames(3);
                 return "tapped " + words[1] + " " + words[2];
@@ -175,12 +177,12 @@ public static class GameHost
     }
 
     /// <summary>
-    /// Where an object comes in the order the screen draws them, the later on top.
+    /// The one of these objects that the screen draws last, on top of the others; null for none.
     /// </summary>
-    private static int DrawOrder(GameObject part)
+    private static GameObject Topmost(List<GameObject> parts)
     {
-        return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
-            .SelectMany(root => root.GetComponentsInChildren<Transform>(true)).ToList().IndexOf(part.transform);
+        return parts.Count == 0 ? null : UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
+            .SelectMany(root => root.GetComponentsInChildren<Transform>(true)).LastOrDefault(t => parts.Contains(t.gameObject))?.gameObject;
     }
 
     /// <summary>
@@ -323,7 +325,7 @@ public static class GameHost
         }
 
         // An open popup covers the rest of the screen.
-        var popup = OpenPopup();
+        var popup = OpenPopup(UnityEngine.Object.FindObjectOfType<MainUiSystem>());
         if (popup != null)
         {
             var onPopup = popup.GetComponentsInChildren<UnityEngine.UI.Button>();
@@ -348,9 +350,8 @@ public static class GameHost
     /// The popup of the menu's queue that is open, other than a tutorial, whose screens let through
     /// what they ask for.
     /// </summary>
-    private static CanvasGroup OpenPopup()
+    private static CanvasGroup OpenPopup(MainUiSystem ui)
     {
-        var ui = UnityEngine.Object.FindObjectOfType<MainUiSystem>();
         return ui != null && ui.CurrentPopup != Enums.Popups.None && ui.CurrentPopup != Enums.Popups.Tutorial
             ? (CanvasGroup) typeof(MainUiSystem).GetField("_currentPopup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui)
             : null;

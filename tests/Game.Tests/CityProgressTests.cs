@@ -116,9 +116,9 @@ public class CityProgressTests : CityTest
         Assert.Equal(Popups.WonderReceived, Popup);
         Assert.Equal(sky.Icon, Find<MiracleSimplePanel>().Icon.sprite);
         Input("press MainUiSystem.HideCurrentPopup");
-        EngineLoop.RunSeconds(0.5f);
-        // A tap on the side button shows its tooltip again, with the next free wonder's crowns.
-        EngineLoop.RunSeconds(3f);
+        // Once its tooltip has gone, a tap on the side button shows it again, with the next free
+        // wonder's crowns.
+        EngineLoop.RunSeconds(3.5f);
         Assert.Contains("next free wonder 5% of the way", Input("show"));
         Assert.Equal("pressed GameObject.SetActive for FreeWondersSideButton", Input("press GameObject.SetActive True @FreeWondersSideButton"));
         Assert.Contains("next free wonder at 3 crowns, 5% of the way", Input("show"));
