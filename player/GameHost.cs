@@ -99,8 +99,7 @@ public static class GameHost
                 // An open popup's full-screen blocker takes the tap, and so does a menu screen over
                 // the city, so it is over the GUI; a tutorial's screens let the taps it asks for through.
                 var menu = UnityEngine.Object.FindObjectOfType<MainUiSystem>();
-                LeanTouch.SimulateTap(Point(words, 1), OpenPopup(menu) != null
-                                                       || menu != null && SceneManager.GetActiveScene().name == "Location" && menu.CurrentScreen != Enums.MenuScreens.Empty);
+                LeanTouch.SimulateTap(Point(words, 1), OpenPopup(menu) != null || MenuOverCity(menu));
                 EngineLoop.RunFrames(3);
                 return "tapped " + words[1] + " " + words[2];
             case "background":
@@ -324,22 +323,10 @@ public static class GameHost
             return "no live button for " + what;
         }
 
-        // An open popup covers the rest of the screen.
-        var popup = OpenPopup(UnityEngine.Object.FindObjectOfType<MainUiSystem>());
-        if (popup != null)
+        string why = Reach(buttons, out var button);
+        if (why != null)
         {
-            var onPopup = popup.GetComponentsInChildren<UnityEngine.UI.Button>();
-            buttons = buttons.Where(onPopup.Contains).ToList();
-            if (buttons.Count == 0)
-            {
-                return what + ": the button is under the open popup " + popup.name;
-            }
-        }
-
-        var button = buttons.FirstOrDefault(Interactable);
-        if (button == null)
-        {
-            return what + ": the button is not interactable";
+            return what + ": the button " + why;
         }
 
         button.onClick.Invoke();
@@ -358,12 +345,32 @@ public static class GameHost
     }
 
     /// <summary>
-    /// Whether a button takes a click: its own switch and those of the groups it sits in, as
-    /// Unity's Selectable.IsInteractable has it.
+    /// Whether a menu screen lies over the city, where it takes what a finger does.
     /// </summary>
-    private static bool Interactable(UnityEngine.UI.Button button)
+    private static bool MenuOverCity(MainUiSystem ui)
     {
-        return button.interactable && button.GetComponentsInParent<CanvasGroup>().All(g => g.interactable);
+        return ui != null && SceneManager.GetActiveScene().name == "Location" && ui.CurrentScreen != Enums.MenuScreens.Empty;
+    }
+
+    /// <summary>
+    /// Finds the first of these parts that a finger reaches, or says why none: an open popup covers
+    /// what is not on it, a menu screen over the city what is not the menu's own, and a part takes a
+    /// click only when it and the groups it sits in are interactable, as Unity's
+    /// Selectable.IsInteractable has it.
+    /// </summary>
+    private static string Reach<T>(List<T> parts, out T reached) where T : Component
+    {
+        var ui = UnityEngine.Object.FindObjectOfType<MainUiSystem>();
+        var popup = OpenPopup(ui);
+        var shown = parts.Where(p => popup != null ? p.GetComponentsInParent<CanvasGroup>().Contains(popup)
+                                                   : !MenuOverCity(ui) || p.GetComponentsInParent<MainUiSystem>().Contains(ui)).ToList();
+        reached = shown.FirstOrDefault(p => !(p is UnityEngine.UI.Selectable s && !s.interactable) && p.GetComponentsInParent<CanvasGroup>().All(g => g.interactable));
+        if (shown.Count == 0)
+        {
+            return popup != null ? "is under the open popup " + popup.name : "is under the menu screen " + ui.CurrentScreen;
+        }
+
+        return reached == null ? "is not interactable" : null;
     }
 
     /// <summary>
@@ -388,30 +395,36 @@ public static class GameHost
     /// </summary>
     private static string Click(string name)
     {
-        var button = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>()
-            .FirstOrDefault(b => b.gameObject.activeInHierarchy && b.name.Replace("(Clone)", "") == name);
-        if (button == null)
+        var parts = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Cast<Component>()
+            .Where(b => b.gameObject.activeInHierarchy && b.name.Replace("(Clone)", "") == name).ToList();
+        if (parts.Count == 0)
         {
             // A part that takes the click itself (a switch drawn by its script) gets it from the
             // event system.
-            var part = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<UnityEngine.EventSystems.IPointerClickHandler>()
-                .FirstOrDefault(h => ((Component) h).gameObject.activeInHierarchy && ((Component) h).name == name);
-            if (part == null)
-            {
-                return "no live button " + name;
-            }
-
-            part.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
-            EngineLoop.RunFrames(2);
-            return "clicked " + name;
+            parts = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<IPointerClickHandler>().Cast<Component>()
+                .Where(h => h.gameObject.activeInHierarchy && h.name == name).ToList();
         }
 
-        if (!button.interactable)
+        if (parts.Count == 0)
         {
-            return "button " + name + " is not interactable";
+            return "no live button " + name;
         }
 
-        button.onClick.Invoke();
+        string why = Reach(parts, out var part);
+        if (why != null)
+        {
+            return name + " " + why;
+        }
+
+        if (part is UnityEngine.UI.Button button)
+        {
+            button.onClick.Invoke();
+        }
+        else
+        {
+            ((IPointerClickHandler) part).OnPointerClick(new PointerEventData(EventSystem.current));
+        }
+
         EngineLoop.RunFrames(2);
         return "clicked " + name;
     }

@@ -37,8 +37,10 @@ public class CityIncomeTests : CityTest
         var passive = Building("CityHall").PassiveComponent;
         // However long it waited, one cycle is ready.
         Assert.Equal(10, passive.CoinsPool);
-        // Under a menu screen the city takes no tap.
+        // Under a menu screen the city takes no tap and no press.
         Input("key Escape");
+        Assert.EndsWith("under the menu screen Locations", Input("press LocationUiSystem.ShowQuestsPanel"));
+        Assert.Equal(LocationUiStates.Playing, CityUi);
         Input("press ScreenChangeButton.GoToNextScreen @SettingsButton");
         Input("tap " + ScreenPoint(Building("CityHall")));
         Assert.Equal(0, Coins());

@@ -77,6 +77,9 @@ public class OnlineCloudSaveTests : OnlineTest
         EngineLoop.RunSeconds(0.5f);
 
         Assert.Equal(Enums.Popups.CloudSaved, Popup);
+        // The switch under the popup takes no click.
+        Assert.Contains("is under the open popup", Input("click AutosaveToggle"));
+        Assert.False(ObscuredPrefs.GetBool(PrefNames.AutosaveEnabled, false));
         RunUntil(() => CloudSave != null);
         Assert.Equal(gems, CloudSave.Gems);
         Input("press MainUiSystem.HideCurrentPopup");
