@@ -362,8 +362,9 @@ public static class GameHost
     {
         var ui = UnityEngine.Object.FindObjectOfType<MainUiSystem>();
         var popup = OpenPopup(ui);
+        bool menuOverCity = MenuOverCity(ui);
         var shown = parts.Where(p => popup != null ? p.GetComponentsInParent<CanvasGroup>().Contains(popup)
-                                                   : !MenuOverCity(ui) || p.GetComponentsInParent<MainUiSystem>().Contains(ui)).ToList();
+                                                   : !menuOverCity || p.GetComponentsInParent<MainUiSystem>().Contains(ui)).ToList();
         reached = shown.FirstOrDefault(p => !(p is UnityEngine.UI.Selectable s && !s.interactable) && p.GetComponentsInParent<CanvasGroup>().All(g => g.interactable));
         if (shown.Count == 0)
         {
