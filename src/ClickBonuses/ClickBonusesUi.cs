@@ -111,7 +111,9 @@ namespace ClickBonuses
 			position.y = Mathf.Clamp(position.y, ShowBounds.rect.yMin, ShowBounds.rect.yMax);
 			
 			CurrencyPanel.transform.position = position;
-			// Alpha is reset so a repeated bonus restarts the fade-in from invisible.
+			// The fades of an earlier bonus are stopped and alpha reset, so a repeated bonus restarts
+			// the fade-in from invisible.
+			DOTween.Kill(_currencyGroup);
 			_currencyGroup.alpha = 0f;
 
 			_currencyGroup.gameObject.SetActive(true);

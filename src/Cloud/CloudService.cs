@@ -363,7 +363,16 @@ namespace Cloud
                 .Then(() =>
                       {
                           NakamaFacebookLink(promise);
-                      });
+                      })
+                .Catch(e =>
+                       {
+                           // A failure after the login (the Graph request, the metadata update)
+                           // still settles the promise; one settled above stays as it is.
+                           if (promise.CurState == PromiseState.Pending)
+                           {
+                               promise.Reject(e);
+                           }
+                       });
             return promise;
         }
 

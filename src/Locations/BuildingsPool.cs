@@ -152,10 +152,9 @@ namespace Locations
 
                 if (mBuilding == null)
                 {
-                    // New wonders are filed under the last location in the list. This needs at
-                    // least one location, and that location must already be loaded, or the lookup
-                    // below throws.
-                    var last = LocationsList.Locations.Array[LocationsList.Locations.Array.Length - 1];
+                    // New wonders are filed under the last location in the list that the save
+                    // loaded. This needs at least one loaded location.
+                    var last = LocationsList.Locations.Array.Last(location => _userBuildings.ContainsKey(location.Name));
                     
                     var buildingInstance = InstanciateBuilding(wonder.gameObject, last.Name, _outOfField);
                     buildingInstance.gameObject.transform.SetParent(transform);

@@ -86,11 +86,12 @@ namespace Locations {
         
         /// <summary>
         /// When the app loses focus the move is cancelled, so a half-dragged building is never left
-        /// off the field.
+        /// off the field. The finger's pick ends with it.
         /// </summary>
         private void OnApplicationFocus(bool hasFocus) {
             if (!hasFocus) {
                 if (_selectedBuilding != null) {
+                    _picked = false;
                     CompleteMove(true);
                 }
             }
@@ -293,9 +294,7 @@ namespace Locations {
             var isoTilePos = IsoHelper.GetIsoTilePosition(this.Field.World, leanFinger);
             isoTilePos += _pickDelta;
 
-            // The on-screen test uses the building's position before this move, while the
-            // intersect test uses the new tile.
-            var onScreen = IsoHelper.IsoOnScreen(this.Field.World, (Vector2)_selectedBuilding.IsoObject.position);
+            var onScreen = IsoHelper.IsoOnScreen(this.Field.World, (Vector2)isoTilePos);
             var intersect = !onScreen || IsoHelper.ObjectsIsIntersect(this.Field, isoTilePos, _selectedBuilding.IsoObject.size);
 
             _selectedBuilding.IsoObject.position = isoTilePos;

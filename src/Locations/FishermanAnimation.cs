@@ -14,9 +14,8 @@ namespace Locations {
         private Tween _tween;
     
         private void OnEnable() {
-            // The start angle uses RotateTime, not RotateValue. With the defaults the swing goes
-            // from -3 to 10 degrees.
-            var rotate1 = new Vector3(0, 0, -RotateTime);
+            // With the defaults the swing goes from -10 to 10 degrees.
+            var rotate1 = new Vector3(0, 0, -RotateValue);
             var rotate2 = new Vector3(0, 0, RotateValue);
             transform.localRotation = Quaternion.Euler(rotate1);
             _tween = transform.DOLocalRotate(rotate2, RotateTime).SetEase(RotateEase).SetLoops(-1, LoopType.Yoyo);

@@ -35,6 +35,7 @@ namespace Locations
         private readonly Ease _tweenEase = Ease.Linear;
 
         private Coroutine _spawnCoroutine;
+        private GameObject _autoSpawned;
         private List<GameObject> _tweenedGo;
         private List<Tween> _tweens;
 
@@ -81,7 +82,7 @@ namespace Locations
         {
             var randomTime = Random.Range(TimeBetweenSpawn.x, TimeBetweenSpawn.y);
             yield return new WaitForSeconds(randomTime);
-            SpawnRandom();
+            _autoSpawned = SpawnRandom();
         }
 
         /// <summary>
@@ -142,12 +143,14 @@ namespace Locations
             var isoPos = startPos;
             var moveTween = DOTween.To(() => isoPos, pos => { isoObject.position = pos; }, endPos, moveTime).SetEase(_tweenEase);
 
-            // Respawning is scheduled from here, and the object is removed from both lists before
-            // despawning, so KillAll never despawns it a second time.
+            // Respawning is scheduled from here, only by the object the automatic chain spawned, so
+            // a direct SpawnRandom starts no second chain. The object is removed from both lists
+            // before despawning, so KillAll never despawns it a second time.
             moveTween.OnComplete(() =>
             {
-                if (AutoSpawn)
+                if (AutoSpawn && go == _autoSpawned)
                 {
+                    _autoSpawned = null;
                     _spawnCoroutine = StartCoroutine(StartSpawn());
                 }
 

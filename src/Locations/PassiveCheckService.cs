@@ -61,7 +61,8 @@ namespace Locations
         }
 
         /// <summary>
-        /// Pausing or losing focus forces the next income batch to be checked against server time.
+        /// Pausing or losing focus has the next income batch checked against server time, unless
+        /// the last check was under 180 s ago.
         /// </summary>
         private void OnApplicationPause(bool pauseStatus)
         {
@@ -115,9 +116,10 @@ namespace Locations
 
             // Income is applied without a server check only on automatic checks, and only if there
             // are at least 3 purchases, the last check was under 180 s ago, or the app was not
-            // paused since. For example, a check 100 s after the last one applies at once.
+            // paused since. For example, a check 100 s after the last one applies at once; a clock
+            // set back before the last check is checked.
             var autoApply = firstTime && (purchaseCount >= PurchasesThreshold ||
-                                          checkDelta.TotalSeconds < CheckTimeThreshold || !_wasPaused);
+                                          checkDelta.TotalSeconds >= 0 && checkDelta.TotalSeconds < CheckTimeThreshold || !_wasPaused);
             if (autoApply)
             {
                 ApplyIncome();

@@ -41,7 +41,8 @@ namespace Locations
 			{
 				if (!_bonusTypeLoaded)
 				{
-					_bonusType =  PersistentSingleton<DataShareSystem>.Instance.BuidingParameters.GetByName(Name).BonusType;
+					// Awake asks before OnEnable has given an unnamed building its object's name.
+					_bonusType =  PersistentSingleton<DataShareSystem>.Instance.BuidingParameters.GetByName(string.IsNullOrEmpty(Name) ? gameObject.name : Name).BonusType;
 					_bonusTypeLoaded = true;
 				}
 				return _bonusType;

@@ -44,7 +44,7 @@ namespace Saves
         /// <summary>
         /// Время последнего обновления
         /// </summary>
-        public DateTime UpdatedAt = DateTime.UtcNow;
+        public string UpdatedAt = DateTime.UtcNow.ToString("O");
 
         /// <summary>
         /// Оставшееся время x2-бустера
@@ -180,8 +180,6 @@ namespace Saves
 
         public static string Compress(OnlineSaveData save)
         {
-            // JsonUtility writes only serializable fields. DateTime is not one of them, so
-            // UpdatedAt is not stored this way.
             var json = JsonUtility.ToJson(save);
             
             var byteArrayBefore = Encoding.UTF8.GetBytes(json);

@@ -221,7 +221,7 @@ namespace Saves
             // Purchases and Locations are dereferenced without a null check.
             saveData.PlayerDisplayName = _lastSave.PlayerDisplayName;
             saveData.SelectedAvatar = _lastSave.SelectedAvatar;
-            saveData.UpdatedAt = DateTime.UtcNow;
+            saveData.UpdatedAt = DateTime.UtcNow.ToString("O");
             saveData.Prestige = scoreSystem.AllCrowns;
             saveData.Gems = (int)scoreSystem.Gems;
             saveData.X2BoosterDurationSeconds = (double)scoreSystem.X2BoosterDurationSeconds;
@@ -411,9 +411,7 @@ namespace Saves
                 if (achievement == null)
                 {
                     UnityDebug.LogErrorFormat("Not finded achievement: {0}", saveData.Name);
-                    // Stops at the first unknown name, so achievements listed after it keep their
-                    // initial level.
-                    break;
+                    continue;
                 }
                 achievement.SetLevel(saveData.Level);
             }

@@ -151,12 +151,13 @@ namespace Tutorials
         }
         
         /// <summary>
-        /// Matches by name alone, so a completion for another building of the same name also
-        /// finishes; _building is null until a move has started, which throws here.
+        /// Only the completion of the building placed in this tutorial, once its build has started,
+        /// finishes; it is matched by name.
         /// </summary>
         private void OnUpgradeComplete(BuildingUpgradeCompleteEvent e)
         {
-            if (string.Equals(e.Building.Name, _building.Name))
+            if ((_stateMachine.CurrentState == States.BuildingClick || _stateMachine.CurrentState == States.BuildingPopup)
+                && string.Equals(e.Building.Name, _building.Name))
             {
                 _stateMachine.CurrentState = States.Finish1;
             }

@@ -214,6 +214,78 @@ public class CityBuildTests : CityTest
     }
 
     [Fact]
+    public void LeavingTheGameMidDragCancelsTheMoveAndTheNextMoveWaitsForItsOwnDrag()
+    {
+        BootIntoCity(save => City(save).UserBuildings = new[] {Built("CityHall", 2, -2, -2)});
+        var hall = Building("CityHall");
+        Input("tap " + ScreenPoint(hall));
+        Input("press LocationUiSystem.MoveBuilding");
+        // The finger holds the building when the player leaves the game, and is lifted after.
+        var point = Camera.main.WorldToScreenPoint(hall.transform.position);
+        Lean.Touch.LeanTouch.SimulateDown(point);
+        EngineLoop.RunFrames(2);
+        Input("background");
+        Input("foreground");
+        Lean.Touch.LeanTouch.SimulateUp();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(LocationUiStates.Playing, CityUi);
+
+        Input("tap " + ScreenPoint(hall));
+        Input("press LocationUiSystem.MoveBuilding");
+        Input("tap 300 1000");
+        Assert.Equal(LocationUiStates.Moving, CityUi);
+        Assert.Equal(new Vector3(-2, -2, 0), hall.IsoObject.position);
+        AssertNoExceptions();
+    }
+
+    /// <summary>A building that names no building takes its object's name, already as it wakes.</summary>
+    [Fact]
+    public void ABuildingWithoutANameIsTheBuildingItsObjectNames()
+    {
+        BootIntoCity(save => { });
+        var building = new GameObject("Houses").AddComponent<UserBuilding>();
+
+        Assert.Equal(BonusType.PassiveIncome, building.BonusType);
+        Assert.NotNull(building.PassiveComponent);
+        Assert.Equal("Houses", building.Name);
+        AssertNoExceptions();
+    }
+
+    /// <summary>
+    /// A spawner on the field walks one object at a time along its path, each one's end starting
+    /// the next wait; one spawned by a direct call starts no second chain.
+    /// </summary>
+    [Fact]
+    public void TheFieldsSpawnerKeepsOneWalkerAtATimeBesideADirectSpawn()
+    {
+        BootIntoCity(save => { });
+        var walker = new GameObject("Walker");
+        walker.AddComponent<IsoTools.IsoObject>();
+        new GameObject("Sprite").AddComponent<SpriteRenderer>().transform.SetParent(walker.transform);
+        var host = new GameObject("Spawner");
+        host.SetActive(false);
+        var spawner = host.AddComponent<IsoSpawner>();
+        spawner.ObjectsForSpawn = new[] {walker};
+        // A walk of 1 s after a wait of 0.5 s.
+        spawner.TimeBetweenSpawn = new Vector2(0.5f, 0.5f);
+        spawner.Speed = new Vector2(5, 5);
+        spawner.Paths = new[] {new IsoSpawner.Waypoint {StartPos = Vector2.zero, EndPos = new Vector2(3, 4)}};
+        host.SetActive(true);
+        spawner.SpawnRandom();
+        EngineLoop.RunSeconds(1.2f);
+
+        int most = 0;
+        for (int i = 0; i < 40; i++)
+        {
+            EngineLoop.RunSeconds(0.1f);
+            most = Math.Max(most, UnityEngine.Object.FindObjectsOfType<IsoTools.IsoObject>().Count(o => o.name.StartsWith("Walker(")));
+        }
+
+        Assert.Equal(1, most);
+        AssertNoExceptions();
+    }
+
+    [Fact]
     public void AnUpgradeChargesItsCostAndRaisesTheLevelWhenItsTimeIsUp()
     {
         BootIntoCity(save =>

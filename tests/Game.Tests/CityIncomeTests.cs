@@ -3,6 +3,7 @@ using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Enums;
 using Events;
+using Locations;
 using Nakama;
 using Saves;
 using UI;
@@ -123,6 +124,33 @@ public class CityIncomeTests : CityTest
         Assert.InRange(ObscuredPrefs.GetDouble(PrefNames.LastTimeDelta, 0), serverAhead - 2, serverAhead + 2);
         var me = NakamaServer.FindUserByDevice(ObscuredPrefs.GetString(PrefNames.NakamaUsedId));
         Assert.Equal(banned, NakamaServer.GetBans(me).Any());
+        AssertNoExceptions();
+    }
+
+    /// <summary>
+    /// Time away after a pause waits for the server's time when the device's clock was set back
+    /// past the last check (which it then reads as under three minutes ago): the server sees the
+    /// moved clock and the time away is not paid.
+    /// </summary>
+    [Fact]
+    public void AClockSetBackSinceTheLastCheckIsCheckedAfterAPause()
+    {
+        BootIntoCity(save => City(save).UserBuildings = new[] {Houses(0)});
+        EngineLoop.RunSeconds(6.5f);
+        Assert.Equal(6, Coins());
+
+        Input("background");
+        // An hour away; the last check was made on a device clock an hour ahead of the server's,
+        // which the player has since set back.
+        Building("Houses").PassiveComponent.SetProgress(DateTime.UtcNow.AddHours(-1), 0);
+        ObscuredPrefs.SetDouble(PrefNames.LastTimeDelta, 3600);
+        typeof(PassiveCheckService).GetField("_lastCheckTime", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .SetValue(PersistentSingleton<PassiveCheckService>.Instance, DateTime.UtcNow.AddHours(1));
+        Input("foreground");
+        EngineLoop.RunSeconds(0.5f);
+
+        Assert.Equal(6, Coins());
+        Assert.InRange(ObscuredPrefs.GetDouble(PrefNames.LastTimeDelta, 0), 0, 2);
         AssertNoExceptions();
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Cloud;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -81,6 +82,7 @@ public class OnlineCloudSaveTests : OnlineTest
         Assert.Contains("is under the open popup", Input("click AutosaveToggle"));
         Assert.False(ObscuredPrefs.GetBool(PrefNames.AutosaveEnabled, false));
         RunUntil(() => CloudSave != null);
+        var uploaded = DateTime.UtcNow;
         Assert.Equal(gems, CloudSave.Gems);
         Input("press MainUiSystem.HideCurrentPopup");
         EngineLoop.RunSeconds(0.5f);
@@ -103,6 +105,8 @@ public class OnlineCloudSaveTests : OnlineTest
 
         Assert.Equal(Enums.Popups.CloudLoaded, Popup);
         Assert.Equal(gems, Gems);
+        // The record still tells when its save was made.
+        Assert.True(DateTime.Parse(CloudSave.UpdatedAt, null, DateTimeStyles.RoundtripKind) <= uploaded);
         AssertNoExceptions();
     }
 

@@ -194,6 +194,22 @@ public class OnlineLoginTests : OnlineTest
     }
 
     [Fact]
+    public void AConnectionLostDuringTheFacebookDialogEndsInTheLoginError()
+    {
+        BootIntoProfile();
+        // The connection drops while the Facebook dialog has the screen.
+        PersistentSingleton<EventManager>.Instance.AddListener<Events.FocusLoosedByAppEvent>(e => NakamaServer.Offline = true);
+
+        LogInFromProfile();
+
+        Assert.Null(NakamaServer.FindUserByFacebook(FacebookUser));
+        var profile = Find<ProfileTab>();
+        Assert.True(profile.AnonPanel.activeSelf);
+        Assert.True(profile.FbLoginError.activeSelf);
+        AssertNoExceptions();
+    }
+
+    [Fact]
     public void FacebookLoginOnASecondDeviceSwitchesToTheAccountItIsLinkedTo()
     {
         BootIntoProfile();

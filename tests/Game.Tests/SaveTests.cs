@@ -159,4 +159,29 @@ public class SaveTests : GameTest
         Assert.NotEmpty(PrefsCopy);
         AssertNoExceptions();
     }
+
+    /// <summary>
+    /// A save from another version: an achievement the game no longer has is skipped, and the
+    /// wonders of a city it does not hold yet go under the last city it holds.
+    /// </summary>
+    [Fact]
+    public void ASaveWithAnUnknownAchievementAndWithoutTheLastCityLoads()
+    {
+        Boot();
+        var known = LastSave.Achievements.Last().Name;
+        RestartWithSave(save =>
+        {
+            save.Achievements = new[] {new AchievementSaveData {Name = "Retired", Level = 1}}
+                .Concat(save.Achievements.Select(a => new AchievementSaveData {Name = a.Name, Level = a.Name == known ? 2 : 0})).ToArray();
+            save.Locations = save.Locations.Take(save.Locations.Length - 1).ToArray();
+        });
+
+        var achievement = Find<Achievements.AchievementSystem>().ActiveAchievements.Single(a => a.Data.SystemName == known);
+        Assert.Equal(2, achievement.CurrentLevel);
+        var wonders = PersistentSingleton<Locations.BuildingsPool>.Instance.GetAllWonders();
+        Assert.Equal(ResourceLoader.GetData<Locations.BuildingsList>("Locations/Buildings_Wonders").Buildings.Length, wonders.Count);
+        Assert.All(wonders, w => Assert.Equal(LastSave.Locations.Last().Name, w.Location.Name));
+        Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        AssertNoExceptions();
+    }
 }
