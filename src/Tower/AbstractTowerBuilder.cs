@@ -210,7 +210,7 @@ namespace Tower
                 // The size must be known before the block is added, since a block too small to
                 // continue ends the game instead of joining the tower.
                 Vector3 targetSize = GetNextBlockSize(_prevCube.transform.localScale, delta, out blockSizeChanged);
-                Vector3 prevCubeTargetPos = _prevCube.transform.position;
+                Vector3 prevCubeTargetPos = _prevCube.transform.localPosition;
 
                 if (blockSizeChanged)
                 {
@@ -427,6 +427,7 @@ namespace Tower
             if (_deleteBeforeContinue != null)
             {
                 LeanPool.Despawn(_deleteBeforeContinue, 0f);
+                _deleteBeforeContinue = null;
             }
 
             // Never trims below the ground block.

@@ -320,7 +320,7 @@ namespace Tower
                 case Enums.HitTypes.Perfect:
                     // On a perfect hit the new block is centred on the previous block in x/z but
                     // keeps the current height.
-                    var prevPos = new Vector3(_prevCube.transform.position.x, _currentCube.transform.localPosition.y, _prevCube.transform.position.z);
+                    var prevPos = new Vector3(_prevCube.transform.position.x, _currentCube.transform.position.y, _prevCube.transform.position.z);
                     _prevCube = CreateBlock(Skin.GetBlock(Enums.BlockTypes.Tower, _tower.Count),
                                             prevPos,
                                             _currentCube.transform.localScale,

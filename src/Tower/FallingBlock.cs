@@ -55,6 +55,11 @@ namespace Tower
         void OnDisable()
         {
             _timer.Pause();
+            // A fade cut short by a despawn (a continue) must not go on with the reused piece.
+            if (_tween != null)
+            {
+                _tween.Kill();
+            }
             if (_eventManager != null)
             {
                 _eventManager.RemoveListener<ContinueUsedEvent>(OnContinueUsed);
@@ -85,8 +90,8 @@ namespace Tower
         {
             if (_tween != null && _tween.IsPlaying())
                 return;
-            // Guards against restarting a fade that has finished or is already under way.
-            if (_timer.IsDone || _timer.IsPaused)
+            // A paused timer means a fade is already under way; an expired one starts it.
+            if (_timer.IsPaused)
                 return;
             _timer.Pause();
             var go = gameObject;

@@ -171,8 +171,8 @@ namespace Tower
                 _activeBlockPos = Vector3.zero;
             }
             
-            // Reads Tower[0] even when the tower is empty, as it can be in the branch above.
-            var tower = e.Tower[0].transform.parent;
+            // The builder holds the blocks, as at game over, whether or not any are left.
+            var tower = TowerGameSystem.Instance.ActiveBuilder.transform;
             
             if (_zoomTween != null && _zoomTween.IsPlaying())
             {
