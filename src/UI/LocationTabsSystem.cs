@@ -152,6 +152,13 @@ namespace UI
             if (tabTransform == null)
                 return;
 
+            // A tween that is still running is killed first so two tweens never move the same panel
+            // in opposite directions, and a hide's end does not close the panel shown now.
+            if (_tabTweens.ContainsKey(tabTransform) && _tabTweens[tabTransform].IsPlaying())
+            {
+                _tabTweens[tabTransform].Kill();
+            }
+
             if (withoutAnimation)
             {
                 // Without animation the panel snaps to its resting y of 0.
@@ -160,13 +167,6 @@ namespace UI
             }
             else
             {
-                // A tween that is still running is killed first so two tweens never move the same
-                // panel in opposite directions.
-                if (_tabTweens.ContainsKey(tabTransform) && _tabTweens[tabTransform].IsPlaying())
-                {
-                    _tabTweens[tabTransform].Kill();
-                }
-
                 // The panel starts one panel height below its resting place and slides up to y =
                 // 0.
                 tabTransform.anchoredPosition = new Vector2(0, -tabTransform.rect.height);
@@ -268,8 +268,8 @@ namespace UI
         }
 
         /// <summary>
-        /// When opened from None, the panel is placed without animation. Any switch between tabs
-        /// slides it in.
+        /// When opened from None, the panel slides in. Any switch between tabs places it without
+        /// animation.
         /// </summary>
         private void OnTabOpened(Enums.MenuTabs prevState, Enums.MenuTabs nextState)
         {
@@ -283,7 +283,7 @@ namespace UI
         private void OnTabClose(Enums.MenuTabs prevState, Enums.MenuTabs nextState)
         {
             // CurrentState is read here as the tab being left, so this callback must run before
-            // the state changes. Closing to None hides the panel without animation.
+            // the state changes. Closing to None slides the panel out; a switch hides it at once.
             HideTab(_tabs.CurrentState, nextState != Enums.MenuTabs.None);
             MakeButtonSmall(_tabs.CurrentState);
         }

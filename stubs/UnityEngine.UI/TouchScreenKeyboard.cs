@@ -35,10 +35,10 @@ namespace UnityEngine
             get { return _text; }
         }
 
-        /// <summary>True once the player confirmed the input.</summary>
+        /// <summary>True once the keyboard closed, confirmed or dismissed, as Unity's.</summary>
         public bool done
         {
-            get { return _done; }
+            get { return _done || _wasCanceled; }
         }
 
         /// <summary>True once the player dismissed the keyboard without confirming.</summary>
@@ -60,9 +60,9 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The player types into the open keyboard and closes it: with canceled false the text
-        /// replaces the keyboard's text and it reports done; with canceled true it reports
-        /// wasCanceled and keeps its text. False if no keyboard is open.
+        /// The player types into the open keyboard and closes it: the text replaces the keyboard's
+        /// text and it reports done, with canceled true also wasCanceled (dismissed unconfirmed).
+        /// False if no keyboard is open.
         /// </summary>
         public static bool Finish(string text, bool canceled = false)
         {
@@ -73,13 +73,13 @@ namespace UnityEngine
             }
 
             _open = null;
+            keyboard._text = text ?? string.Empty;
             if (canceled)
             {
                 keyboard._wasCanceled = true;
             }
             else
             {
-                keyboard._text = text ?? string.Empty;
                 keyboard._done = true;
             }
 

@@ -54,6 +54,35 @@ public class CityBonusTests : CityTest
         AssertNoExceptions();
     }
 
+    /// <summary>The gems of a bonus fly to the counter each from its own point around the bonus.</summary>
+    [Fact]
+    public void TheGemsOfABonusFlyFromPointsAroundIt()
+    {
+        BootIntoCity(save => ObscuredPrefs.SetString(PrefNames.ClickBonusUnused, "{\"Type\":1,\"Value\":9}"));
+        EngineLoop.RunSeconds(1f);
+        var bonus = Find<ClickBonusObject>();
+        Vector2 from = bonus.transform.position;
+        var animation = Find<UI.LocationTabs.GemsPickAnimation>();
+        Vector2 line = (Vector2) animation.TargetPos.position - from;
+
+        Input("tap " + ScreenPoint(bonus));
+        EngineLoop.RunSeconds(0.5f);
+
+        var gems = new System.Collections.Generic.List<Vector2>();
+        foreach (Transform gem in animation.ObjectsParent)
+        {
+            if (gem.gameObject.activeSelf)
+            {
+                gems.Add((Vector2) gem.position - from);
+            }
+        }
+
+        Assert.Equal(3, gems.Count);
+        // Not all on the one path from the bonus to the counter.
+        Assert.Contains(gems, g => Mathf.Abs(line.x * g.y - line.y * g.x) / line.magnitude > 1f);
+        AssertNoExceptions();
+    }
+
     [Theory]
     [InlineData(9, false)]
     [InlineData(10, true)]

@@ -179,6 +179,21 @@ public class MetaProfileTests : MetaTest
     }
 
     [Fact]
+    public void ACityNameTypedThenDismissedIsNotKept()
+    {
+        BootIntoCityWith(save => { });
+
+        Input("press LocationNameText.ChangeLocationName");
+        // The player types a name and closes the keyboard without confirming it.
+        TouchScreenKeyboard.Finish("Sunny Side", true);
+        EngineLoop.RunFrames(2);
+
+        Assert.Equal(string.Empty, Field.Instance.UserDisplayName);
+        Assert.Equal("Locations/Megapolis", Find<LocationNameText>().GetComponent<Text>().text);
+        AssertNoExceptions();
+    }
+
+    [Fact]
     public void TheRatePromptComesAfterTheFirstHoursAndRatingOpensTheStoreForGood()
     {
         BootPastTutorial();

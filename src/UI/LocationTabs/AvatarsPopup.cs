@@ -248,6 +248,7 @@ namespace UI.LocationTabs
                                                   : Instantiate(AvatarPrefab);
                     //set slide
                     newSlide.transform.SetParent(Scroller.Content);
+                    newSlide.transform.localScale = Vector3.one;
                     AvatarPanel panel = newSlide.GetComponent<AvatarPanel>();
                     panel.SetInEditor(avatar);
                 }

@@ -131,6 +131,7 @@ namespace UI.LocationTabs
 				    Background.color = haveEnough ? _orangeColor : _grayColor;
                     Icon.gameObject.SetActive(false);
                     Text.gameObject.SetActive(false);
+                    CurrencyGroup.gameObject.SetActive(true);
                     if (UpgradeWonderText != null)
                     {
                         UpgradeWonderText.gameObject.SetActive(false);

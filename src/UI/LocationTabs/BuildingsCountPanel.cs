@@ -95,6 +95,10 @@ namespace UI.LocationTabs
         {
             var prepared = 0;
             List<UserBuilding> buildingsToCheck = PersistentSingleton<BuildingsPool>.Instance.GetUserBuildingsByLocation(location);
+            if (buildingsToCheck == null)
+            {
+                return 0;
+            }
             double userCoins = PersistentSingleton<ScoreSystem>.Instance.GetCoins(location);
             foreach (var building in buildingsToCheck)
             {

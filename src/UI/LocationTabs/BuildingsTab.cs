@@ -85,9 +85,8 @@ namespace UI.LocationTabs
             else
             {
                 BuildingsScrollRect.horizontal = false;
-                // With one child the divisor is zero and the float spacing becomes infinite or
-                // NaN.
-                float spacing = (scrollWidth - Layout.cellSize.x * Layout.transform.childCount) / (Layout.transform.childCount - 1);
+                // With one child or none there is no gap to share, so the width goes to one gap.
+                float spacing = (scrollWidth - Layout.cellSize.x * Layout.transform.childCount) / Mathf.Max(Layout.transform.childCount - 1, 1);
                 Layout.spacing = new Vector2(spacing, Layout.spacing.y);
             }
 
@@ -160,11 +159,12 @@ namespace UI.LocationTabs
             }
             for (int i = 1; i < _buildings.Count; i++)
             {
-                // Existing panels are reused, but they are not re-added to _targetLevels, which
-                // this method just recreated, and Update then looks them up there.
+                // Existing panels are reused, and added again to _targetLevels, which this method
+                // just recreated.
                 if (_buildingPanels.Count > i - 1)
                 {
                     _buildingPanels[i - 1].SetBuilding(_buildings[i]);
+                    _targetLevels.Add(_buildingPanels[i - 1], 0);
                 }
                 else
                 {
@@ -178,6 +178,13 @@ namespace UI.LocationTabs
                     _buildingPanels.Add(buildingPanel);
                     _targetLevels.Add(buildingPanel, 0);
                 }
+            }
+
+            // Panels left over from a location with more buildings go.
+            for (int i = _buildingPanels.Count - 1; i >= _buildings.Count - 1; i--)
+            {
+                Destroy(_buildingPanels[i].gameObject);
+                _buildingPanels.RemoveAt(i);
             }
 
             _loaded = true;

@@ -54,7 +54,8 @@ namespace UI.LocationTabs
         {
             if (_keyboard != null)
             {
-                if (_keyboard.done)
+                // A cancelled keyboard reports done too.
+                if (_keyboard.done && !_keyboard.wasCanceled)
                 {
                     // Emoji are removed and whitespace trimmed first. An empty result keeps the
                     // old name, though the keyboard is still released.

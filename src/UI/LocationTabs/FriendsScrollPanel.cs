@@ -112,6 +112,7 @@ namespace UI.LocationTabs
             {
                 var item = LeanPool.Spawn(FriendPrefab);
                 item.transform.SetParent(_scroll.content);
+                item.transform.localScale = Vector3.one;
 
                 var itemScript = item.GetComponent<FriendPanel>();
                 itemScript.SetFriend(friend);

@@ -60,7 +60,7 @@ namespace UI.LocationTabs
                 var start = startPos + Random.insideUnitCircle*SpreadSize;
                 var end = (Vector2) TargetPos.position;
 
-                var go = LeanPool.Spawn(GemsPrefab, startPos, Quaternion.identity);
+                var go = LeanPool.Spawn(GemsPrefab, start, Quaternion.identity);
                 var goRect = go.GetComponent<RectTransform>();
                 go.transform.SetParent(ObjectsParent);
 

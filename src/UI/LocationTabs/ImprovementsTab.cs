@@ -157,8 +157,8 @@ namespace UI.LocationTabs
                         PanelsList[i].gameObject.SetActive(false);
                     }
 
-                    // Completed entries are skipped; stopping once every panel is filled leaves
-                    // completedCount counting only the flags seen before the break.
+                    // Completed entries are counted and skipped; once every panel is filled the
+                    // rest are only counted.
                     for (var i = 0; i < locationSave.Improvements.Length; i++)
                     {
                         if (locationSave.Improvements[i])
@@ -167,14 +167,15 @@ namespace UI.LocationTabs
                             continue;
                         }
 
+                        if (j == PanelsList.Length)
+                        {
+                            continue;
+                        }
+
                         PanelsList[j].gameObject.SetActive(true);
                         PanelsList[j].SetData(improvements.Improvements[i]);
                         _activeImprovenets.Add(improvements.Improvements[i]);
                         j++;
-                        if (j == PanelsList.Length)
-                        {
-                            break;
-                        }
                     }
 
                     UpdateCount(prestige);

@@ -263,6 +263,7 @@ namespace UI.LocationTabs
             }
 
             _waitResponse = true;
+            _requestStartTime = DateTime.UtcNow;
 
             _stateMachine.CurrentState = UiStates.Loading;
 
@@ -305,6 +306,7 @@ namespace UI.LocationTabs
             }
 
             _waitResponse = true;
+            _requestStartTime = DateTime.UtcNow;
             _stateMachine.CurrentState = UiStates.Loading;
 
             // Read once, so both requests in the chain use the same location even if it changes

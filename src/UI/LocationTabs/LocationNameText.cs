@@ -46,7 +46,8 @@ namespace UI.LocationTabs
 
 			if (_keyoard != null)
 			{
-				if (_keyoard.done)
+				// A cancelled keyboard reports done too.
+				if (_keyoard.done && !_keyoard.wasCanceled)
 				{
 					// Emoji are removed before the empty check, so input made only of emoji or
 					// spaces leaves the name unchanged.

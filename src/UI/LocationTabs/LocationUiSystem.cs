@@ -659,7 +659,7 @@ namespace UI.LocationTabs
                 {
                     // In Playing, the press must also have started in Playing with no tab open. A
                     // swipe that begins on an open tab therefore does not leave the screen.
-                    if (_onFingerDownState == LocationUiStates.Playing && TabsSystem.CurrentTab == MenuTabs.None)
+                    if (_onFingerDownState == LocationUiStates.Playing && !_onFingerDownTabOpened)
                     {
                         PersistentSingleton<MainUiSystem>.Instance.ShowScreen(Enums.MenuScreens.Locations, Direction.Left);
                     }

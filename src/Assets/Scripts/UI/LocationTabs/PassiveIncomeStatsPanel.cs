@@ -76,11 +76,14 @@ namespace Assets.Scripts.UI.LocationTabs
         }
         
         /// <summary>
-        /// Uses _building without a null check, so it relies on SetBuilding having run before any
-        /// language change.
+        /// A language change before SetBuilding has nothing to show yet.
         /// </summary>
         void OnLocalize()
         {
+            if (_building == null)
+            {
+                return;
+            }
             var time = _building.PassiveComponent.GetPassiveTimeOnNextLevel(DateTime.UtcNow, 1f).ToString("F0");
             CollectLabel.text = string.Format(ScriptLocalization.Get(CollectTerm), time);
             AutoCollectLabel.text = string.Format(ScriptLocalization.Get(AutocollectTerm), time);

@@ -44,7 +44,10 @@ namespace Assets.Scripts.UI.LocationTabs
 
         private void OnLocalizeEvent()
         {
-            UpdateData();
+            if (_quest != null)
+            {
+                UpdateData();
+            }
         }
 
         public void SetQuest(AbstractQuest quest)
@@ -72,7 +75,7 @@ namespace Assets.Scripts.UI.LocationTabs
             var canFinish = _quest.CanFinish;
             CanFinishMark.color = canFinish ? GreenColor : GrayColor;
             GemsText.color = canFinish ? Color.white : GrayColor;
-            GemImage.color = canFinish ? Color.white : GrayColor;
+            GemImage.color = canFinish ? Color.white : GrayIconColor;
         }
 
         public void FinishQuest()
