@@ -91,6 +91,8 @@ namespace UI
 						                                                           Destroy(go.gameObject);
 					                                                           }
 			                               );
+			// Clouds that crossed are dropped from the list.
+			_tweens.RemoveAll(tween => !tween.IsActive());
 			_tweens.Add(t);
 		}
 	}

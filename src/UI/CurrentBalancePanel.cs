@@ -134,7 +134,7 @@ namespace UI
 				string s = FloorToInt ? Math.Floor(crowns).ToString("F0") : crowns.ToString("F2");
 				_group.SetValue(s, Currency.Crowns);
 			}
-			else if (e.City == City.Name)
+			else if (City != null && e.City == City.Name)
 			{
 				if (ShowCurrency == Currency.Coins)
 				{

@@ -149,8 +149,8 @@ namespace UI
 				rt.anchoredPosition = Vector2.zero;
 				inlineCount++;
 				dayIndex++;
-				// A new row is made as soon as one fills.
-				if (inlineCount == ColumnsCount)
+				// A new row is made as soon as one fills, while gifts are left for it.
+				if (inlineCount == ColumnsCount && dayIndex <= GiftsList.Gifts.Array.Length)
 				{
 					inlineCount = 0;
 					currentRow = CreateRow();

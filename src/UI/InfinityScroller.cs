@@ -426,10 +426,14 @@ namespace UI
         }
 
         /// <summary>
-        /// Rebuilds the strip around elementIndex without animation. It stops any drag or coasting,
-        /// lays out the nodes fresh, and puts the element in the middle node.
+        /// Rebuilds the strip around elementIndex without animation. It stops any snap, drag or
+        /// coasting, lays out the nodes fresh, and puts the element in the middle node.
         /// </summary>
         public void SetSelected(int elementIndex) {
+            if (_snapTween != null && _snapTween.IsPlaying()) {
+                _snapTween.Kill(false);
+            }
+
             _speed = 0;
             _drag = false;
             _inertia = false;

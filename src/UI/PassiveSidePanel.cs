@@ -153,7 +153,7 @@ namespace UI {
          _transform.gameObject.SetActive(true);
          Currency.SetValue(NumberFormat.ToFormattedString(_coins), Enums.Currency.Coins);
 
-         _transform.DOAnchorPos(new Vector2(0, _transform.anchoredPosition.y), AnimTime)
+         _tween = _transform.DOAnchorPos(new Vector2(0, _transform.anchoredPosition.y), AnimTime)
                    .SetEase(Ease.OutSine)
                    .OnStart(() => {
                                // The total is cleared when the slide starts, so income arriving
@@ -163,7 +163,7 @@ namespace UI {
                             });
          yield return new WaitForSeconds(HideAfter);
 
-         _transform.DOAnchorPos(new Vector2(-_transform.sizeDelta.x, _transform.anchoredPosition.y), AnimTime)
+         _tween = _transform.DOAnchorPos(new Vector2(-_transform.sizeDelta.x, _transform.anchoredPosition.y), AnimTime)
                    .SetEase(Ease.InSine)
                    .OnComplete(() => {
                                   _stateMachine.CurrentState = States.Showed;

@@ -71,6 +71,13 @@ namespace UI {
       }
 
       private void OnDisable() {
+         // The animations end with the panel; a killed one shows its end value.
+         if (_progressTweenSequence != null) {
+            _progressTweenSequence.Kill();
+         }
+         if (_bounceTween != null) {
+            _bounceTween.Kill();
+         }
          ObscuredPrefs.Save();
          _eventManager.RemoveListener<PopupShowEvent>(OnPopupShow);
          _eventManager.RemoveListener<PopupHideEvent>(OnPopupHide);

@@ -65,6 +65,8 @@ namespace UI {
          if (!DateTime.TryParse(firstStartTimeStr, out firstStartTime)) {
             firstStartTime = DateTime.UtcNow;
          }
+         // The times are written in UTC and read back as local time.
+         firstStartTime = firstStartTime.ToUniversalTime();
 
          string lastRateView = ObscuredPrefs.GetString(PrefNames.LastRatePopupView, string.Empty);
          // Before any prompt was shown, enough hours since first launch or enough total prestige
@@ -80,6 +82,7 @@ namespace UI {
             if (!DateTime.TryParse(lastRateView, out lastViewTime)) {
                lastViewTime = DateTime.UtcNow;
             }
+            lastViewTime = lastViewTime.ToUniversalTime();
             if ((DateTime.UtcNow - lastViewTime).TotalHours >= Settings.RateIntervalHours) {
                StartCoroutine(LoadRatePopup());
             }

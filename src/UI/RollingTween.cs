@@ -35,13 +35,13 @@ namespace UI {
 
          if (gameObject.activeSelf) {
             _transform.DOAnchorPosX(_startPos.x + DeltaX, TweenTime);
-            return TweenHelper.FadeOut(_group, true, TweenTime, OutEase);
+            return _tween = TweenHelper.FadeOut(_group, true, TweenTime, OutEase);
          }
 
          // Slide-in starts 50 units to the right of the position recorded in Awake.
          _transform.anchoredPosition = new Vector2(_startPos.x + DeltaX, _startPos.y);
          _transform.DOAnchorPosX(_startPos.x, TweenTime);
-         return TweenHelper.FadeIn(_group, TweenTime, InEase);
+         return _tween = TweenHelper.FadeIn(_group, TweenTime, InEase);
       }
    }
 }

@@ -68,8 +68,7 @@ namespace UI
         }
 
         /// <summary>
-        /// Call this each time the list is rebuilt. Every call adds another scroll listener, so
-        /// calling it repeatedly makes UpdateItems run more than once per scroll.
+        /// Call this each time the list is rebuilt; the scroll listener is added once.
         /// </summary>
         public void Init(GameObject rowPrefab, int rowCount)
         {
@@ -85,6 +84,7 @@ namespace UI
             _content.anchoredPosition = Vector2.zero;
             
             //add listener
+            ScrollRect.onValueChanged.RemoveListener(UpdateItems);
             ScrollRect.onValueChanged.AddListener(UpdateItems);
             // Builds the rows that are visible at the start without waiting for a scroll.
             UpdateItems(ScrollRect.normalizedPosition);

@@ -198,10 +198,11 @@ namespace UI
 
             if (index != _currentIndex)
             {
+                var prevIndex = _currentIndex;
                 _currentIndex = index;
                 if (OnScrollChanged != null)
                 {
-                    OnScrollChanged(_dragStartIndex, _currentIndex);
+                    OnScrollChanged(prevIndex, _currentIndex);
                 }
             }
 
@@ -247,7 +248,7 @@ namespace UI
             var deltaUIX = ScreenToUiPos(deltaX);
             // The farther the drag relative to one element, the larger the multiplier, clamped to
             // ScrollSensitivity (x is min, y is max).
-            var scrollAccel = deltaUIX / (_elementWidth * ScrollAcceleration);
+            var scrollAccel = Mathf.Abs(deltaUIX) / (_elementWidth * ScrollAcceleration);
 
             scrollAccel = Mathf.Clamp(scrollAccel, ScrollSensitivity.x, ScrollSensitivity.y);
             deltaUIX = deltaUIX * scrollAccel;
@@ -271,10 +272,11 @@ namespace UI
 
             if (index != _currentIndex)
             {
+                var prevIndex = _currentIndex;
                 _currentIndex = index;
                 if (OnScrollChanged != null)
                 {
-                    OnScrollChanged(_dragStartIndex, _currentIndex);
+                    OnScrollChanged(prevIndex, _currentIndex);
                 }
             }
 

@@ -55,9 +55,8 @@ public class TowerDebugInfo : MonoBehaviour
 			return;
 		}
 		_coinsGame += coinsChanged.CoinsDelta;
-		// Rounding up the game length avoids dividing by a fractional zero after the first frame;
-		// at exactly 0 the result is infinity or NaN.
-		_coinsPerSec = _coinsGame / Mathf.CeilToInt(_gameLength);
+		// Rounding up the game length, to at least one second, avoids dividing by zero.
+		_coinsPerSec = _coinsGame / Mathf.Max(Mathf.CeilToInt(_gameLength), 1);
 		// This is a projection from the average rate, not the coins actually earned in the last 15
 		// seconds.
 		_coins15Sec = _coinsPerSec * LastCoinsTime;

@@ -277,6 +277,8 @@ namespace UI
             {
                 lastAdTime = DateTime.MinValue;
             }
+            // The stamp is written in UTC and read back as local time.
+            lastAdTime = lastAdTime.ToUniversalTime();
 
             // Even when the interval has passed, the button shows only if a video is loaded;
             // otherwise a load is requested, and OnAdAvailable runs this check again once it
@@ -491,6 +493,12 @@ namespace UI
 
         private void Shake(RectTransform rect)
         {
+            // A pulse from an earlier game over is stopped first; its kill restores the scale.
+            if (_shakeTween != null && _shakeTween.IsPlaying())
+            {
+                _shakeTween.Kill(false);
+            }
+
             var startScale = rect.localScale;
             // The punch loops forever, and every loop, completion or kill resets the scale, so a
             // killed pulse never leaves the button stuck at a mid-punch size. The null checks

@@ -299,8 +299,6 @@ namespace UI
             if (e.CoinsDelta > 0)
                 _coinsPerGame += e.CoinsDelta;
 
-            LastScoreGroup.gameObject.SetActive(true);
-
             // Shows the cumulative round total, not the single delta. Two gains of 5 and 10
             // display "+15".
             LastScoreCurrency.SetValue($"+{_coinsPerGame.ToFormattedString()}", Currency.Coins, true);
@@ -309,6 +307,8 @@ namespace UI
             {
                 LastScoreGroup.FadeIn(0.2f, Ease.InSine);
             }                                                               
+
+            LastScoreGroup.gameObject.SetActive(true);
         }
 
         private void OnPurchaseSuccessEvent(PurchaseSuccessEvent e)

@@ -199,6 +199,30 @@ public class TowerGameOverTests : TowerTest
         AssertNoExceptions();
     }
 
+    /// <summary>On a phone in another time zone the interval since the last video is the same.</summary>
+    [Fact]
+    public void TheVideoIntervalHoldsInAnyTimeZone()
+    {
+        string zone = System.Environment.GetEnvironmentVariable("TZ");
+        System.Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+        System.TimeZoneInfo.ClearCachedData();
+        try
+        {
+            BootIntoTower();
+            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetString(PrefNames.LastTowerAdView, System.DateTime.UtcNow.AddSeconds(-400).ToString("O"));
+            Lose();
+
+            Assert.True(Panel.VideoAdButton.gameObject.activeSelf);
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("TZ", zone);
+            System.TimeZoneInfo.ClearCachedData();
+        }
+
+        AssertNoExceptions();
+    }
+
     [Theory]
     [InlineData("press TowerGameOverUiSystem.BackToCity", "Location", "Megapolis", MenuTabs.None)]
     [InlineData("key Escape", "Location", "Megapolis", MenuTabs.None)]
