@@ -159,6 +159,12 @@ public class SceneSystem : PersistentSingleton<SceneSystem>
             Debug.LogError(_e);
         }
 
+        // A request made while a load is pending is dropped by ChangeScene, and so is its location.
+        if (_async != null)
+        {
+            return;
+        }
+
         _showTabAfterLoading = showAfterLoading;
         PersistentSingleton<DataShareSystem>.Instance.CurrentLocation = location;
         ChangeScene(LocationSceneName);

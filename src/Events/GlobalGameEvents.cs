@@ -646,10 +646,7 @@ namespace Events
 
     public class LocationPopupOpenEvent : IGameEvent
     {
-        /// <summary>
-        /// This field is private, so listeners cannot read the state.
-        /// </summary>
-        private LocationUiStates NextState;
+        public LocationUiStates NextState;
 
         public LocationPopupOpenEvent(LocationUiStates nextState)
         {

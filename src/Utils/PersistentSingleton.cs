@@ -64,9 +64,9 @@ namespace Utils
 		
 		public virtual void Awake() 
 		{
-			// The first instance to wake claims the slot; later copies, such as one in a reloaded
-			// scene, are destroyed at once.
-			if (_instance == null ) {
+			// The first instance to wake claims the slot (Instance may have found it before it woke);
+			// later copies, such as one in a reloaded scene, are destroyed at once.
+			if (_instance == null || _instance == this) {
 				_instance = this as T;
 				DontDestroyOnLoad(gameObject);
 			} else {

@@ -63,6 +63,30 @@ public class BootTests : GameTest
         Assert.NotNull(Find<VariantLoader>().GamedataBundle);
     }
 
+    /// <summary>
+    /// A scene whose part asks for a service that the scene holds further on, before that one wakes:
+    /// the scene's service is the one kept.
+    /// </summary>
+    [Fact]
+    public void AServiceAskedForBeforeItWakesIsTheOneKept()
+    {
+        var scene = new GameObject("Scene");
+        scene.SetActive(false);
+        var improvements = new GameObject("ImprovementsSystem");
+        improvements.transform.SetParent(scene.transform);
+        improvements.AddComponent<ImprovementsSystem>();
+        var events = new GameObject("EventManager");
+        events.transform.SetParent(scene.transform);
+        var manager = events.AddComponent<EventManager>();
+
+        scene.SetActive(true);
+
+        Assert.True(manager != null);
+        Assert.Same(manager, PersistentSingleton<EventManager>.Instance);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<EventManager>());
+        AssertNoExceptions();
+    }
+
     [Fact]
     public void ATapOnTheUnlockedLocationOpensItsCityWithItsBuildingsAndImprovements()
     {
