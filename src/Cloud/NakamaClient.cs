@@ -126,10 +126,10 @@ namespace Cloud
 
         public static void Init()
         {
-            var trace = Debug.isDebugBuild;
+            var isDebugBuild = Debug.isDebugBuild;
 
             // Debug builds talk to the beta server and release builds to the live server.
-            Init(trace ? BetaServerData : ReleaseServerData);
+            Init(isDebugBuild ? BetaServerData : ReleaseServerData);
         }
 
         /// <summary>
@@ -277,22 +277,22 @@ namespace Cloud
                         .Finally(FetchSelf)
                         .Then(() =>
                         {
-                            var dn = Utils.PersistentSingleton<SaveSystem>.Instance.GetLastSave().PlayerDisplayName;
+                            var displayName = Utils.PersistentSingleton<SaveSystem>.Instance.GetLastSave().PlayerDisplayName;
                             // Each profile field is sent only when it differs from the server
                             // copy, which avoids a request on every login.
-                            if (!string.Equals(dn, Self.Fullname))
+                            if (!string.Equals(displayName, Self.Fullname))
                             {
-                                return UpdateDisplayName(dn);
+                                return UpdateDisplayName(displayName);
                             }
 
                             return Promise.Resolved();
                         })
                         .Then(() =>
                         {
-                            var sa = Utils.PersistentSingleton<SaveSystem>.Instance.GetLastSave().SelectedAvatar;
-                            if (!string.Equals(sa, Self.AvatarUrl))
+                            var selectedAvatar = Utils.PersistentSingleton<SaveSystem>.Instance.GetLastSave().SelectedAvatar;
+                            if (!string.Equals(selectedAvatar, Self.AvatarUrl))
                             {
-                                return UpdateAvatar(sa);
+                                return UpdateAvatar(selectedAvatar);
                             }
 
                             return Promise.Resolved();
@@ -311,11 +311,11 @@ namespace Cloud
                             var fbId = ObscuredPrefs.GetString(PrefNames.FacebookId, string.Empty);
                             // Metadata is rewritten when any one of app version, Facebook id,
                             // device model or OS has changed since the last stored copy.
-                            var bad = !string.Equals(me.Version, Application.version) ||
+                            var metadataChanged = !string.Equals(me.Version, Application.version) ||
                                       !string.Equals(me.FacebookId, fbId) ||
                                       !string.Equals(me.DeviceModel, SystemInfo.deviceModel) ||
                                       !string.Equals(me.OsName, SystemInfo.operatingSystem);
-                            if (bad)
+                            if (metadataChanged)
                             {
                                 var json = new CloudUserMetadata(fbId).ToJson();
                                 return UpdateMetadata(json);
@@ -412,8 +412,8 @@ namespace Cloud
                     // followed by 36 GUID characters.
                     var dateTimeVal = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                     var timeSinceEpoch = Convert.ToInt32((DateTime.UtcNow - dateTimeVal).TotalSeconds);
-                    var guidval = Guid.NewGuid().ToString();
-                    deviceId = string.Format("{0}-{1}", timeSinceEpoch, guidval);
+                    var guid = Guid.NewGuid().ToString();
+                    deviceId = string.Format("{0}-{1}", timeSinceEpoch, guid);
                     ObscuredPrefs.SetString(PrefNames.NakamaUsedId, deviceId);
                 }
 
@@ -996,8 +996,8 @@ namespace Cloud
                 {
                     // JsonUtility cannot parse a top-level array, so the array is wrapped as the
                     // field of an object first.
-                    var toManyElementsClass = WrapToClass(json, "Result");
-                    var array = JsonUtility.FromJson<RpcArrayResult<T>>(toManyElementsClass);
+                    var wrappedJson = WrapToClass(json, "Result");
+                    var array = JsonUtility.FromJson<RpcArrayResult<T>>(wrappedJson);
                     return array.Result;
                 }
 
