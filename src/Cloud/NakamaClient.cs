@@ -76,7 +76,6 @@ namespace Cloud
 
             try
             {
-                var trace = Debug.isDebugBuild;
                 var client = new NClient.Builder(data.ServerKey, TransportType.WebSocket)
                     .Host(data.Host)
                     .Port(data.Port)
@@ -410,8 +409,7 @@ namespace Cloud
                 {
                     // The id is Unix seconds followed by a random GUID, for example "1700000000-"
                     // followed by 36 GUID characters.
-                    var dateTimeVal = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                    var timeSinceEpoch = Convert.ToInt32((DateTime.UtcNow - dateTimeVal).TotalSeconds);
+                    var timeSinceEpoch = Convert.ToInt32((DateTime.UtcNow - TimeHelper.UnixStartTime).TotalSeconds);
                     var guid = Guid.NewGuid().ToString();
                     deviceId = string.Format("{0}-{1}", timeSinceEpoch, guid);
                     ObscuredPrefs.SetString(PrefNames.NakamaUsedId, deviceId);
