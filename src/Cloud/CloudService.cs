@@ -106,16 +106,16 @@ namespace Cloud
             
             // Finished or paused clocks are collected first and removed afterwards, because
             // removing from _timers while enumerating it would throw.
-            List<Clock> _toRemove = new List<Clock>();
+            List<Clock> toRemove = new List<Clock>();
             foreach (var timer in _timers)
             {
                 timer.Update(Time.deltaTime);
                 if (timer.IsDone || timer.IsPaused)
                 {
-                    _toRemove.Add(timer);
+                    toRemove.Add(timer);
                 }
             }
-            foreach (var clock in _toRemove)
+            foreach (var clock in toRemove)
             {
                 _timers.Remove(clock);
             }
@@ -675,8 +675,7 @@ namespace Cloud
                              var promises = new List<IPromise<KeyValuePair<string, Sprite>>>();
                              foreach (var friend in friends)
                              {
-                                 var promise1 = LoadFbAvatar(friend.FacebookId);
-                                 promises.Add(promise1);
+                                 promises.Add(LoadFbAvatar(friend.FacebookId));
                              }
                              return promises;
                          })
@@ -773,7 +772,7 @@ namespace Cloud
                       });
         }
 
-        public static IPromise SendTowerBestResult(long value, string location, string displayBame,
+        public static IPromise SendTowerBestResult(long value, string location, string displayName,
                                                    string avatar)
         {
             if (!TowerLeaderboardsIds.ContainsKey(location))
@@ -782,7 +781,7 @@ namespace Cloud
                     string.Format("location `{0}` not have leaderboard", location)));
             }
             return NakamaClient.SetLeaderboardValue(TowerLeaderboardsIds[location],
-                                                    value, displayBame, avatar);
+                                                    value, displayName, avatar);
         }
 
         void CheckPrestigeSending()
@@ -903,13 +902,13 @@ namespace Cloud
                           // same fingerprint is never offered again, even across sessions.
                           var onlineData = string.Format("{0}_{1:F0}_{2:F2}", onlineSave.DeviceId,
                                                          onlineSave.Gems, onlineSave.Prestige);
-                          var dateCompare = string.Equals(lastCheckedData, onlineData);
+                          var alreadyChecked = string.Equals(lastCheckedData, onlineData);
 
                           // The popup appears only when the cloud save came from a different
                           // device id and its fingerprint has not been seen before. The
                           // fingerprint is stored before the popup is shown, so declining it still
                           // suppresses the next offer.
-                          if (!dateCompare && isDifferent)
+                          if (!alreadyChecked && isDifferent)
                           {
                               ObscuredPrefs.SetString(PrefNames.LastCloudSaveData, onlineData);
 
