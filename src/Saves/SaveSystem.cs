@@ -573,9 +573,9 @@ namespace Saves
                 save = JsonUtility.FromJson<OnlineSaveData>(json);
                 return true;
             }
-            catch (Exception e0)
+            catch (Exception e)
             {
-                Debug.LogError(e0);
+                Debug.LogError(e);
                 save = null;
                 return false;
             }
@@ -588,13 +588,12 @@ namespace Saves
             {
                 try
                 {
-                    OnlineSaveData saveData = JsonUtility.FromJson<OnlineSaveData>(json);
-                    save = saveData;
+                    save = JsonUtility.FromJson<OnlineSaveData>(json);
                     return true;
                 }
-                catch (Exception e0)
+                catch (Exception e)
                 {
-                    Debug.LogError(e0);
+                    Debug.LogError(e);
                     save = null;
                     return false;
                 }   
@@ -607,8 +606,7 @@ namespace Saves
         {
             // Throws if the resource is missing, because Load returns null.
             var json = Resources.Load<TextAsset>(savePath).text;
-            T save = JsonUtility.FromJson<T>(json);
-            return save;
+            return JsonUtility.FromJson<T>(json);
         }
 
 
