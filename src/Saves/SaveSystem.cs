@@ -157,11 +157,11 @@ namespace Saves
             // one of the two slots.
             if (FB.IsLoggedIn && ObscuredPrefs.GetBool(PrefNames.AutosaveEnabled, false))
             {
-                CloudService.Instance.SendSaveToCloud(saveData, "user_save");    
+                CloudService.Instance.SendSaveToCloud(saveData, CloudService.NakamaSaveFbRecord);    
             }
             else
             {
-                CloudService.Instance.SendSaveToCloud(saveData, "non_fb_save");
+                CloudService.Instance.SendSaveToCloud(saveData, CloudService.NakamaSaveWithoutFbRecord);
             }
             
             _lastSave = saveData;
@@ -204,7 +204,7 @@ namespace Saves
             }
             
             var saveData = PrepareSave();
-            CloudService.Instance.SendSaveToCloud(saveData, "user_save");
+            CloudService.Instance.SendSaveToCloud(saveData, CloudService.NakamaSaveFbRecord);
             _lastSave = saveData;
         }
 
