@@ -186,9 +186,7 @@ namespace Saves
             // Pipeline: JSON, then UTF-8 bytes, then LZMA, then Base64 text. Decompress must undo
             // these steps in exactly the reverse order.
             var byteArrayAfter = LZMAtools.CompressByteArrayToLZMAByteArray(byteArrayBefore);
-            var base64 = Convert.ToBase64String(byteArrayAfter);
-            
-            return base64;
+            return Convert.ToBase64String(byteArrayAfter);
         }
 
 
@@ -199,8 +197,7 @@ namespace Saves
             var decompressed = LZMAtools.DecompressLZMAByteArrayToByteArray(byteArray);
             var json = Encoding.UTF8.GetString(decompressed);
 
-            var save = JsonUtility.FromJson<OnlineSaveData>(json);
-            return save;
+            return JsonUtility.FromJson<OnlineSaveData>(json);
         }
         
         public List<PurchaseData> GetPurchases()
