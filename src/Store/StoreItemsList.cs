@@ -27,7 +27,7 @@ namespace Store
 
             foreach (var storeItem in StoreItems)
             {
-                var priceCompare = int.Parse(price.Count) - currentValue;
+                var shortfall = int.Parse(price.Count) - currentValue;
                 foreach (var receiveItem in storeItem.UserReceive)
                 {
                     var receiveItemCount = int.Parse(receiveItem.Count);
@@ -37,12 +37,12 @@ namespace Store
                         maxItem = storeItem;
                     }
                     if (price.Currency != receiveItem.Currency 
-                        || receiveItemCount < priceCompare)
+                        || receiveItemCount < shortfall)
                     {
                         continue;
                     }
                     
-                    var delta = receiveItemCount - priceCompare;
+                    var delta = receiveItemCount - shortfall;
                     if (delta >= minDelta) continue;
                     
                     closestItem = storeItem;
