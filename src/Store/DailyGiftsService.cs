@@ -41,8 +41,7 @@ namespace Store
             get
             {
                 // CurrentDay must be at least 1, or this index is out of range.
-                var currentGift = GiftsList.Gifts.Array[(int) CurrentDay - 1];
-                return currentGift;
+                return GiftsList.Gifts.Array[(int) CurrentDay - 1];
             }
         }
 
