@@ -123,8 +123,8 @@ namespace Locations
             var world = Singleton<Field>.Instance.World;
             go.transform.SetParent(world.transform);
 
-            var startPos = (Vector2) waypoint.StartPos;
-            var endPos = (Vector2) waypoint.EndPos;
+            var startPos = waypoint.StartPos;
+            var endPos = waypoint.EndPos;
 
             isoObject.position = startPos;
 

@@ -194,12 +194,12 @@ namespace Simulation
 
         public double GetPassiveTime(float minValue = 1f)
         {
-            return GetPassiveTime(Level, (double)minValue);
+            return GetPassiveTime(Level, minValue);
         }
 
         public double GetPassiveTimeOnNextLevel(float minValue = 1f)
         {
-            return GetPassiveTime(Level + 1, (double)minValue);
+            return GetPassiveTime(Level + 1, minValue);
         }
     }
 }
