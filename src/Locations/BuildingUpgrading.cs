@@ -27,7 +27,7 @@ namespace Locations
 		public bool X2Speed { get; private set; }
 		
 		private Formula _buildingTime;
-		private Formula _priceCost;
+		private Formula _priceCoins;
 		/// <summary>
 		/// Static, so every building shares one gem cost formula, loaded once.
 		/// </summary>
@@ -53,12 +53,12 @@ namespace Locations
 		{
 			get
 			{
-				if (_priceCost == null)
+				if (_priceCoins == null)
 				{
-					_priceCost = DataShareSystem.Instance.BuidingParameters.GetByName(Building.Name).PriceCoins;
+					_priceCoins = DataShareSystem.Instance.BuidingParameters.GetByName(Building.Name).PriceCoins;
 				}
 
-				return _priceCost;
+				return _priceCoins;
 			}
 		}
 		
@@ -371,10 +371,10 @@ namespace Locations
 				modValue *= 2;
 			}
 
-			int finalLvl = Level;
-			int neededLvl = finalLvl + levelsCount;
+			int currLevel = Level;
+			int neededLvl = currLevel + levelsCount;
 			double totalUpgradeTime = 0;
-			for (int i = finalLvl + 1; i <= neededLvl; i++)
+			for (int i = currLevel + 1; i <= neededLvl; i++)
 			{
 				double upgradeTime = BuildingTime.GetDoubleValue(i);
 				totalUpgradeTime = NumberFormat.ClampToMax(totalUpgradeTime + upgradeTime / modValue);
@@ -392,11 +392,9 @@ namespace Locations
 		{
 			double userConstructionMod = Mods.GetModsValueOnBuilding(ModificatorTypes.BuildingCost, Building, time);
 
-			double print = PriceCoins.GetDoubleValue(targetLevel);
+			double price = PriceCoins.GetDoubleValue(targetLevel);
 			
-			double upgradeCost = print / userConstructionMod;
-			
-			return upgradeCost;
+			return price / userConstructionMod;
 		}
 
 		public double GetUpgradeCostToNextLevel(DateTime time)
@@ -406,12 +404,12 @@ namespace Locations
 		
 		public double GetUpgradeCoinsFromNowToDelta(DateTime time, int levelsCount)
 		{
-			int finalLvl = Level;
-			int neededLvl = Math.Min(finalLvl + levelsCount, MaxLevel);
+			int currLevel = Level;
+			int neededLvl = Math.Min(currLevel + levelsCount, MaxLevel);
 
 			double modValue = Mods.GetModsValueOnBuilding(ModificatorTypes.BuildingCost, Building, time);
 			double totalOut = 0;
-			for (int i = finalLvl + 1; i <= neededLvl; i++)
+			for (int i = currLevel + 1; i <= neededLvl; i++)
 			{
 				double cost = PriceCoins.GetDoubleValue(i);
 				totalOut = NumberFormat.ClampToMax(totalOut + cost / modValue);
@@ -430,8 +428,8 @@ namespace Locations
 			// Sums costs level by level and stops at the first level that exceeds maxCoins.
 			for (int i = currLevel + 1; i <= MaxLevel; i++)
 			{
-				double print = PriceCoins.GetDoubleValue(i);
-				double upgradeCost = NumberFormat.ClampToMax(costSum + print / userConstructionMod);
+				double price = PriceCoins.GetDoubleValue(i);
+				double upgradeCost = NumberFormat.ClampToMax(costSum + price / userConstructionMod);
 				if (upgradeCost > maxCoins)
 				{
 					int lev = i - currLevel - 1;
