@@ -139,9 +139,7 @@ namespace Locations
                 // If start and end times are equal this divides by zero and yields a non-finite
                 // percent.
                 var totalTime = CoinsWaitingEndTime - CoinsWaitingStartTime;
-                var time = 100f - (TimeLeft / (float)totalTime.TotalSeconds)*100;
-
-                return time;
+                return 100f - (TimeLeft / (float)totalTime.TotalSeconds)*100;
             }
         }
 
@@ -295,9 +293,9 @@ namespace Locations
             if (startInUpgrade)
             {
                 // if start in upgrade - wait for up
-                var previousUpgradeHasDecreasedTime = GetPassiveTimeOnNextLevel(CoinsWaitingStartTime);
+                var nextLevelTime = GetPassiveTimeOnNextLevel(CoinsWaitingStartTime);
                 CoinsWaitingStartTime = Building.UpgradeComponent.UpgradeEndDate;
-                CoinsWaitingEndTime = CoinsWaitingStartTime.AddSeconds(previousUpgradeHasDecreasedTime);
+                CoinsWaitingEndTime = CoinsWaitingStartTime.AddSeconds(nextLevelTime);
             }
 
 
@@ -334,8 +332,8 @@ namespace Locations
             }
             else if (!Building.UpgradeComponent.IsUpgradingAtTime(DateTime.UtcNow))
             {
-                var startTimer = CoinsWaitingEndTime - DateTime.UtcNow;
-                StartTimer((float) startTimer.TotalSeconds);
+                var timeToWait = CoinsWaitingEndTime - DateTime.UtcNow;
+                StartTimer((float) timeToWait.TotalSeconds);
             }
         }
 
@@ -452,12 +450,12 @@ namespace Locations
             if (total >= MaxIncomeTime)
             {
                 CoinsWaitingStartTime = DateTime.UtcNow;
-                var time2 = Building.PassiveComponent.GetPassiveTime(CoinsWaitingStartTime);
-                CoinsWaitingEndTime = CoinsWaitingStartTime.AddSeconds(time2);
+                var waitingTime = Building.PassiveComponent.GetPassiveTime(CoinsWaitingStartTime);
+                CoinsWaitingEndTime = CoinsWaitingStartTime.AddSeconds(waitingTime);
 
                 if (Building.GetLevel(CoinsWaitingEndTime) > 0)
                 {
-                    StartTimer(time2);
+                    StartTimer(waitingTime);
                 }
             }
             else if (GetLevel(CoinsWaitingEndTime) > 0)
