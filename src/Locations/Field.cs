@@ -84,8 +84,8 @@ namespace Locations
             //prevent going outside
             while (IsoHelper.ObjectsIsIntersect(this, building.IsoObject.position, building.IsoObject.size))
             {
-                var position2 = building.IsoObject.position;
-                building.IsoObject.position = new Vector3(position2.x -1, position2.y, position2.z);
+                var oldPosition = building.IsoObject.position;
+                building.IsoObject.position = new Vector3(oldPosition.x -1, oldPosition.y, oldPosition.z);
             }
             
             // Rounding puts the object on whole tiles, so the tile keys here match those used by
