@@ -4,7 +4,7 @@ using Enums;
 namespace Locations
 {
     /// <summary>
-    /// A global x2 on the AllCrowns-type modifier for all coins, with no owner or target. In
+    /// A global x2 on the AllCoins-type modifier for all coins, with no owner or target. In
     /// GetPassiveCoins, 2 times a base of 1 exceeds 1, so income doubles.
     /// </summary>
     public class X2BoosterModifier : Modificator
