@@ -134,12 +134,12 @@ namespace Tower
                             * (blockHeight - FloorOffset);
             // Euler angles come in 0..360, so a tilt of more than 5° either way means a value in
             // (5, 355) on x or z.
-            var angleBlough = Mathf.Abs(block.transform.rotation.eulerAngles.x) > StableAngleLimit
+            var isTilted = Mathf.Abs(block.transform.rotation.eulerAngles.x) > StableAngleLimit
                                   && Mathf.Abs(block.transform.rotation.eulerAngles.x) < (360 - StableAngleLimit)
                               || Mathf.Abs(block.transform.rotation.eulerAngles.z) > StableAngleLimit
                                   && Mathf.Abs(block.transform.rotation.eulerAngles.z) < (360 - StableAngleLimit);
             return block.transform.localPosition.y > expectedY
-                   && !angleBlough;
+                   && !isTilted;
         }
 
         /// <summary>
@@ -156,13 +156,13 @@ namespace Tower
                 var expectedY = _tower[i].transform.localScale.y
                                 * (i - FloorOffset);
                 var vel = block.GetComponent<Rigidbody>().velocity;
-                var angleBlough = Mathf.Abs(block.transform.rotation.eulerAngles.x) > StableAngleLimit
+                var isTilted = Mathf.Abs(block.transform.rotation.eulerAngles.x) > StableAngleLimit
                                   && Mathf.Abs(block.transform.rotation.eulerAngles.x) < (360 - StableAngleLimit)
                                   || Mathf.Abs(block.transform.rotation.eulerAngles.z) > StableAngleLimit
                                   && Mathf.Abs(block.transform.rotation.eulerAngles.z) < (360 - StableAngleLimit);
                 if (block.transform.localPosition.y > expectedY
                     && Mathf.Abs(vel.y) < block.transform.localScale.y
-                    && !angleBlough)
+                    && !isTilted)
                 {
                     return i + 1;
                 }
