@@ -317,12 +317,12 @@ namespace Tower
 
             // The tween goes from +_startPosX to -_startPosX and back forever, so one leg takes 2
             // × _startPosX / speed. With 750 and speed 600, that is 2.5 s.
-            float val = -_startPosX;
+            float endPosX = -_startPosX;
 
-            float deltaLastPos = Mathf.Abs(val - _startPosX);
+            float deltaLastPos = Mathf.Abs(endPosX - _startPosX);
             float deltaTime = deltaLastPos/GetBlockSpeed();
 
-            _tween = _currentCube.transform.DOLocalMoveX(val, deltaTime).SetEase(Settings.MovingEaseType).SetLoops(-1, LoopType.Yoyo);
+            _tween = _currentCube.transform.DOLocalMoveX(endPosX, deltaTime).SetEase(Settings.MovingEaseType).SetLoops(-1, LoopType.Yoyo);
         }
 
         protected virtual void StartMovingZ(Vector3 prevCubeTargetPos, Vector3 targetSize)
@@ -333,11 +333,11 @@ namespace Tower
                 prevCubeTargetPos.y + _prevCube.transform.localScale.y / 2 + _currentCube.transform.localScale.y / 2,
                 _startPosZ);
 
-            float val = -_startPosZ;
-            float deltaLastPos = Mathf.Abs(val - _startPosZ);
+            float endPosZ = -_startPosZ;
+            float deltaLastPos = Mathf.Abs(endPosZ - _startPosZ);
             float deltaTime = deltaLastPos / GetBlockSpeed();
 
-            _tween = _currentCube.transform.DOLocalMoveZ(val, deltaTime).SetEase(Settings.MovingEaseType).SetLoops(-1, LoopType.Yoyo);
+            _tween = _currentCube.transform.DOLocalMoveZ(endPosZ, deltaTime).SetEase(Settings.MovingEaseType).SetLoops(-1, LoopType.Yoyo);
         }
 
         protected float GetBlockSpeed()
