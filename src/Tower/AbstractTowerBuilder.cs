@@ -251,14 +251,14 @@ namespace Tower
                 _tween.Kill();
             }
             LeanPool.Despawn(_currentCube, 0f);
-            ScoreSystem _scoreSystem = PersistentSingleton<ScoreSystem>.Instance;
+            ScoreSystem scoreSystem = PersistentSingleton<ScoreSystem>.Instance;
 
             // Minus one for the ground block, which is always the tower's first entry.
             int score = _tower.Count - 1;
-            int bestScore = _scoreSystem.GetBestScore(_currentLocation.Name);
-            bool newTowerHeight = score > bestScore;
+            int bestScore = scoreSystem.GetBestScore(_currentLocation.Name);
+            bool isBestResult = score > bestScore;
 
-            _eventManager.TriggerEvent(new GameOverEvent(_tower, gameObject, _continueUsed, newTowerHeight));
+            _eventManager.TriggerEvent(new GameOverEvent(_tower, gameObject, _continueUsed, isBestResult));
             GameAnalytics.NewProgressionEvent(GAProgressionStatus.Complete, AnalyticsNames.TowerName, DataShareSystem.Instance.CurrentLocation.Name, TowerHeight);
         }
 
