@@ -83,8 +83,8 @@ namespace Tower
         {
             if (TowerGameSystem.Instance.CurrentState == GameStates.Play && _activeBlockPos != Vector3.zero)
             {
-                var worldPos = _camera.WorldToViewportPoint(_activeBlockPos);
-                var deltaY = worldPos.y - TargetViewportY;
+                var viewportPos = _camera.WorldToViewportPoint(_activeBlockPos);
+                var deltaY = viewportPos.y - TargetViewportY;
                 // The X target adds block x and subtracts block z, which suits a camera that looks
                 // diagonally at the tower.
                 var currentX = _startPos.x + _activeBlockPos.x - _activeBlockPos.z;
@@ -264,9 +264,9 @@ namespace Tower
             {
                 _tween.Kill();
             }
-            var delta = _startPos;
-            delta.y = posY;
-            _tween = transform.DOMove(delta, MoveAnimationTime).SetEase(MoveAnimationType);
+            var targetPos = _startPos;
+            targetPos.y = posY;
+            _tween = transform.DOMove(targetPos, MoveAnimationTime).SetEase(MoveAnimationType);
         }
     }
 }
