@@ -38,13 +38,13 @@ namespace Tower
             
             Init();
 
-            var system = PersistentSingleton<ScoreSystem>.Instance;
-            if (system.TowerBonusIsActive(Location.Name))
+            var scoreSystem = PersistentSingleton<ScoreSystem>.Instance;
+            if (scoreSystem.TowerBonusIsActive(Location.Name))
             {
                 // The tower bonus is used once: it is added as a modifier and then switched off.
                 var modifier = this.gameObject.AddComponent<CustomModifier>();
-                modifier.Init(ModificatorTypes.TowerCoins, system.GetTowerBonusValue(Location.Name), Location, null);
-                system.DeactivateTowerBonus(Location.Name);
+                modifier.Init(ModificatorTypes.TowerCoins, scoreSystem.GetTowerBonusValue(Location.Name), Location, null);
+                scoreSystem.DeactivateTowerBonus(Location.Name);
             }
 
             // In tutorial mode the builder is not started here, so it must be started later
