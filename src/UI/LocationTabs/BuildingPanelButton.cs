@@ -169,10 +169,10 @@ namespace UI.LocationTabs
                             break;
                     }
 
-                    bool iSat100 = _building.UpgradeComponent.Level == _building.UpgradeComponent.MaxLevel;
+                    bool isAtMaxLevel = _building.UpgradeComponent.Level == _building.UpgradeComponent.MaxLevel;
                     // At max level the target is shown as one level; the button then shows the
                     // max-level label in gray.
-                    if (iSat100)
+                    if (isAtMaxLevel)
                     {
                         newLevels = 1;
                     }
@@ -193,7 +193,7 @@ namespace UI.LocationTabs
                     {
                         // The multiplier label is hidden for single steps; XMax showing 7 levels
                         // displays "7".
-                        if (newLevels == 1 || iSat100)
+                        if (newLevels == 1 || isAtMaxLevel)
                         {
                             MultiplierGo.gameObject.SetActive(false);
                         }
@@ -218,7 +218,7 @@ namespace UI.LocationTabs
                     else
                     {
                         Background.color = haveEnough ? _greenColor : _grayColor;
-    				    if (iSat100)
+    				    if (isAtMaxLevel)
                         {
                             Background.color = _grayColor;
                             MaxLvlText.gameObject.SetActive(true);
@@ -319,11 +319,11 @@ namespace UI.LocationTabs
                         _building.UpgradeComponent.StartUpgrade(100);
                         break;
                     case LevelingMultiplier.XMax:
-                        double newBalance;
+                        double costSum;
 					    double money = scoreSystem.GetCoins(locationName);
 			            // XMax recomputes its levels at click time, so the count can differ from
 			            // the one on the label.
-			            int levels = _building.UpgradeComponent.GetMaxLevelForCost(DateTime.UtcNow, money, out newBalance);
+			            int levels = _building.UpgradeComponent.GetMaxLevelForCost(DateTime.UtcNow, money, out costSum);
 					    _building.UpgradeComponent.StartUpgrade(levels);
                         break;
                      
