@@ -42,22 +42,22 @@ namespace UI.LocationTabs
             }
 
             float rowHeight = 0;
-            for (int avatarIndex = 0; avatarIndex < PersistentSingleton<AchievementSystem>.Instance.ActiveAchievements.Count; avatarIndex++)
+            for (int achievementIndex = 0; achievementIndex < PersistentSingleton<AchievementSystem>.Instance.ActiveAchievements.Count; achievementIndex++)
             {
-                AbstractAchievement ach = PersistentSingleton<AchievementSystem>.Instance.ActiveAchievements[avatarIndex];
+                AbstractAchievement ach = PersistentSingleton<AchievementSystem>.Instance.ActiveAchievements[achievementIndex];
 
                 GameObject newSlide = Instantiate(RowPrefab);
-                RectTransform transform = newSlide.GetComponent<RectTransform>();
+                RectTransform rowTransform = newSlide.GetComponent<RectTransform>();
                 var row = newSlide.GetComponent<AchievementRow>();
                 //set slide
                 newSlide.transform.SetParent(Scroller.content.transform);
                 newSlide.transform.localScale = Vector3.one;
                 // Rows are placed by index from the prefab's height; with rows 100 high, row 3
                 // sits at y = -300.
-                transform.anchoredPosition = new Vector2(0, 0 - transform.sizeDelta.y * avatarIndex);
-                transform.sizeDelta = new Vector2(Scroller.content.sizeDelta.x, transform.rect.height);
+                rowTransform.anchoredPosition = new Vector2(0, 0 - rowTransform.sizeDelta.y * achievementIndex);
+                rowTransform.sizeDelta = new Vector2(Scroller.content.sizeDelta.x, rowTransform.rect.height);
                 row.SetAchievement(ach);
-                rowHeight = transform.rect.height;
+                rowHeight = rowTransform.rect.height;
             }
 
             // Content height is the last row's height times the count; with no achievements it
