@@ -32,7 +32,7 @@ namespace UI.LocationTabs
                 return;
 
             var passive = _building.PassiveComponent;
-            float timeLeft = (float)passive.TimeLeft;
+            float timeLeft = passive.TimeLeft;
             if( timeLeft > 0 )
             {
                 PickText.gameObject.SetActive( false );
