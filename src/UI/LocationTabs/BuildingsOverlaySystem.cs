@@ -195,8 +195,7 @@ namespace UI.LocationTabs
             Vector3 max2 = min + new Vector3(building.IsoObject.sizeX, 0);
             Vector2 maxScreenPoint = Field.Instance.World.IsoToScreen(max);
             Vector2 maxScreenPoint2 = Field.Instance.World.IsoToScreen(max2);
-            Vector3 position = Vector3.Lerp(maxScreenPoint, maxScreenPoint2, 0.5f);
-            return position;
+            return Vector3.Lerp(maxScreenPoint, maxScreenPoint2, 0.5f);
         }
 
         private void OnPassiveIncome(PassiveIncomeEvent e)

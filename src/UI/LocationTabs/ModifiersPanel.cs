@@ -57,7 +57,6 @@ namespace UI.LocationTabs
                 if (_building.ModificatorComponent.Type == ModificatorTypes.AutoCollect)
                     return;
                 
-                var dateTime = DateTime.UtcNow;
                 var prevFinalValue = 1.0;
                 var finalValue = 1.0;
                 // The building's own modifier is always part of the product; only non-miracle
