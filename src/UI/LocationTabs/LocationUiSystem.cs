@@ -82,10 +82,6 @@ namespace UI.LocationTabs
         /// </summary>
         private bool _onFingerDownTabOpened;
 
-        public LocationUiSystem() : base()
-        {
-        }
-
         // Awake es llamado antes de Start()
         private void Awake()
         {
