@@ -922,9 +922,9 @@ namespace UI.LocationTabs
                 sideButton.gameObject.SetActive(false);
             }
             // Every header is hidden here, not just the first as in the screenshot preparation.
-            foreach (var headerTransforms in HeaderTransforms)
+            foreach (var headerTransform in HeaderTransforms)
             {
-                headerTransforms.gameObject.SetActive(false);
+                headerTransform.gameObject.SetActive(false);
             }
         }
     }
