@@ -82,10 +82,6 @@ namespace UI.LocationTabs
         /// </summary>
         private bool _onFingerDownTabOpened;
 
-        public LocationUiSystem() : base()
-        {
-        }
-
         // Awake es llamado antes de Start()
         private void Awake()
         {
@@ -926,9 +922,9 @@ namespace UI.LocationTabs
                 sideButton.gameObject.SetActive(false);
             }
             // Every header is hidden here, not just the first as in the screenshot preparation.
-            foreach (var headerTransforms in HeaderTransforms)
+            foreach (var headerTransform in HeaderTransforms)
             {
-                headerTransforms.gameObject.SetActive(false);
+                headerTransform.gameObject.SetActive(false);
             }
         }
     }
