@@ -91,7 +91,7 @@ namespace UI
         private void OnCoinsChanged(CoinsChanged e)
         {
             //only whole crowns
-            if (Mathf.FloorToInt((float) e.NewCrowns)-Mathf.FloorToInt((float) e.PrevCrowns) > 0)
+            if (Mathf.FloorToInt(e.NewCrowns)-Mathf.FloorToInt(e.PrevCrowns) > 0)
             {
                 UpdateView();
             }
