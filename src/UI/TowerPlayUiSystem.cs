@@ -305,7 +305,7 @@ namespace UI
             
             if (!LastScoreGroup.gameObject.activeSelf || LastScoreGroup.alpha < 1)
             {
-                LastScoreGroup.FadeIn(0.2f, Ease.InSine);
+                LastScoreGroup.FadeIn(LastScoreShowTime, Ease.InSine);
             }                                                               
 
             LastScoreGroup.gameObject.SetActive(true);
