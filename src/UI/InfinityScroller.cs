@@ -524,8 +524,7 @@ namespace UI
         /// <returns></returns>
         private float GetPosOfNode(int i) {
             var fixedNodeIndex = i - _elementsOnScreenCount;
-            var x = (ElementWidth + Spacing) * fixedNodeIndex + (Content.rect.width / 2);
-            return x;
+            return (ElementWidth + Spacing) * fixedNodeIndex + (Content.rect.width / 2);
         }
 
         /// <summary>
