@@ -120,7 +120,7 @@ namespace UI
 
         private Tween _snapTween;
         protected bool _inertia;
-        private int _elementsOnScreenCount;
+        private int _sideNodesCount;
 
         /// <summary>
         /// Изменился текущий отображаемых на экране - перезаполнить значениями данные
@@ -146,10 +146,10 @@ namespace UI
         }
 
         /// <summary>
-        /// The node in the middle slot of _sortNodes is the selected one; _elementsOnScreenCount is
+        /// The node in the middle slot of _sortNodes is the selected one; _sideNodesCount is
         /// also the middle index of the 2n+1 nodes.
         /// </summary>
-        public int SelectedIndex => _sortNodes[_elementsOnScreenCount];
+        public int SelectedIndex => _sortNodes[_sideNodesCount];
 
         /// <summary>
         /// Runs only while dragging or coasting. During a drag each frame applies just the latest
@@ -251,7 +251,7 @@ namespace UI
         /// </summary>
         private void UpdateScrollbar() {
             if (Scrollbar != null) {
-                var targetIndex = _sortElements[_elementsOnScreenCount];
+                var targetIndex = _sortElements[_sideNodesCount];
                 var distBetween = Content.rect.center.x - _nodes[SelectedIndex].anchoredPosition.x;
                 var totalX = (ElementWidth + Spacing) * targetIndex + distBetween;
                 totalX /= (ElementWidth + Spacing) * (_elements.Length - 1);
@@ -356,8 +356,8 @@ namespace UI
             // Builds n = ceil(ElementsOnScreenCount / 2) per side and 2n+1 nodes. Example: 5 on
             // screen gives n = 3 and 7 nodes. The content needs at least that many children, since
             // AttachElement indexes cards by node index.
-            _elementsOnScreenCount = Mathf.CeilToInt(ElementsOnScreenCount / 2f);
-            var nodesCount = (_elementsOnScreenCount * 2) + 1;
+            _sideNodesCount = Mathf.CeilToInt(ElementsOnScreenCount / 2f);
+            var nodesCount = (_sideNodesCount * 2) + 1;
 
             _elements = new RectTransform[Content.childCount];
             _sortElements = new int[Content.childCount];
@@ -404,7 +404,7 @@ namespace UI
             _rightBorder = ElementWidth * _nodes.Length + Spacing * (_nodes.Length - 1) - ElementWidth / 2;
 
             if (OnScrollChanged != null) {
-                OnScrollChanged(_elementsOnScreenCount);
+                OnScrollChanged(_sideNodesCount);
             }
 
             if (Scrollbar != null) {
@@ -442,7 +442,7 @@ namespace UI
             // Starts n cards earlier and wraps around. Example: 10 cards, n = 3, select 1 gives a
             // first card of 8, so the nodes show 8, 9, 0, 1, 2, 3, 4. This wraps only once, so it
             // assumes at least n cards.
-            var fixedElementIndex = elementIndex - _elementsOnScreenCount;
+            var fixedElementIndex = elementIndex - _sideNodesCount;
 
             if (fixedElementIndex < 0) {
                 fixedElementIndex += _elements.Length;
@@ -484,7 +484,7 @@ namespace UI
             }
 
             if (OnScrollChanged != null) {
-                OnScrollChanged(_elementsOnScreenCount);
+                OnScrollChanged(_sideNodesCount);
             }
 
             UpdateScrollbar();
@@ -523,7 +523,7 @@ namespace UI
         /// <param name="i"></param>
         /// <returns></returns>
         private float GetPosOfNode(int i) {
-            var fixedNodeIndex = i - _elementsOnScreenCount;
+            var fixedNodeIndex = i - _sideNodesCount;
             return (ElementWidth + Spacing) * fixedNodeIndex + (Content.rect.width / 2);
         }
 
@@ -552,11 +552,11 @@ namespace UI
         }
 
         public T GetSelected<T>() where T : MonoBehaviour {
-            return _elements[_sortElements[_elementsOnScreenCount]].gameObject.GetComponent<T>();
+            return _elements[_sortElements[_sideNodesCount]].gameObject.GetComponent<T>();
         }
 
         public GameObject GetSelected() {
-            return _elements[_sortElements[_elementsOnScreenCount]].gameObject;
+            return _elements[_sortElements[_sideNodesCount]].gameObject;
         }
 
         public T GetElementByIndex<T>(int index) where T : MonoBehaviour {
