@@ -171,7 +171,7 @@ namespace UI
 
             //tips
             var showTips = false;
-            var time = PlayerPrefs.GetInt(PrefNames.GamesToNextTip, 0);
+            var gamesToNextTip = PlayerPrefs.GetInt(PrefNames.GamesToNextTip, 0);
             var lastTipTime = TimeHelper.GetDate(PrefNames.LastTipShow, DateTime.MinValue);
             var secondsAgo = (DateTime.UtcNow - lastTipTime).TotalSeconds;
             var tutorialMode = TowerPlayUiSystem.Instance.TutorialMode;
@@ -179,7 +179,7 @@ namespace UI
             // A tip shows when the game counter has run out or enough seconds have passed since
             // the last tip, but never in tutorial mode. With no saved date, lastTipTime is
             // DateTime.MinValue, so secondsAgo is huge and the first game over shows a tip.
-            if (!tutorialMode && (time <= 0 || secondsAgo >= GameOverTips.ShowEveryMSeconds))
+            if (!tutorialMode && (gamesToNextTip <= 0 || secondsAgo >= GameOverTips.ShowEveryMSeconds))
             {
                 showTips = true;
             }
@@ -187,14 +187,14 @@ namespace UI
             {
                 // The counter only counts down on games without a tip, and it can go below zero;
                 // any value at or under zero still shows a tip next time.
-                time--;
+                gamesToNextTip--;
             }
 
             if (showTips)
             {
                 // Showing a tip resets the countdown to ShowEveryNGames and stamps the time, so
                 // both limits start again together.
-                time = GameOverTips.ShowEveryNGames;
+                gamesToNextTip = GameOverTips.ShowEveryNGames;
                 TipGroup.gameObject.SetActive(true);
                 TipGroup.alpha = 1f;
                 // Random.Range with int bounds excludes the upper bound, so the index is always
@@ -208,7 +208,7 @@ namespace UI
                 TipGroup.gameObject.SetActive(false);
             }
 
-            PlayerPrefs.SetInt(PrefNames.GamesToNextTip, time);
+            PlayerPrefs.SetInt(PrefNames.GamesToNextTip, gamesToNextTip);
 
             var scoreSystem = PersistentSingleton<ScoreSystem>.Instance;
             // The tower count includes one base item, so a tower of 11 items gives height 10.
