@@ -351,8 +351,8 @@ namespace UI
                 
                 // Picks the store offer nearest the undo price, given the current gems truncated
                 // to int.
-                var closestPrice = scoreSystem.StoreItemsList.GetClosestToPrice((int)PersistentSingleton<ScoreSystem>.Instance.Gems, undoPrice);
-                PersistentSingleton<MainUiSystem>.Instance.ShowNeedMoneyPopup(closestPrice);
+                var closestItem = scoreSystem.StoreItemsList.GetClosestToPrice((int)PersistentSingleton<ScoreSystem>.Instance.Gems, undoPrice);
+                PersistentSingleton<MainUiSystem>.Instance.ShowNeedMoneyPopup(closestItem);
             }
         }
         
