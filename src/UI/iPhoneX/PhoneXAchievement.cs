@@ -19,14 +19,14 @@ namespace UI.iPhoneX
 
         [Space] 
         public float NormalButtonWidth;
-        public float PhoneXTitleWidth;
+        public float PhoneXButtonWidth;
 
         public override void SetPhoneX()
         {
             // offsetMax.x is negated, so a larger value pulls the title's right edge further in
             // from the right.
             Title.offsetMax = new Vector2(-PhoneXTitle, Title.offsetMax.y);
-            Button.sizeDelta = new Vector2(PhoneXTitleWidth, Button.sizeDelta.y);
+            Button.sizeDelta = new Vector2(PhoneXButtonWidth, Button.sizeDelta.y);
         }
 
         public override void SetNormal()
