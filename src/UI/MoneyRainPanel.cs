@@ -51,15 +51,15 @@ namespace UI
         private void CreateSlider(List<LocationInfo> locations)
         {
             //Создаем кнопки City для локаций
-            foreach (var _location in locations)
+            foreach (var location in locations)
             {
                 // Copied to a local so each button's handler keeps its own city name.
-                var locationName = _location.Name;
+                var locationName = location.Name;
                 var cityObj = Instantiate(MoneyRainLocationBtn, Vector3.zero, Quaternion.identity);
                 var img = cityObj.GetComponent<Image>();
                 var btn = cityObj.GetComponent<Button>();
                 var currency = cityObj.GetComponent<CurrencyGroup>();
-                img.sprite = _location.Icon;
+                img.sprite = location.Icon;
                 btn.interactable = true;
 
                 btn.onClick.AddListener(() =>
@@ -68,7 +68,7 @@ namespace UI
                     PersistentSingleton<MainUiSystem>.Instance.HideCurrentPopup();
                 });
 
-                var value = ScoreSystem.Instance.GetMoneyRainCoins(_location.Name);
+                var value = ScoreSystem.Instance.GetMoneyRainCoins(location.Name);
                 currency.SetValue(NumberFormat.ToFormattedString(value), Enums.Currency.Coins);
                 // The formatted amount is shown with a leading plus sign.
                 currency.Count.text = "+" + currency.Count.text;
