@@ -21,7 +21,7 @@ namespace UI
         public BoosterX2Panel BoosterX2Bonus;
         public MiracleSimplePanel MiracleBonus;
         public GameObject MoneyRainBonus;
-        public MoneyRainPanel MoneyRainBonus2;
+        public MoneyRainPanel MoneyRainLocationsBonus;
         public Button BackButton;
 
         private RectTransform _transform;
@@ -41,7 +41,7 @@ namespace UI
             GemsBonus.gameObject.SetActive(false);
             BoosterX2Bonus.gameObject.SetActive(false);
             MoneyRainBonus.gameObject.SetActive(false);
-            MoneyRainBonus2.gameObject.SetActive(false);
+            MoneyRainLocationsBonus.gameObject.SetActive(false);
             MiracleBonus.gameObject.SetActive(false);
             BackButton.gameObject.SetActive(true);
             _transform.sizeDelta = new Vector2(_transform.sizeDelta.x, _startHeight);
@@ -53,7 +53,7 @@ namespace UI
                     GemsBonus.GetComponent<CurrencyGroup>().SetValue(gift.Count.ToString(), Currency.Gems, false);
 
                     // Every branch except the multi-location money rain fires GiftActivatedEvent
-                    // here; in that case the location choice is handed to MoneyRainBonus2.
+                    // here; in that case the location choice is handed to MoneyRainLocationsBonus.
                     PersistentSingleton<EventManager>.Instance.TriggerEvent(new GiftActivatedEvent(gift, string.Empty));
 
                     break;
@@ -88,7 +88,7 @@ namespace UI
         /// <summary>
         /// With a single unlocked location the coins go to it straight away. Otherwise the taller
         /// picker is shown and the back button hidden, so the player must choose a location in
-        /// MoneyRainBonus2.
+        /// MoneyRainLocationsBonus.
         /// </summary>
         public void ActivateMoneyRain(DailyGift gift) {
             var unlocked = LocList.GetUnlockedLocations();
@@ -105,10 +105,10 @@ namespace UI
             }
             else {
                 BackButton.gameObject.SetActive(false);
-                MoneyRainBonus2.gameObject.SetActive(true);
+                MoneyRainLocationsBonus.gameObject.SetActive(true);
                 _transform.sizeDelta = new Vector2(_transform.sizeDelta.x, _fullHeight);
 
-                MoneyRainBonus2.Init(unlocked);
+                MoneyRainLocationsBonus.Init(unlocked);
             }
         }
     }

@@ -125,7 +125,7 @@ public class MetaGiftTests : MetaTest
 
         ClaimToday();
 
-        var picker = Find<GiftSuccessPanel>().MoneyRainBonus2;
+        var picker = Find<GiftSuccessPanel>().MoneyRainLocationsBonus;
         Assert.True(picker.gameObject.activeSelf);
         var cities = picker.LocationScroller.content.GetComponentsInChildren<UnityEngine.UI.Button>();
         Assert.Equal(2, cities.Length);
