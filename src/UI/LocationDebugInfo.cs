@@ -110,13 +110,13 @@ namespace UI
             var nextCapital = Mathf.FloorToInt(preciseCrowns) + 1;
             var needCoins = Math.Pow(10, nextCapital) - PersistentSingleton<ScoreSystem>.Instance.GetCapital(location);
 
-            var gamesPerTime = PersistentSingleton<ModificatorSystem>.Instance.GetModsValueOnLocation(
+            var towerMulPerTime = PersistentSingleton<ModificatorSystem>.Instance.GetModsValueOnLocation(
                 ModificatorTypes.TowerCoins,
                 PersistentSingleton<DataShareSystem>.Instance.CurrentLocation,
                 DateTime.UtcNow);
             var mulPerTime = PersistentSingleton<ModificatorSystem>.Instance.GetModsValueOnLocation(ModificatorTypes.AllCoins,
                 PersistentSingleton<DataShareSystem>.Instance.CurrentLocation, DateTime.UtcNow);
-            var coinsPerTowerGame = gamesPerTime * (mulPerTime * Settings.CoinsByTowerGame);
+            var coinsPerTowerGame = towerMulPerTime * (mulPerTime * Settings.CoinsByTowerGame);
 
             var cps = ProfileTab.CalcCps(location);
             var totalTowerGamesNeeded = needCoins / coinsPerTowerGame;
