@@ -305,7 +305,7 @@ namespace UI
             
             if (!LastScoreGroup.gameObject.activeSelf || LastScoreGroup.alpha < 1)
             {
-                LastScoreGroup.FadeIn(0.2f, Ease.InSine);
+                LastScoreGroup.FadeIn(LastScoreShowTime, Ease.InSine);
             }                                                               
 
             LastScoreGroup.gameObject.SetActive(true);
@@ -351,8 +351,8 @@ namespace UI
                 
                 // Picks the store offer nearest the undo price, given the current gems truncated
                 // to int.
-                var closestPrice = scoreSystem.StoreItemsList.GetClosestToPrice((int)PersistentSingleton<ScoreSystem>.Instance.Gems, undoPrice);
-                PersistentSingleton<MainUiSystem>.Instance.ShowNeedMoneyPopup(closestPrice);
+                var closestItem = scoreSystem.StoreItemsList.GetClosestToPrice((int)PersistentSingleton<ScoreSystem>.Instance.Gems, undoPrice);
+                PersistentSingleton<MainUiSystem>.Instance.ShowNeedMoneyPopup(closestItem);
             }
         }
         
