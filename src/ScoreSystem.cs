@@ -265,7 +265,7 @@ public class ScoreSystem : PersistentSingleton<ScoreSystem>
         _eventManager.AddListener<FacebookLoginSuccess>(OnFacebookLogin);
         _eventManager.AddListener<AvatarPurchaseEvent>(OnAvatarPurchase);
         _eventManager.AddListener<QuestCompleteEvent>(OnQuestComplete);
-        _eventManager.AddListener<TutorialGemsEvent>(OnTutorialStarted);
+        _eventManager.AddListener<TutorialGemsEvent>(OnTutorialGems);
         _eventManager.AddListener<VideoAdRewardEvent>(OnVideoAdReward);
         _eventManager.AddListener<ClickBonusUsedEvent>(OnBonusUsed);
 
@@ -294,7 +294,7 @@ public class ScoreSystem : PersistentSingleton<ScoreSystem>
         _eventManager.RemoveListener<FacebookLoginSuccess>(OnFacebookLogin);
         _eventManager.RemoveListener<AvatarPurchaseEvent>(OnAvatarPurchase);
         _eventManager.RemoveListener<QuestCompleteEvent>(OnQuestComplete);
-        _eventManager.RemoveListener<TutorialGemsEvent>(OnTutorialStarted);
+        _eventManager.RemoveListener<TutorialGemsEvent>(OnTutorialGems);
         _eventManager.RemoveListener<VideoAdRewardEvent>(OnVideoAdReward);
         _eventManager.RemoveListener<ClickBonusUsedEvent>(OnBonusUsed);
     }
@@ -606,7 +606,7 @@ public class ScoreSystem : PersistentSingleton<ScoreSystem>
         }
     }
 
-    private void OnTutorialStarted(TutorialGemsEvent e)
+    private void OnTutorialGems(TutorialGemsEvent e)
     {
         AddGems(e.Gems);
     }
@@ -740,11 +740,11 @@ public class ScoreSystem : PersistentSingleton<ScoreSystem>
     /// </summary>
     private void AddCoins(double coinsValue, string city)
     {
-        var oldCapital = GetCrowns(city);
-        int oldFcc = Mathf.FloorToInt(oldCapital);
+        var oldCrowns = GetCrowns(city);
+        int oldCityPrestige = Mathf.FloorToInt(oldCrowns);
 
-        var oldAllCapital = AllCrowns;
-        int oldAcc = (int)Math.Floor(oldAllCapital);
+        var oldAllCrowns = AllCrowns;
+        int oldAllPrestige = (int)Math.Floor(oldAllCrowns);
 
         // Fractional amounts are rounded up. For example, 2.1 becomes 3 and -2.9 becomes -2, so a
         // charge can be one coin smaller than the price.
@@ -757,12 +757,12 @@ public class ScoreSystem : PersistentSingleton<ScoreSystem>
         {
             _capital[city] = NumberFormat.ClampToMax(_capital[city] + coinsValue);
 
-            int newFcc = Mathf.FloorToInt(GetCrowns(city));
-            double newAllCapital = AllCrowns;
-            int newAcc = (int)Math.Floor(newAllCapital);
+            int newCityPrestige = Mathf.FloorToInt(GetCrowns(city));
+            double newAllCrowns = AllCrowns;
+            int newAllPrestige = (int)Math.Floor(newAllCrowns);
 
-            int dif = newFcc - oldFcc;
-            int difAll = newAcc - oldAcc;
+            int dif = newCityPrestige - oldCityPrestige;
+            int difAll = newAllPrestige - oldAllPrestige;
             if (!Application.isEditor && dif > 0)
             {
                 GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Prestige", dif, city, "prestige");
@@ -771,15 +771,15 @@ public class ScoreSystem : PersistentSingleton<ScoreSystem>
             if (OtherSettings.WondersPrestigeLevels != null)
             {
                 // Each wonder threshold that total prestige has reached or passed unlocks one
-                // random wonder. The loop keeps going while thresholds remain at or below newAcc,
-                // so a large jump can unlock several wonders in one call.
-                var toFree = newAcc - NextFreeWonderPrestige;
+                // random wonder. The loop keeps going while thresholds remain at or below
+                // newAllPrestige, so a large jump can unlock several wonders in one call.
+                var toFree = newAllPrestige - NextFreeWonderPrestige;
                 while (toFree >= 0)
                 {
                     // NextWonderIndex is raised before the threshold is read again, so each
                     // threshold counts once.
                     NextWonderIndex++;
-                    toFree = newAcc - NextFreeWonderPrestige;
+                    toFree = newAllPrestige - NextFreeWonderPrestige;
 
                     var wonder = PersistentSingleton<BuildingsPool>.Instance.GetRandomWonder(false, false);
                     if (wonder != null)
@@ -798,7 +798,7 @@ public class ScoreSystem : PersistentSingleton<ScoreSystem>
             // not on fractional progress.
             if (difAll > 0)
             {
-                _eventManager.TriggerEvent(new AllPrestigeChanged(oldAcc, newAcc));
+                _eventManager.TriggerEvent(new AllPrestigeChanged(oldAllPrestige, newAllPrestige));
                 if (!Application.isEditor)
                 {
                     GameAnalyticsSDK.GameAnalytics.NewResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Prestige", difAll, "All", "prestige");
@@ -808,7 +808,7 @@ public class ScoreSystem : PersistentSingleton<ScoreSystem>
 
         // Sent for every change, including spending and zero amounts. It carries the new balance,
         // the rounded delta, and the crowns before and after.
-        _eventManager.TriggerEvent(new CoinsChanged(city, _coins[city], coinsValue, oldCapital, GetCrowns(city)));
+        _eventManager.TriggerEvent(new CoinsChanged(city, _coins[city], coinsValue, oldCrowns, GetCrowns(city)));
     }
 
     /// <summary>
