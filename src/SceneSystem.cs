@@ -126,11 +126,11 @@ public class SceneSystem : PersistentSingleton<SceneSystem>
                 // during the switch to the tower.
                 yield return new WaitForEndOfFrame();
                 var texture = TweenHelper.TakeScreenshoot();
-                var go = PersistentSingleton<MainUiSystem>.Instance.EmptyScreen;
-                go.GetComponent<RawImage>().texture = texture;
-                go.anchoredPosition = Vector2.zero;
-                go.transform.SetAsFirstSibling();
-                go.gameObject.SetActive(true);
+                var emptyScreen = PersistentSingleton<MainUiSystem>.Instance.EmptyScreen;
+                emptyScreen.GetComponent<RawImage>().texture = texture;
+                emptyScreen.anchoredPosition = Vector2.zero;
+                emptyScreen.transform.SetAsFirstSibling();
+                emptyScreen.gameObject.SetActive(true);
             }
 
             // Buildings go back to the pool before activation, while the location scene is still
