@@ -56,13 +56,13 @@ namespace Utils
         {
             // Rounds to the nearest second, with halves going to even. Values above long.MaxValue
             // are clamped before the cast.
-            double ceiled = Math.Round(secondsLeft);
-            if (ceiled > long.MaxValue)
+            double rounded = Math.Round(secondsLeft);
+            if (rounded > long.MaxValue)
             {
-                ceiled = long.MaxValue;
+                rounded = long.MaxValue;
             }
             
-            return FormatTime((long) ceiled, withDays);
+            return FormatTime((long) rounded, withDays);
         }
 		
         public static readonly Dictionary<string, string> CultureCodes = new Dictionary<string, string>
@@ -87,15 +87,12 @@ namespace Utils
 		public static DateTime GetToday()
 		{
 			var utcNow = DateTime.UtcNow;
-			var today = new DateTime(utcNow.Year, utcNow.Month, utcNow.Day);
-			return today;
+			return new DateTime(utcNow.Year, utcNow.Month, utcNow.Day);
 		}
 
 		public static DateTime GetTomorrow()
 		{
-			var today = GetToday();
-			today = today.AddDays(1);
-			return today;
+			return GetToday().AddDays(1);
 		}
 
 		public static void SetDate(string key, DateTime date)
