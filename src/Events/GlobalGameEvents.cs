@@ -759,10 +759,10 @@ namespace Events
         /// CreatedAt counts milliseconds since the Unix epoch in UTC. For example, 1500 gives
         /// 1970-01-01 00:00:01.5 UTC. ToUniversalTime leaves an already-UTC value unchanged.
         /// </summary>
-        public DateTime CreatedAt => new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(_notification.CreatedAt).ToUniversalTime();
+        public DateTime CreatedAt => TimeHelper.UnixStartTime.AddMilliseconds(_notification.CreatedAt).ToUniversalTime();
         /// <summary>
         /// ExpiresAt uses the same epoch-milliseconds conversion as CreatedAt.
         /// </summary>
-        public DateTime ExpiresAt => new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(_notification.ExpiresAt).ToUniversalTime();
+        public DateTime ExpiresAt => TimeHelper.UnixStartTime.AddMilliseconds(_notification.ExpiresAt).ToUniversalTime();
     }
 }
