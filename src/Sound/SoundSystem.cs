@@ -78,7 +78,7 @@ namespace Sound
             {
                 // Plays only when the whole crown count rises, e.g. 3.9 to 4.1, not for fractional
                 // gains.
-                if (Mathf.FloorToInt((float) e.NewCrowns) - Mathf.FloorToInt((float) e.PrevCrowns) > 0)
+                if (Mathf.FloorToInt(e.NewCrowns) - Mathf.FloorToInt(e.PrevCrowns) > 0)
                 {
                     SoundManager.PlayUISound(SoundsList.NewPrestigeLevel);
                 }
