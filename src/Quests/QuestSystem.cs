@@ -147,12 +147,12 @@ namespace Quests
             foreach (AbstractQuest quest in AllQuests)
             {
                 // Keeps list order, so the earliest unlocked, unfinished quests in the asset
-                // become active, at most three. The 3 here matches ActiveQuestsCount.
+                // become active, at most ActiveQuestsCount.
                 if (quest.Completed || !quest.Unlocked)
                     continue;
                 ActiveQuests.Add(quest);
 
-                if (ActiveQuests.Count == 3)
+                if (ActiveQuests.Count == ActiveQuestsCount)
                     break;
             }
         }
