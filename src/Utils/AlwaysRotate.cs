@@ -15,9 +15,9 @@ namespace Utils
         void Update()
         {
             // This sets world rotation, so any parent rotation is included.
-            Vector3 temp = Clockwise ? transform.rotation.eulerAngles - Speed * Time.deltaTime : transform.rotation.eulerAngles + Speed * Time.deltaTime;
+            Vector3 eulerAngles = Clockwise ? transform.rotation.eulerAngles - Speed * Time.deltaTime : transform.rotation.eulerAngles + Speed * Time.deltaTime;
 
-            transform.rotation = Quaternion.Euler(temp);
+            transform.rotation = Quaternion.Euler(eulerAngles);
         }
     }
 }
