@@ -31,13 +31,13 @@ namespace Achievements
 
             foreach (AchievementData data in AchievementsList.Achievements.Array)
             {
-                GameObject obj = new GameObject(data.TargetScript.name);
-                obj.transform.SetParent(transform);
+                GameObject achievementObj = new GameObject(data.TargetScript.name);
+                achievementObj.transform.SetParent(transform);
 
                 // The type is looked up by the asset's name in the Achievements namespace of this
                 // assembly, so the class name must match exactly.
                 Type targetType = Assembly.GetExecutingAssembly().GetType($"Achievements.{data.TargetScript.name}");
-                var achievement = obj.AddComponent(targetType) as AbstractAchievement;
+                var achievement = achievementObj.AddComponent(targetType) as AbstractAchievement;
 
                 // A component that is not an AbstractAchievement is logged and skipped, never
                 // added to the active list.
