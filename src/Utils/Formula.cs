@@ -139,14 +139,14 @@ namespace Utils
 
             private Func<double, double> ParsePower()
             {
-                var power = ParsePrimary();
+                var powerBase = ParsePrimary();
                 if (Accept('^'))
                 {
                     var exponent = ParseUnary();
-                    return x => Math.Pow(power(x), exponent(x));
+                    return x => Math.Pow(powerBase(x), exponent(x));
                 }
 
-                return power;
+                return powerBase;
             }
 
             private Func<double, double> ParsePrimary()
