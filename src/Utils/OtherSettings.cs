@@ -4,8 +4,6 @@ using I2.Loc;
 
 namespace Utils
 {
-    #region Fields
-
     /// <summary>
     /// Initializers only seed a newly created asset. Values saved in the asset override them, so
     /// changing a default here leaves existing assets as they are.
@@ -63,6 +61,4 @@ namespace Utils
         public double CoinsByTowerGame = 1000;
         public float AverageTowerGameTimeSec = 15;
     }
-
-    #endregion
 }
