@@ -706,10 +706,10 @@ public class ScoreSystem : PersistentSingleton<ScoreSystem>
             var value = Math.Pow(10, pow);
             var nextValue = Math.Pow(10, nextPow);
 			
-            var valueForTower = nextValue - value;
-            var valueCounter = _capital[city] - value;
-            var percentageOfTower = valueCounter / valueForTower;
-            return (float)Math.Round(pow + percentageOfTower, 2);
+            var valueForLevel = nextValue - value;
+            var valueInLevel = _capital[city] - value;
+            var fractionOfLevel = valueInLevel / valueForLevel;
+            return (float)Math.Round(pow + fractionOfLevel, 2);
         }
         throw new Exception("Not found crowns city " + city);
     }
