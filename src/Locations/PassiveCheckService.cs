@@ -146,7 +146,7 @@ namespace Locations
 
                 var maxIncomeDate = TimeHelper.GetDate(PrefNames.MaxIncomeDate, DateTime.MinValue);
                 // The gap is positive when the device clock is now behind the furthest time income
-                // was ever applied. A 10-day gap turns passive income off, and a gap over 30 days
+                // was ever applied. A gap over 7 days turns passive income off, and a gap over 30 days
                 // bans the player; both apply only with no purchases.
                 var dateGap = maxIncomeDate - localTime;
 
