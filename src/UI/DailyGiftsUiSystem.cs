@@ -108,7 +108,6 @@ namespace UI
 				GameObject goButton = Instantiate(GiftButton.gameObject);
 				goButton.transform.SetParent(currentRow.transform);
 				goButton.transform.localScale = Vector3.one;
-				goButton.GetComponent<DailyGiftButton>();
 				DailyGiftButton btn = goButton.GetComponent<DailyGiftButton>();
 				btn.DayText.text = dayIndex.ToString();
 				btn.SetActive(false);
